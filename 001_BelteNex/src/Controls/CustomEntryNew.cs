@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace BelteNex.Controls
+{
+	/// <summary>
+	/// Adds no members; only the distinct type sets it apart from Entry.
+	/// </summary>
+	internal class CustomEntryNew : Entry
+	{
+		public CustomEntryNew()
+		{
+		}
+	}
+}

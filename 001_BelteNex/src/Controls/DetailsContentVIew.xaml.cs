@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.Runtime.CompilerServices;
+using System.Diagnostics.CodeAnalysis;
+using BelteNex.Services.Models;
+
+namespace BelteNex.Controls
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DetailsContentVIew : ContentView
+    {
+        public class DetailsContentEventArgs : EventArgs
+        {
+            public object ItemData { get; }
+            public bool IsEnabled { get; set; }
+            public bool IsVisible { get; set; }
+            public DetailsCategory NotificationDetaisl { get; set; }
+        }
+
+        public event EventHandler<DetailsContentEventArgs> EditTapped;
+
+        public void RaiseEditTapped(Element element, DetailsContentEventArgs e)
+        {
+            EditTapped?.Invoke(this, e);
+        }
+
+        public CustomEditor customEnt => this.customEntryID;
+        private DetailsCategory context;
+
+        public DetailsContentVIew()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            // A null context stays null. A context of any other type throws InvalidCastException.
+            this.context = (DetailsCategory)this.BindingContext;
+        }
+        void EditIconUpdate(object sender, EventArgs e)
+        {
+            try
+            {
+                customEnt.Focus();
+                customEntryID.IsVisible = true;
+                customLable.IsVisible = false;
+                // The handler is attached only once editing starts, so text set through the Value
+                // binding beforehand never raises the flag.
+                customEntryID.TextChanged += CustomEnt_TextChanged;
+                // The bound item is passed along so listeners know which row began editing.
+                this.RaiseEditTapped(this, new DetailsContentEventArgs { NotificationDetaisl = this.context });
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+
+        }
+
+        private void CustomEnt_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            var vm = this.BindingContext as DetailsCategory;
+            var current = e.NewTextValue.Count();
+            var old = e.OldTextValue.Count();
+           
+            // When the lengths are equal, both this block and the next one run.
+            if (old <= current)
+            {
+                // Comparing the old text with the first and with the last old-length chars of the
+                // new text catches appends and prepends. E.g. "abc" to "abcd" gives "abc" and
+                // "bcd", and the first matches.
+                var singleval = e.NewTextValue.ToString().Substring(0, old);//oldvalue
+                var substringval = e.NewTextValue.ToString().Substring(current - old, old);//newvalue
+                // Half the old length, rounded down: 5 gives 2. The checks below compare text
+                // halves around this point.
+                var count = old % 2 == 0 ? old / 2 : (old - 1) / 2;
+                SetChangeFlag(e, vm, old, singleval, substringval, count);
+
+            }
+            if (old >= current)
+            {
+                // A deletion at the end leaves the new text equal to this prefix. E.g. "abcd" to
+                // "abc" gives "abc".
+                var subval = e.OldTextValue.ToString().Substring(0, current);
+                var count = current % 2 == 0 ? current / 2 : (current - 1) / 2;
+                // The change flag is set only while the item's EntryEnabling is true.
+                if (vm.EntryEnabling && e.NewTextValue.ToString() == subval)
+                {
+                    vm.entryTextChangeFlag = true;
+                    return;
+                }
+                if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(0, count) == e.NewTextValue.ToString().Substring(0, count))
+                {
+                    vm.entryTextChangeFlag = true;
+                    return;
+                }
+                if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(count, current - count) == e.NewTextValue.ToString().Substring(count - 1, current - count))
+                {
+                    vm.entryTextChangeFlag = true;
+
+                }
+            }
+        }
+
+        private static void SetChangeFlag(TextChangedEventArgs e, DetailsCategory vm, int OldVal, string subval, string substringval, int substringcount)
+        {
+            if ((vm.EntryEnabling && e.OldTextValue.ToString() == subval) || (vm.EntryEnabling && e.OldTextValue.ToString() == substringval))
+            {
+                vm.entryTextChangeFlag = true;
+                return;
+            }
+            if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(0, substringcount) == e.NewTextValue.ToString().Substring(0, substringcount))
+            {
+                vm.entryTextChangeFlag = true;
+                return;
+            }
+            if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(substringcount - 1, OldVal - substringcount) == e.NewTextValue.ToString().Substring(substringcount, OldVal - substringcount))
+            {
+                vm.entryTextChangeFlag = true;
+
+            }
+        }
+
+        void CustomEntryID_Focused(object sender, FocusEventArgs e)
+        {
+            // The page receives this only if it subscribes with this exact string and this sender
+            // type.
+            MessagingCenter.Send(this, "MakingCommentBoxStackInvisble");
+
+            if (Device.RuntimePlatform == "iOS")
+            {
+                customEnt.Focus();
+            }
+        }
+
+        void CustomEntryID_Unfocused(object sender, FocusEventArgs e)
+        {
+            MessagingCenter.Send(this, "MakingCommentBoxStackVisbleAgain");
+
+            if (Device.RuntimePlatform == "iOS")
+            {
+                customEnt.Unfocus();
+            }
+        }
+    }
+}

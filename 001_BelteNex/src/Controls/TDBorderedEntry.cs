@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace BelteNex.Controls
+{
+	/// <summary>
+	/// Adds no members; only the distinct type sets it apart from Entry.
+	/// </summary>
+	public class TDBorderedEntry : Entry
+    {
+      
+    }
+}

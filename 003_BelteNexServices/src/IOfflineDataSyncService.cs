@@ -1,0 +1,11 @@
+namespace BelteNex.Services
+{
+    public interface IOfflineDataSyncService
+    {
+        /// <summary>
+        /// InitSync starts synchronisation; SignOut is declared separately on this service.
+        /// </summary>
+        void InitSync();
+        void SignOut();
+    }
+}

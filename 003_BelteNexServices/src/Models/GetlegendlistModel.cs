@@ -1,0 +1,11 @@
+namespace BelteNex.Services.Models
+{
+    /// <summary>
+    /// Pairs a criterion value with a map legend image.
+    /// </summary>
+    public class GetlegendlistModel
+    {
+        public string CritValue { get; set; }
+        public string Image { get; set; }
+    }
+}
