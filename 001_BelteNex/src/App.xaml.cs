@@ -2,6 +2,7 @@ using Plugin.GoogleAnalytics;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading.Tasks;
 using BelteNex.Helpers;
 using BelteNex.Offline;
@@ -41,6 +42,8 @@ namespace BelteNex
             InitializeComponent();
 
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
+            PageAppearing += OnPageAppearing;
 
             BelteNex.Services.Models.Globals.RuntimePlatform = Device.RuntimePlatform;
             BelteNex.Services.Models.Globals.ApplicationProperties = Xamarin.Forms.Application.Current.Properties;
@@ -57,7 +60,7 @@ namespace BelteNex
             {
                 GoogleAnalytics.Current.Tracker.SendException(((System.Exception)e.ExceptionObject).Message, e.IsTerminating);
                 System.Exception exception = e.ExceptionObject as System.Exception;
-                Services.Logger.Log(AppNavigator.NavigationStack.GetEnumerator().Current.ToString(), string.Empty, exception.StackTrace, exception.Message, LogType.DART_ERROR);
+                Services.Logger.Log(AppNavigator.NavigationStack.LastOrDefault()?.ToString(), string.Empty, exception.StackTrace, exception.Message, LogType.DART_ERROR);
             }
             if (Debugger.IsAttached)
             {
@@ -93,10 +96,8 @@ namespace BelteNex
                     DateTime sessionStartTime = CentralDataManager.Instance.SettingsData.GetLastAPICallTime();
 
                     var timeDiff = DateTime.Now.Subtract(sessionStartTime);
-                    // Minutes and Hours are components of the gap, not totals, so sign-out fires
-                    // only for a 21 to 59 minute gap whose Hours part is 0. A 25 minute gap signs
-                    // out, but 1 h 25 min does not because Hours is 1.
-                    if (timeDiff.Minutes > 20 && timeDiff.Hours < 1 && CentralDataManager.Instance.SettingsData.HasSignedIn)
+                    // Any gap of more than 20 minutes in total signs out.
+                    if (timeDiff.TotalMinutes > 20 && CentralDataManager.Instance.SettingsData.HasSignedIn)
                     {
                         // This is not awaited, so the timer callback carries on before sign-out
                         // has finished.

@@ -9,20 +9,18 @@ using BelteNex.Services.Data;
 using BelteNex.Services.Models.CustomerNotificationCriteria;
 using BelteNex.Services.Models;
 using BelteNex.Services.ModelClasses;
-using BelteNex.Services.Data.CentralDataManager.ModelClasses;
 using BelteNex.Services.ViewModels;
 using Color = Xamarin.Forms.Color;
-using BelteNex.Services.Data.CentralDataManager;
 using System.Collections.ObjectModel;
 using BelteNex.Popup;
 using Rg.Plugins.Popup.Services;
-using BelteNex.Services.HttpClientRequest;
-using Plugin.Media.Abstractions;
-using Plugin.Media;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
 using Rg.Plugins.Popup.Pages;
 using System.Threading.Tasks;
+using System.IO;
+using BelteNex.Helpers;
+using BelteNex.Services;
 
 namespace BelteNex
 {
@@ -61,17 +59,48 @@ namespace BelteNex
         BelteNex.Services.ViewModels.NotificationDetailsVM model;
         private string NotifierID;
         private ObservableCollection<DetailsCategory> tempListItems;
+        private Label stackToolbarColor;
+        private TopMenuBar TopBarInfo;
+        private ContentView rotatorCV;
+        private CarouselView rotator;
+        private IndicatorView MyIndicator;
+        private ListView listView;
+        private ListView ClonelistView;
+        private Frame stackGeocodeandCommentsID;
+        private Grid NotifierCommentsID;
+        private CustomEditor CommentBox;
+        private StackLayout CheckGeoCodeStackID;
+        private Plugin.InputKit.Shared.Controls.CheckBox checkboxCheckGeoCodes;
+        private RelativeLayout ReviewerCommentGridID;
+        private Label ReviewerCommentID;
+        private RelativeLayout ModifierCommentGridID;
+        private Label lbl_modifiedBy;
+        private BottomMenuBar NotificationBottombar;
 
 
         #endregion
         #region Constructor
 
+        public EditNotificationLatestPage()
+        {
+            InitializeComponent();
+
+            #region Offline Mode
+            rotator.PositionChanged += Rotator_IndexChanged;
+
+            ReviewerCommentID.IsVisible = false;
+            ReviewerCommentGridID.IsVisible = false;
+
+            lbl_modifiedBy.IsVisible = false;
+            ModifierCommentGridID.IsVisible = false;
+            #endregion Offline Mode
+        }
+
         /// <summary>
         /// constructor definition for AddNotificationPage
         /// </summary>
-        public EditNotificationLatestPage(NotificationHistoryByUserModel notificationHistoryByUserModel,StoreDetailsViewModel storeDetailsViewModel, bool isNew = false, bool isEdit = false)
+        public EditNotificationLatestPage(NotificationHistoryByUserModel notificationHistoryByUserModel,StoreDetailsViewModel storeDetailsViewModel, bool isNew = false, bool isEdit = false) : this()
         {
-            InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             isOnline = App.CheckIfInternet();
             editNotificationViewModel = new EditNotificationViewModel(null);
@@ -80,7 +109,7 @@ namespace BelteNex
             editNotificationViewModel.Fields = string.Empty;
             model = new NotificationDetailsVM();
             model.CloneNotificationstoreCategoriesList = new ObservableCollection<BelteNex.Services.Models.DetailsCategory>();
-            editNotificationViewModel.NotifId = string.Empty;
+            editNotificationViewModel.NotifId = notificationHistoryByUserModel.Id;
             NotifierID = notificationHistoryByUserModel.Id;
             storeNotificationFields = new ObservableCollection<DetailsCategory>();
             NotificationFields = new ObservableCollection<DetailsCategory>();
@@ -681,6 +710,854 @@ namespace BelteNex
                 Console.WriteLine(ex.Message);
             }
         }
+        /// <summary>
+        /// With deleteImageFlag set, the popup gets the cloned image without the history model and
+        /// with false as the last argument. Otherwise it gets the live image and the history model.
+        /// The rotator is disabled before either push.
+        /// </summary>
+        public void EnlargeImage(object sender, EventArgs e)
+        {
+            if (deleteImageFlag)
+            {
+                rotator.IsEnabled = false;
+                PopupNavigation.PushAsync(new NotificationImagePagePopUp(CloneimageNotification, null, null, false));
+            }
+            else
+            {
+                rotator.IsEnabled = false;
+                PopupNavigation.PushAsync(new NotificationImagePagePopUp(imageNotification, notificationHistoryByUserModel, null, true));
+            }
+        }
+        private void InternetMessagingCenter()
+        {
+            // Each "RefreshPage" message from App re-checks connectivity and recolours the
+            // toolbar.
+            MessagingCenter.Subscribe<App>(this, "RefreshPage", async (sender) =>
+            {
+                isOnline = App.CheckIfInternet();
+                SetToolBarColor();
+            });
+        }
+        /// <summary>
+        /// Any read failure yields an empty string, so callers see an unreadable photo as empty
+        /// text.
+        /// </summary>
+        private string base64Conversion(string imageUrl)
+        {
+            string base64 = string.Empty;
+            try
+            {
+                 base64 = Convert.ToBase64String(File.ReadAllBytes(imageUrl));
+            }
+             catch(Exception)
+            {
+                base64 = string.Empty;
+            }
+           
+            return base64;
+        }
+        private void CommentBox_Completed(object sender, EventArgs e)
+        {
+            CommentBox.Unfocus();
+            ReviewerCommentGridID.IsVisible = true;
+            CheckGeoCodeStackID.IsVisible = true;
+            ModifierCommentGridID.IsVisible = true;
+        }
+        private void CommentBox_Focused(object sender, FocusEventArgs e)
+        {
+            CommentBox.Focus();
+            ReviewerCommentGridID.IsVisible = false;
+            CheckGeoCodeStackID.IsVisible = false;
+            ModifierCommentGridID.IsVisible = false;
+            // The rotator height is 10 while typing and 150 after unfocus.
+            rotatorCV.HeightRequest = 10;
+        }
+        private void CommentBox_Unfocused(object sender, FocusEventArgs e)
+        {
+            CommentBox.Unfocus();
+            ReviewerCommentGridID.IsVisible = true;
+            CheckGeoCodeStackID.IsVisible = true;
+            ModifierCommentGridID.IsVisible = true;
+            rotatorCV.HeightRequest = 150;
+        }
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Once the page leaves the screen, neither message reaches it.
+            MessagingCenter.Unsubscribe<EditNotificationLatestPage>(this, "RefreshEditNotificationPage");
+            MessagingCenter.Unsubscribe<App>(this, "RefreshPage");
+        }
+
+        /// <summary>
+        /// Builds the page in code; the constructor relies on rotator and the comment rows existing
+        /// once this returns.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            Resources = new ResourceDictionary
+            {
+                { "GroupHeaderConverter", new GroupHeaderBackgroundColorConverter() },
+                { "Base64ToImageConverter", new ConverterBase64ImageSource() }
+            };
+            BackgroundColor = Color.White;
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(this, true);
+
+            stackToolbarColor = new Label
+            {
+                HeightRequest = 5,
+                Margin = new Thickness(0, -2, 0, 0),
+                VerticalOptions = LayoutOptions.Start,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+
+            TopBarInfo = new TopMenuBar
+            {
+                MenuType = TopMenuBarItems.OnlySave,
+                HeightRequest = Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android ? 50 : 0
+            };
+            TopBarInfo.OnSave += OnSave;
+            TopBarInfo.OnBackButton += OnBackButton;
+
+            var topBarLayout = new RelativeLayout();
+            topBarLayout.Children.Add(TopBarInfo);
+
+            MyIndicator = new IndicatorView
+            {
+                IndicatorColor = Color.LightGray,
+                SelectedIndicatorColor = Color.DarkGray,
+                HorizontalOptions = LayoutOptions.Center,
+                IndicatorTemplate = new DataTemplate(LoadIndicatorTemplate)
+            };
+
+            rotator = new CarouselView
+            {
+                IndicatorView = MyIndicator,
+                HeightRequest = 140,
+                VerticalOptions = LayoutOptions.Start,
+                ItemTemplate = new DataTemplate(LoadRotatorItemTemplate)
+            };
+
+            rotatorCV = new ContentView
+            {
+                IsVisible = true,
+                HeightRequest = 150,
+                Content = new StackLayout
+                {
+                    Children = { rotator, MyIndicator }
+                }
+            };
+
+            var rotatorGrid = new Grid
+            {
+                RowSpacing = 0,
+                ColumnSpacing = 0,
+                RowDefinitions = { new RowDefinition { Height = GridLength.Auto } },
+                ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } }
+            };
+            rotatorGrid.Children.Add(rotatorCV);
+
+            listView = new ListView(ListViewCachingStrategy.RecycleElementAndDataTemplate)
+            {
+                Margin = new Thickness(0, 5, 0, 0),
+                IsGroupingEnabled = true,
+                HasUnevenRows = true,
+                SeparatorVisibility = SeparatorVisibility.None,
+                GroupHeaderTemplate = new DataTemplate(LoadFieldGroupHeaderTemplate),
+                ItemTemplate = new DataTemplate(LoadFieldItemTemplate)
+            };
+
+            ClonelistView = new ListView
+            {
+                Margin = new Thickness(0, 5, 0, 0),
+                IsVisible = false,
+                IsGroupingEnabled = true,
+                HasUnevenRows = true,
+                SeparatorVisibility = SeparatorVisibility.None,
+                GroupHeaderTemplate = new DataTemplate(LoadCloneGroupHeaderTemplate),
+                ItemTemplate = new DataTemplate(LoadCloneItemTemplate)
+            };
+            ClonelistView.ItemTapped += ListView_ItemTapped;
+
+            var commentLabel = new Label
+            {
+                FontFamily = "AtrikBold",
+                Text = Translate("notification_comment"),
+                Margin = new Thickness(10, 0, 0, 0),
+                VerticalOptions = LayoutOptions.Center,
+                LineBreakMode = LineBreakMode.WordWrap,
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                HorizontalTextAlignment = TextAlignment.Start,
+                TextColor = Color.Black
+            };
+            Grid.SetColumn(commentLabel, 0);
+
+            CommentBox = new CustomEditor
+            {
+                BackgroundColor = Color.White,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Editor))
+            };
+            CommentBox.Unfocused += CommentBox_Unfocused;
+            CommentBox.Completed += CommentBox_Completed;
+
+            var commentFrame = new Frame
+            {
+                Margin = new Thickness(5, 0, 5, 0),
+                CornerRadius = 0,
+                BorderColor = Color.Black,
+                BackgroundColor = Color.White,
+                IsClippedToBounds = false,
+                HasShadow = false,
+                Padding = new Thickness(5),
+                Content = CommentBox
+            };
+            Grid.SetColumn(commentFrame, 1);
+
+            NotifierCommentsID = new Grid
+            {
+                RowDefinitions = { new RowDefinition { Height = new GridLength(70) } },
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) }
+                }
+            };
+            NotifierCommentsID.Children.Add(commentLabel);
+            NotifierCommentsID.Children.Add(commentFrame);
+
+            var checkGeoCodesLabel = new Label
+            {
+                FontFamily = "AtrikBold",
+                Text = Translate("lblCheck_GeoCodes"),
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                IsEnabled = false,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.StartAndExpand,
+                TextColor = Color.Black
+            };
+
+            checkboxCheckGeoCodes = new Plugin.InputKit.Shared.Controls.CheckBox
+            {
+                BorderColor = Color.Black,
+                CornerRadius = 0,
+                Type = Plugin.InputKit.Shared.Controls.CheckBox.CheckType.Check,
+                IsEnabled = false,
+                HorizontalOptions = LayoutOptions.End,
+                Margin = new Thickness(0, 0, 5, 0)
+            };
+
+            var checkBoxTap = new TapGestureRecognizer();
+            checkBoxTap.Tapped += CheckBoxTapped;
+
+            var checkBoxStack = new StackLayout
+            {
+                Children = { checkboxCheckGeoCodes }
+            };
+            checkBoxStack.GestureRecognizers.Add(checkBoxTap);
+
+            var checkBoxLayout = new RelativeLayout
+            {
+                HorizontalOptions = LayoutOptions.End
+            };
+            checkBoxLayout.Children.Add(checkBoxStack);
+
+            CheckGeoCodeStackID = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                HeightRequest = 40,
+                Margin = new Thickness(10, 0, 0, 0),
+                Children = { checkGeoCodesLabel, checkBoxLayout }
+            };
+
+            var reviewerTitleLabel = new Label
+            {
+                FontFamily = "AtrikBold",
+                Text = Translate("lblReviewer_Comments"),
+                Margin = new Thickness(10, 0, 0, 0),
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                HorizontalTextAlignment = TextAlignment.Start,
+                TextColor = Color.Black
+            };
+            Grid.SetRow(reviewerTitleLabel, 0);
+
+            var reviewerSeparatorLabel = new Label
+            {
+                FontFamily = "AtrikBold",
+                Text = ":",
+                FontSize = 10,
+                VerticalOptions = LayoutOptions.Center,
+                FontAttributes = FontAttributes.Bold,
+                HorizontalTextAlignment = TextAlignment.Start,
+                TextColor = Color.Black
+            };
+            Grid.SetRow(reviewerSeparatorLabel, 0);
+            Grid.SetColumn(reviewerSeparatorLabel, 1);
+
+            ReviewerCommentID = new Label
+            {
+                FontFamily = "AtrikRegular",
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                TextColor = Color.Black
+            };
+            Grid.SetRow(ReviewerCommentID, 0);
+            Grid.SetColumn(ReviewerCommentID, 2);
+
+            var reviewerGrid = new Grid
+            {
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = new GridLength(2) },
+                    new ColumnDefinition { Width = GridLength.Auto }
+                }
+            };
+            reviewerGrid.Children.Add(reviewerTitleLabel);
+            reviewerGrid.Children.Add(reviewerSeparatorLabel);
+            reviewerGrid.Children.Add(ReviewerCommentID);
+
+            ReviewerCommentGridID = new RelativeLayout();
+            ReviewerCommentGridID.Children.Add(reviewerGrid);
+
+            var modifiedByTitleLabel = new Label
+            {
+                FontFamily = "AtrikBold",
+                Text = Translate("notification_modified_by"),
+                Margin = new Thickness(10, 0, 0, 0),
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                HorizontalTextAlignment = TextAlignment.Start,
+                TextColor = Color.Black
+            };
+            Grid.SetRow(modifiedByTitleLabel, 0);
+
+            lbl_modifiedBy = new Label
+            {
+                FontFamily = "AtrikRegular",
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                TextColor = Color.Black
+            };
+            Grid.SetRow(lbl_modifiedBy, 0);
+            Grid.SetColumn(lbl_modifiedBy, 2);
+
+            var modifierGrid = new Grid
+            {
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = new GridLength(2) },
+                    new ColumnDefinition { Width = GridLength.Auto }
+                }
+            };
+            modifierGrid.Children.Add(modifiedByTitleLabel);
+            modifierGrid.Children.Add(lbl_modifiedBy);
+
+            ModifierCommentGridID = new RelativeLayout();
+            ModifierCommentGridID.Children.Add(modifierGrid);
+
+            stackGeocodeandCommentsID = new Frame
+            {
+                CornerRadius = 0,
+                BorderColor = Color.Black,
+                BackgroundColor = Color.White,
+                IsClippedToBounds = false,
+                HasShadow = false,
+                Padding = new Thickness(2),
+                Content = new StackLayout
+                {
+                    Margin = new Thickness(0, 5, 0, 0),
+                    Orientation = StackOrientation.Vertical,
+                    Spacing = 0,
+                    Children = { NotifierCommentsID, CheckGeoCodeStackID, ReviewerCommentGridID, ModifierCommentGridID }
+                }
+            };
+
+            NotificationBottombar = new BottomMenuBar
+            {
+                VerticalOptions = LayoutOptions.End
+            };
+            NotificationBottombar.addfieldsclick += addfieldsclick;
+            NotificationBottombar.cameraclick += Cameraclick;
+            NotificationBottombar.pre_page_click += PrePageClick;
+            NotificationBottombar.preChangesclick += PreChangesclick;
+            NotificationBottombar.MenuType = BottomMenuBarItems.AddNotification;
+
+            Content = new StackLayout
+            {
+                Spacing = 0,
+                Children =
+                {
+                    stackToolbarColor,
+                    new StackLayout
+                    {
+                        Spacing = 0,
+                        Children = { topBarLayout }
+                    },
+                    new StackLayout
+                    {
+                        Spacing = 0,
+                        VerticalOptions = LayoutOptions.FillAndExpand,
+                        Children = { rotatorGrid, listView, ClonelistView }
+                    },
+                    new StackLayout
+                    {
+                        VerticalOptions = LayoutOptions.EndAndExpand,
+                        Children = { stackGeocodeandCommentsID, NotificationBottombar }
+                    }
+                }
+            };
+        }
+
+        private static string Translate(string key)
+        {
+            // ProvideValue is given no service provider, so the translation must work without one.
+            return new TranslateExtension { Text = key }.ProvideValue(null) as string;
+        }
+
+        #region Offline Mode
+        private void Rotator_IndexChanged(object sender, EventArgs e)
+        {
+            // Dropping opacity to zero first makes every position change replay the 650 ms
+            // fade-in, even when a fade is already running.
+            rotatorCV.Opacity = 0;
+            rotatorCV.FadeTo(1, 650, Easing.CubicIn);
+        }
+        #endregion Offline Mode
+
+        /// <summary>
+        /// Returns a plain View rather than a Cell, unlike the group header and details templates.
+        /// </summary>
+        private object LoadRotatorItemTemplate()
+        {
+            var image = new Image
+            {
+                WidthRequest = 170d,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            // If the converter key is not found, the `as` cast yields null and the raw
+            // base64String value is bound without conversion.
+            image.SetBinding(Image.SourceProperty, new Binding("base64String", converter: FindResource("Base64ToImageConverter") as IValueConverter));
+
+            var tap = new TapGestureRecognizer();
+            // The factory runs once per realized item, so every image gets its own recognizer,
+            // and EnlargeImage receives that Image as sender.
+            tap.Tapped += EnlargeImage;
+            image.GestureRecognizers.Add(tap);
+
+            var stack = new StackLayout();
+            stack.Children.Add(image);
+            return stack;
+        }
+
+        private object LoadIndicatorTemplate()
+        {
+            return new Label
+            {
+                Text = ".",
+                HeightRequest = 2d
+            };
+        }
+
+        private object LoadCloneGroupHeaderTemplate()
+        {
+            var label = new Label
+            {
+                FontFamily = "AtrikBold",
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                TextColor = Color.White,
+                HorizontalTextAlignment = TextAlignment.Center,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalTextAlignment = TextAlignment.Center,
+                Margin = Device.RuntimePlatform == Device.Android
+                    ? new Thickness(0, 5, 0, 0)
+                    : new Thickness(0, 0, 0, 0)
+            };
+            // Binds to the group's Key, so the items source must be grouped.
+            label.SetBinding(Label.TextProperty, new Binding("Key"));
+
+            var stack = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.Black
+            };
+            stack.Children.Add(label);
+
+            return new ViewCell { View = stack };
+        }
+
+        private object LoadFieldItemTemplate()
+        {
+            var details = new DetailsContentVIew
+            {
+                StyleId = "MyCustomDetails"
+            };
+            details.EditTapped += DetailsContentVIew_EditTapped;
+
+            return new ViewCell { View = details };
+        }
+
+        private object FindResource(string key)
+        {
+            object value;
+            // Page resources are checked before application resources, so a page-level key shadows
+            // an app-level one. Returns null if neither holds the key.
+            if (Resources != null && Resources.TryGetValue(key, out value))
+            {
+                return value;
+            }
+            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+            {
+                return value;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Runs once per header, giving each its own views; one view cannot sit in two cells.
+        /// </summary>
+        private static object LoadFieldGroupHeaderTemplate()
+        {
+            var keyLabel = new Label
+            {
+                FontFamily = "AtrikBold",
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                TextColor = Color.White,
+                HorizontalTextAlignment = TextAlignment.Center,
+                VerticalTextAlignment = TextAlignment.Center,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                Margin = Device.RuntimePlatform == Device.Android
+                    ? new Thickness(0, 5, 0, 0)
+                    : new Thickness(0, 0, 0, 0)
+            };
+            // Resolved against each group; a group without a Key property leaves the caption blank
+            // instead of throwing.
+            keyLabel.SetBinding(Label.TextProperty, "Key");
+
+            var layout = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.Black
+            };
+            layout.Children.Add(keyLabel);
+
+            // List headers must be cells, hence the ViewCell wrapper.
+            return new ViewCell { View = layout };
+        }
+
+        private object LoadCloneItemTemplate()
+        {
+            return new FieldCellTemplate().LoadDataTemplate();
+        }
+
+        private sealed class FieldCellTemplate
+        {
+            internal object LoadDataTemplate()
+            {
+                var grid = new Grid
+                {
+                    Padding = new Thickness(5),
+                    VerticalOptions = LayoutOptions.Center
+                };
+                // Columns 0 and 2 share the width left after the fixed 2 + 30 + 10 = 42 units in a
+                // 3:4 ratio; for a 352-wide row less 5 padding per side, (342 - 42) splits into
+                // about 128.6 and 171.4.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10) });
+
+                var fieldNameLabel = new Label
+                {
+                    FontFamily = "AtrikBold",
+                    VerticalOptions = LayoutOptions.Center,
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    FontAttributes = FontAttributes.Bold,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    TextColor = Color.Black,
+                    Margin = GetPlatformMargin()
+                };
+                // Field name and value are bound by property name, so the row's binding context
+                // needs FieldName and Value properties; a missing one leaves that label empty.
+                fieldNameLabel.SetBinding(Label.TextProperty, "FieldName");
+                Grid.SetRow(fieldNameLabel, 0);
+                Grid.SetColumn(fieldNameLabel, 0);
+                Grid.SetColumnSpan(fieldNameLabel, 2);
+                grid.Children.Add(fieldNameLabel);
+
+                // The separator text is fixed and not bound, so it shows the same in every row.
+                var separatorLabel = new Label
+                {
+                    FontFamily = "AtrikBold",
+                    Text = ":",
+                    FontSize = 10,
+                    VerticalOptions = LayoutOptions.Center,
+                    FontAttributes = FontAttributes.Bold,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    TextColor = Color.Black,
+                    Margin = new Thickness(5, 0, 5, 0)
+                };
+                Grid.SetRow(separatorLabel, 0);
+                Grid.SetColumn(separatorLabel, 1);
+                Grid.SetColumnSpan(separatorLabel, 2);
+                grid.Children.Add(separatorLabel);
+
+                var valueLabel = new Label
+                {
+                    FontFamily = "AtrikRegular",
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    TextColor = Color.Black,
+                    Margin = GetPlatformMargin()
+                };
+                valueLabel.SetBinding(Label.TextProperty, "Value");
+                Grid.SetRow(valueLabel, 0);
+                Grid.SetColumn(valueLabel, 2);
+                Grid.SetColumnSpan(valueLabel, 4);
+                grid.Children.Add(valueLabel);
+
+                // The edit icon is created hidden; a hidden child does not take part in the grid's
+                // layout, so the two text columns keep their share.
+                var editImage = new Image
+                {
+                    Source = "ic_edit_field",
+                    IsVisible = false,
+                    VerticalOptions = LayoutOptions.Center,
+                    WidthRequest = 30,
+                    HeightRequest = 30,
+                    HorizontalOptions = LayoutOptions.End
+                };
+                Grid.SetRow(editImage, 0);
+                Grid.SetColumn(editImage, 3);
+                Grid.SetColumnSpan(editImage, 4);
+                grid.Children.Add(editImage);
+
+                // The row is returned as object in a ViewCell, matching the Func<object> a
+                // DataTemplate takes, so each call builds a fresh, independent row.
+                return new ViewCell { View = grid };
+            }
+
+            /// <summary>
+            /// Android labels get a 5-unit top margin and every other platform gets none, so the
+            /// field name and value sit slightly lower on Android only.
+            /// </summary>
+            private static Thickness GetPlatformMargin()
+            {
+                return Device.RuntimePlatform == Device.Android
+                    ? new Thickness(0, 5, 0, 0)
+                    : new Thickness(0);
+            }
+        }
+
+        #region Handlers
+        protected void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
+        {
+            TopBarInfo.IsEnabled = false;
+            NavigationManager.Instance.PopAsync();
+            TopBarInfo.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Posts the rows that are flagged or differ from their original value, the comment, the
+        /// geocode check and the new photo if it is still in the list. The outcome arrives through
+        /// PostApiStatus.
+        /// </summary>
+        protected async void OnSave(object sender, TopMenuBar.TopbarEventArgs e)
+        {
+            TopBarInfo.IsEnabled = false;
+            var listofUpdateData = new List<Fields>();
+            foreach (var field in copyofstoreNotificationFields.Where(F => !string.IsNullOrEmpty(F.CritID)))
+            {
+                var original = editNotificationViewModel.OriginaFieldValue.FirstOrDefault(O => O.CritID == field.CritID);
+                if (field.entryTextChangeFlag || (original?.Value ?? string.Empty) != (field.Value ?? string.Empty))
+                {
+                    listofUpdateData.Add(new Fields { critId = field.CritID, value = field.Value });
+                }
+            }
+            // A new photo deleted in the image popup is not sent.
+            if (!imageNotification.Any(I => I.id == "-1"))
+            {
+                base64PictureString = string.Empty;
+            }
+            await NavigationManager.Instance.ShowLoader();
+            editNotificationViewModel.PropertyChanged -= PostApiStatus_PropertyChanged;
+            editNotificationViewModel.PropertyChanged += PostApiStatus_PropertyChanged;
+            editNotificationViewModel.UpdateNotificationCommand(CommentBox.Text, listofUpdateData, notificationHistoryByUserModel.GeoCode, checkedStatus.ToString(), base64PictureString);
+        }
+
+        /// <summary>
+        /// After a successful save the histories are told to reload and the page is left.
+        /// </summary>
+        private async void PostApiStatus_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (!e.PropertyName.Equals("PostApiStatus"))
+            {
+                return;
+            }
+            editNotificationViewModel.PropertyChanged -= PostApiStatus_PropertyChanged;
+            TopBarInfo.IsEnabled = true;
+            if (editNotificationViewModel.PostApiStatus)
+            {
+                MessagingCenter.Send<EditNotificationLatestPage>(this, "RefreshEditNotificationPage");
+                await ShowMessage(AppResources.success_save_msg);
+            }
+            else
+            {
+                await ShowMessage(AppResources.trylater_err_msg_, false);
+            }
+        }
+
+        private void CheckBoxTapped(object sender, EventArgs e)
+        {
+            checkboxCheckGeoCodes.IsChecked = !checkboxCheckGeoCodes.IsChecked;
+            checkedStatus = checkboxCheckGeoCodes.IsChecked;
+        }
+
+        /// <summary>
+        /// The criteria are loaded once: NotificationAddFields removes the chosen ones from the
+        /// list, so they are not offered again.
+        /// </summary>
+        private async void addfieldsclick(object sender, MainEventArgs e)
+        {
+            if (editNotificationViewModel.FinalStatus)
+            {
+                await Navigation.PushAsync(new NotificationAddFields(editNotificationViewModel));
+                return;
+            }
+            await NavigationManager.Instance.ShowLoader();
+            editNotificationViewModel.PropertyChanged -= FinalStatus_PropertyChanged;
+            editNotificationViewModel.PropertyChanged += FinalStatus_PropertyChanged;
+            editNotificationViewModel.GetEditNotificationFieldsCommand(editNotificationViewModel.TDLlinx == "00000000");
+        }
+
+        private async void FinalStatus_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (!e.PropertyName.Equals("FinalStatus"))
+            {
+                return;
+            }
+            editNotificationViewModel.PropertyChanged -= FinalStatus_PropertyChanged;
+            if (editNotificationViewModel.FinalStatus)
+            {
+                await NavigationManager.Instance.StopLoader();
+                await Navigation.PushAsync(new NotificationAddFields(editNotificationViewModel));
+            }
+            else
+            {
+                await ShowMessage(AppResources.trylater_err_msg_, false);
+            }
+        }
+
+        /// <summary>
+        /// The phone's photo joins the images with id "-1" (not saved yet) and goes with the next
+        /// save as Picture. Only one new photo is kept: a second one replaces the first.
+        /// </summary>
+        private async void Cameraclick(object sender, MainEventArgs e)
+        {
+            var photoPath = await DependencyService.Get<IPhotoPickerService>().PickPhotoAsync();
+            if (string.IsNullOrEmpty(photoPath))
+            {
+                return;
+            }
+            base64PictureString = base64Conversion(photoPath);
+            if (string.IsNullOrEmpty(base64PictureString))
+            {
+                return;
+            }
+            var earlierPhoto = imageNotification.FirstOrDefault(I => I.id == "-1");
+            if (earlierPhoto != null)
+            {
+                imageNotification.Remove(earlierPhoto);
+            }
+            imageNotification.Add(new BelteNex.Services.Models.NotificationImage { id = "-1", base64String = base64PictureString });
+            rotator.ItemsSource = imageNotification;
+            rotatorCV.IsVisible = true;
+            MyIndicator.IsVisible = true;
+        }
+
+        /// <summary>
+        /// Shows the store's values from before the notification. Camera and add fields are
+        /// disabled until the current values are shown again.
+        /// </summary>
+        private void PrePageClick(object sender, MainEventArgs e)
+        {
+            ClonelistView.ItemsSource = model.CloneNotificationstoreCategoriesList.GroupBy(xe => xe.CategoryName);
+            ClonelistView.HeightRequest = 80 * model.CloneNotificationstoreCategoriesList.Count;
+            listView.IsVisible = false;
+            ClonelistView.IsVisible = true;
+            NotificationBottombar.prePageIonVisibility = true;
+        }
+
+        private void PreChangesclick(object sender, MainEventArgs e)
+        {
+            ClonelistView.IsVisible = false;
+            listView.IsVisible = true;
+            NotificationBottombar.preChangeIonVisibility = true;
+        }
+
+        /// <summary>
+        /// The pencil makes its row editable, so DetailsContentVIew flags the row's edits.
+        /// </summary>
+        private void DetailsContentVIew_EditTapped(object sender, DetailsContentVIew.DetailsContentEventArgs e)
+        {
+            e.NotificationDetaisl.EntryEnabling = true;
+        }
+
+        /// <summary>
+        /// A notification without a store: all its values are editable rows.
+        /// </summary>
+        private void ExtractnotificationFieldsCollectionData()
+        {
+            this.PopulateFieldsList(editNotificationViewModel.NotificationFields);
+            foreach (var item in tempListItems)
+            {
+                copyofstoreNotificationFields.Add(new DetailsCategory()
+                {
+                    Id = item.Id,
+                    CategoryName = item.CategoryName,
+                    FieldName = item.FieldName,
+                    Value = item.Value,
+                    EntryEnabling = true,
+                    ImageVisbility = true,
+                    CritID = item.CritID,
+                    entryTextChangeFlag = true
+                });
+            }
+            listView.ItemsSource = copyofstoreNotificationFields.GroupBy(xe => xe.CategoryName);
+            SetUIProperties();
+            rotator.ItemsSource = imageNotification;
+        }
+
+        /// <summary>
+        /// Upper-cases the first letter and any letter that follows a space. A null value throws.
+        /// </summary>
+        private static string UppercaseWords(string value)
+        {
+            char[] array = value.ToCharArray();
+            if (array.Length >= 1)
+            {
+                if (char.IsLower(array[0]))
+                    array[0] = char.ToUpper(array[0]);
+            }
+            for (int i = 1; i < array.Length; i++)
+            {
+                if (array[i - 1] == ' ')
+                    if (char.IsLower(array[i]))
+                        array[i] = char.ToUpper(array[i]);
+            }
+            return new string(array);
+        }
+        #endregion
         #endregion
     }
 }

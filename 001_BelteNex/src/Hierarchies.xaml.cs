@@ -47,7 +47,7 @@ namespace BelteNex
             viewmodel.TDLinx = "00000000";
 
             // The first search uses the stored current location until FetchLocation replaces it.
-            Position currentLocation = CentralDataManager.Instance.ShopsData.CurrentLocation;
+            Position currentLocation = (Position)CentralDataManager.Instance.ShopsData.CurrentLocation;
             viewmodel.latitude = currentLocation.Latitude;
             viewmodel.longitude = currentLocation.Longitude;
 

@@ -74,7 +74,7 @@ namespace BelteNex
                 var dataItem = e.Item as PickListOfRecord;
                 mSearchBar.Unfocus();
                 rowValue = dataItem.picklistValue;
-                await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new BelteNex.Popup.MappingIconList(), true);
+                await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new BelteNex.MappingIconList(), true);
                 listValueMappings.IsEnabled = true;
                 InitPopupMessagingHandler(dataItem);
             };

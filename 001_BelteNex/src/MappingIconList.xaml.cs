@@ -5,7 +5,7 @@ using Rg.Plugins.Popup.Pages;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using LegendSelection;
+using static BelteNex.LegendSelection;
 
 namespace BelteNex
 {

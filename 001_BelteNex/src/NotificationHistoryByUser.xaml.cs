@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using BelteNex.Controls;
 using BelteNex.Services.ViewModels;
 using BelteNex.Helpers;
 using BelteNex.Services.Data;

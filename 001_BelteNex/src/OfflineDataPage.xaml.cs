@@ -15,7 +15,6 @@ using BelteNex.Offline;
 using BelteNex.Controls;
 using BelteNex.Services.Data;
 using BelteNex.Services.Models;
-using BelteNex.Services.Metrics;
 
 
 namespace BelteNex

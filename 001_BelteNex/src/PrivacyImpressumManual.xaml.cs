@@ -3,9 +3,6 @@ using BelteNex.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BelteNex.Controls;
-using BelteNex.CrossCutting;
-using BelteNex.CrossCutting.Enum;
-using BelteNex.Resources;
 using static BelteNex.Controls.GenericPopup;
 
 namespace BelteNex

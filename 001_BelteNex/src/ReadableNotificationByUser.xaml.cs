@@ -1,13 +1,156 @@
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
 using BelteNex.Controls;
 using BelteNex.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using InputCheckBox = Plugin.InputKit.Shared.Controls.CheckBox;
+using BelteNex.Services.Models;
+using BelteNex.Services.ViewModels;
+using Rg.Plugins.Popup.Services;
 
 namespace BelteNex
 {
-    public partial class ReadableNotificationByUser : ContentPage
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ReadableNotificationByUser : ContentPage, INotifyPropertyChanged
     {
+        #region Data Members
+        private Label stackToolbarColor;
+        private TopMenuBar TopBarInfo;
+        private Label lbl_tdLinx;
+        private IndicatorView MyIndicator;
+        private CarouselView rotator;
+        private ContentView rotatorCV;
+        private ListView listviewByUser;
+        private ListView ClonelistviewByUser;
+        private InputCheckBox checkboxCheckGeoCodes;
+        private Label lbl_NotifierComment;
+        private Label lbl_ReviewerComment;
+        private Label lbl_modifiedBy;
+        private Frame stackGeocodeandCommentsID;
+        private BottomMenuBar ToggleSwitch;
+        private NotificationHistoryByUserModel notificationHistoryByUserModel;
+        private EditNotificationViewModel editNotificationViewModel;
+        private ObservableCollection<NotificationImage> imageNotification;
+        #endregion
+
+        public ReadableNotificationByUser()
+        {
+            // The background follows the "BackgroundColor" resource, so it updates when that
+            // resource changes.
+            SetDynamicResource(BackgroundColorProperty, "BackgroundColor");
+            InitializeComponent();
+            listviewByUser.FooterTemplate = new DataTemplate(() =>
+            {
+                Label footerLabel = new Label
+                {
+                    Text = ".",
+                    HeightRequest = 2
+                };
+                return footerLabel;
+            });
+
+            ClonelistviewByUser.SeparatorVisibility = SeparatorVisibility.None;
+            listviewByUser.SeparatorVisibility = SeparatorVisibility.None;
+        }
+
+        /// <summary>
+        /// The notification's values, photos and comments are loaded by its id; the page shows
+        /// them when Status arrives.
+        /// </summary>
+        public ReadableNotificationByUser(NotificationHistoryByUserModel notificationHistoryByUserModel) : this()
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            App.StartCheckifOnline(stackToolbarColor, this);
+            this.notificationHistoryByUserModel = notificationHistoryByUserModel;
+            TopBarInfo.NoMenuTitleText = notificationHistoryByUserModel.ShopName;
+            lbl_tdLinx.Text = "TDLinx: " + notificationHistoryByUserModel.TDLinx;
+            imageNotification = new ObservableCollection<NotificationImage>();
+            rotatorCV.IsVisible = false;
+            editNotificationViewModel = new EditNotificationViewModel(null);
+            editNotificationViewModel.TDLlinx = notificationHistoryByUserModel.TDLinx;
+            editNotificationViewModel.NotifId = notificationHistoryByUserModel.Id;
+            editNotificationViewModel.PropertyChanged += EditNotificationViewModel_PropertyChanged;
+            editNotificationViewModel.GetNotificationFieldValuesCommand(notificationHistoryByUserModel.Id);
+        }
+
+        /// <summary>
+        /// Both lists group the notification's fields by their group title: listviewByUser shows
+        /// the current values (Apinote_Value), ClonelistviewByUser the previous ones (Value).
+        /// </summary>
+        private async void EditNotificationViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (!e.PropertyName.Equals("Status"))
+            {
+                return;
+            }
+            editNotificationViewModel.PropertyChanged -= EditNotificationViewModel_PropertyChanged;
+            if (!editNotificationViewModel.Status)
+            {
+                await NavigationManager.Instance.PopAsync();
+                DependencyService.Get<IToastMessage>().ShowLongAlert(AppResources.trylater_err_msg_);
+                await NavigationManager.Instance.StopLoader();
+                return;
+            }
+            var fieldGroups = editNotificationViewModel.NotificationFields.GroupBy(F => F.groupTitle);
+            listviewByUser.ItemsSource = fieldGroups;
+            ClonelistviewByUser.ItemsSource = fieldGroups;
+
+            var notification = editNotificationViewModel.NotificationField[0];
+            imageNotification = notification.ImageCollection;
+            rotator.ItemsSource = imageNotification;
+            rotatorCV.IsVisible = imageNotification.Count > 0;
+            checkboxCheckGeoCodes.IsChecked = !string.IsNullOrEmpty(notification.CheckGeoCode) && Boolean.Parse(notification.CheckGeoCode);
+            lbl_NotifierComment.Text = notification.Comment;
+            lbl_ReviewerComment.Text = notification.ReviewComment;
+            lbl_modifiedBy.Text = notification.ChangedBy;
+            await NavigationManager.Instance.StopLoader();
+        }
+
+        protected void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
+        {
+            TopBarInfo.IsEnabled = false;
+            NavigationManager.Instance.PopAsync();
+            TopBarInfo.IsEnabled = true;
+        }
+
+        private void ClonelistviewByUser_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            listviewByUser.SelectedItem = null;
+            ClonelistviewByUser.SelectedItem = null;
+        }
+
+        /// <summary>
+        /// Shows the previous values.
+        /// </summary>
+        private void pre_page_click(object sender, MainEventArgs e)
+        {
+            listviewByUser.IsVisible = false;
+            ClonelistviewByUser.IsVisible = true;
+            ToggleSwitch.prePageIonVisibility = true;
+        }
+
+        /// <summary>
+        /// Shows the current values again.
+        /// </summary>
+        private void preChangesclick(object sender, MainEventArgs e)
+        {
+            ClonelistviewByUser.IsVisible = false;
+            listviewByUser.IsVisible = true;
+            ToggleSwitch.preChangeIonVisibility = true;
+        }
+
+        /// <summary>
+        /// The photos open read-only: the popup offers delete only for the user's own open
+        /// notifications, which open in EditNotificationLatestPage.
+        /// </summary>
+        public void EnlargeImage(object sender, EventArgs e)
+        {
+            PopupNavigation.PushAsync(new NotificationImagePagePopUp(imageNotification, notificationHistoryByUserModel, null, false));
+        }
+
         /// <summary>
         /// Resolves a translation key in code by running TranslateExtension directly with no
         /// service provider.
@@ -289,6 +432,260 @@ namespace BelteNex
             mainStack.Children.Add(footerLayout);
 
             Content = mainStack;
+        }
+
+        private sealed class IndicatorItemTemplate
+        {
+            internal ReadableNotificationByUser root;
+
+            internal object LoadDataTemplate()
+            {
+                return new Label
+                {
+                    Text = ".",
+                    HeightRequest = 2
+                };
+            }
+        }
+
+        private sealed class RotatorItemTemplate
+        {
+            internal ReadableNotificationByUser root;
+
+            internal object LoadDataTemplate()
+            {
+                StackLayout st = new StackLayout();
+
+                var image = new Image() { WidthRequest = 170 };
+                // Each photo item must expose a property named exactly "base64String"; the
+                // converter turns that text into the image source.
+                image.SetBinding(Image.SourceProperty, new Binding("base64String", converter: new Base64ToImageConverter()));
+
+                var tapGestureRecognizer = new TapGestureRecognizer();
+                // A new recognizer is created for every image the template builds, so a tap on any
+                // photo calls EnlargeImage for that photo.
+                tapGestureRecognizer.Tapped += root.EnlargeImage;
+                image.GestureRecognizers.Add(tapGestureRecognizer);
+
+                image.HorizontalOptions = LayoutOptions.Center;
+
+                st.Children.Add(image);
+                return st;
+            }
+        }
+
+        private sealed class UserGroupHeaderTemplate
+        {
+            internal ReadableNotificationByUser root;
+
+            internal object LoadDataTemplate()
+            {
+                StackLayout st = new StackLayout();
+                st.BackgroundColor = Color.Black;
+
+                Label titleLabel = new Label 
+                {
+                    TextColor = Color.White,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    FontFamily = "AtrikRegular",
+                    FontSize = 18,
+                    Margin = Device.RuntimePlatform == Device.Android ? new Thickness(0, 5, 0, 0) : new Thickness(0, 0, 0, 0),
+                };
+
+                // Each heading row shows the Key of its group, so the items bound to this list
+                // must have a Key property.
+                titleLabel.SetBinding(Label.TextProperty, "Key");
+                st.Orientation = StackOrientation.Vertical;
+                st.HorizontalOptions = LayoutOptions.FillAndExpand;
+                st.Children.Add(titleLabel);
+
+                ViewCell vc = new ViewCell();
+                vc.View = st;
+                return vc;
+            }
+        }
+
+        /// <summary>
+        /// Current values: the notification's Apinote_Value.
+        /// </summary>
+        private sealed class UserItemTemplate
+        {
+            internal ReadableNotificationByUser root;
+
+            internal object LoadDataTemplate()
+            {
+                // The factory runs once per realized cell, so every row gets its own grid and labels.
+                // ListView templates must return a Cell, so the grid is wrapped in a ViewCell.
+                var grid = new Grid
+                {
+                    Padding = new Thickness(5),
+                    VerticalOptions = LayoutOptions.Center
+                };
+                // The 4 and 30 columns are fixed, and the star columns split the remaining width
+                // 2:3. For example, if 200 units remain, the name gets 80 and the value 120.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
+
+                var nameLabel = new Label
+                {
+                    FontFamily = "AtrikBold",
+                    Margin = new Thickness(10, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Center,
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    FontAttributes = FontAttributes.Bold,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    TextColor = Color.Black
+                };
+                // Binding paths must match the item's property names exactly. A mismatch leaves
+                // the label blank without throwing.
+                nameLabel.SetBinding(Label.TextProperty, "critName");
+                Grid.SetRow(nameLabel, 0);
+                // Spanning into the 4-unit column lets long names use that gap before the colon.
+                Grid.SetColumnSpan(nameLabel, 2);
+                grid.Children.Add(nameLabel);
+
+                var separatorLabel = new Label
+                {
+                    FontFamily = "AtrikBold",
+                    Text = ":",
+                    Margin = new Thickness(4, 0, 0, 0),
+                    FontSize = 10,
+                    VerticalOptions = LayoutOptions.Center,
+                    FontAttributes = FontAttributes.Bold,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    TextColor = Color.Black
+                };
+                Grid.SetRow(separatorLabel, 0);
+                Grid.SetColumn(separatorLabel, 1);
+                // The colon spans into the value column and overlaps the value label's start, and
+                // its 4-unit left margin offsets it there.
+                Grid.SetColumnSpan(separatorLabel, 2);
+                grid.Children.Add(separatorLabel);
+
+                var valueLabel = new Label
+                {
+                    FontFamily = "AtrikRegular",
+                    VerticalOptions = LayoutOptions.Center,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    TextColor = Color.Black
+                };
+                valueLabel.SetBinding(Label.TextProperty, "Apinote_Value");
+                Grid.SetRow(valueLabel, 0);
+                Grid.SetColumn(valueLabel, 2);
+                Grid.SetColumnSpan(valueLabel, 5);
+                grid.Children.Add(valueLabel);
+
+                return new ViewCell { View = grid };
+            }
+        }
+
+        private sealed class CloneGroupHeaderTemplate
+        {
+            internal ReadableNotificationByUser root;
+
+            internal object LoadDataTemplate()
+            {
+                var stack = new StackLayout
+                {
+                    Orientation = StackOrientation.Vertical,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    BackgroundColor = Color.Black
+                };
+
+                var keyLabel = new Label
+                {
+                    FontFamily = "AtrikRegular",
+                    FontSize = 18,
+                    TextColor = Color.White,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    Margin = Device.RuntimePlatform == Device.Android ? new Thickness(0, 5, 0, 0) : new Thickness(0)
+                };
+                // Group headers bind to the group object's Key, not to a criterion item.
+                keyLabel.SetBinding(Label.TextProperty, "Key");
+                stack.Children.Add(keyLabel);
+
+                return new ViewCell { View = stack };
+            }
+        }
+
+        /// <summary>
+        /// Previous values: the field's Value.
+        /// </summary>
+        private sealed class CloneItemTemplate
+        {
+            internal ReadableNotificationByUser root;
+
+            internal object LoadDataTemplate()
+            {
+                var grid = new Grid
+                {
+                    Padding = new Thickness(5),
+                    VerticalOptions = LayoutOptions.Center
+                };
+                // Star columns split the width left after the fixed 4 and 30 columns 2:3; for
+                // example, 300 wide minus 10 padding minus 34 leaves 256, giving 102.4 and 153.6.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
+
+                var nameLabel = new Label
+                {
+                    FontFamily = "AtrikBold",
+                    Margin = new Thickness(10, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Center,
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    FontAttributes = FontAttributes.Bold,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    TextColor = Color.Black
+                };
+                // Binding is by property name string, so renaming "critName" on the bound item
+                // leaves the label empty with no compile error.
+                nameLabel.SetBinding(Label.TextProperty, "critName");
+                Grid.SetRow(nameLabel, 0);
+                Grid.SetColumnSpan(nameLabel, 2);
+                grid.Children.Add(nameLabel);
+
+                var separatorLabel = new Label
+                {
+                    FontFamily = "AtrikBold",
+                    Text = ":",
+                    Margin = new Thickness(4, 0, 0, 0),
+                    FontSize = 10,
+                    VerticalOptions = LayoutOptions.Center,
+                    FontAttributes = FontAttributes.Bold,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    TextColor = Color.Black
+                };
+                Grid.SetRow(separatorLabel, 0);
+                Grid.SetColumn(separatorLabel, 1);
+                Grid.SetColumnSpan(separatorLabel, 2);
+                grid.Children.Add(separatorLabel);
+
+                var valueLabel = new Label
+                {
+                    FontFamily = "AtrikRegular",
+                    VerticalOptions = LayoutOptions.Center,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    TextColor = Color.Black
+                };
+                // "Value" must match the bound item's property name exactly, including case.
+                valueLabel.SetBinding(Label.TextProperty, "Value");
+                Grid.SetRow(valueLabel, 0);
+                Grid.SetColumn(valueLabel, 2);
+                Grid.SetColumnSpan(valueLabel, 5);
+                grid.Children.Add(valueLabel);
+
+                return new ViewCell { View = grid };
+            }
         }
     }
 }

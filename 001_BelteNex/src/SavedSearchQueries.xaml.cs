@@ -10,7 +10,7 @@ using BelteNex.Helpers;
 using BelteNex.Popup;
 using BelteNex.Services;
 using BelteNex.Services.Data;
-using BelteNex.Services.Models.SavedQueries;
+using static BelteNex.Services.Models.SavedQueries;
 using BelteNex.Services.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

@@ -13,7 +13,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.DeviceInfo;
 using Plugin.Multilingual;
-using BelteNex.Resources;
 
 namespace BelteNex
 {
@@ -345,6 +344,14 @@ namespace BelteNex
             // stack, so Back cannot return to it.
             Navigation.InsertPageBefore(new MainPage(), this);
             await Navigation.PopAsync();
+        }
+        /// <summary>
+        /// Asks the user for the location permission that sign-in needs. The answer is kept by the
+        /// platform; sign-in itself starts on the next tap.
+        /// </summary>
+        private async Task Permissions(PermissionStatus status)
+        {
+            await CrossPermissions.Current.RequestPermissionsAsync(Permission.Location);
         }
         private async Task displayAffect(int milsec, Action actionToExecute)
         {

@@ -7,9 +7,7 @@ using BelteNex.Services.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
-using TD_Core;
 using System.Threading.Tasks;
-using BelteNex.Tasks.BackgroundTasks;
 
 namespace BelteNex
 {

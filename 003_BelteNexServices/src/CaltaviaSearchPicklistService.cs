@@ -76,8 +76,8 @@ namespace BelteNex.Services
                     Model.CaltaviaSearchPicklist = val;
 
                    
-                    Model.Status = true;
                     Model.IsBusy = false;
+                    Model.Status = true;
                 }
                 // Only 200, 500 and 404 are handled; any other status leaves Status and IsBusy
                 // unchanged.

@@ -75,10 +75,9 @@ namespace BelteNex.Services
         }
 
         /// <summary>
-        /// This constructor sets only the view model; apiService stays null, so
-        /// GetDefaultCriteriaList cannot run on an instance built this way.
+        /// This constructor sets the view model and uses the shared API client.
         /// </summary>
-        public DefaultCriteriaService(DefaultCriteriaViewModel defaultCriteriaViewModel)
+        public DefaultCriteriaService(DefaultCriteriaViewModel defaultCriteriaViewModel) : this((IApiRequests)null)
         {
             this.defCriteriaViewModel = defaultCriteriaViewModel;
         }

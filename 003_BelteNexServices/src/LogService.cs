@@ -4,7 +4,12 @@ namespace BelteNex.Services
     {
         INFO,
         WARNING,
-        EXCEPTION
+        EXCEPTION,
+        ERROR,
+        Error,
+        CatchError,
+        DART_ERROR,
+        Ios
     }
 
     public interface ILoggerService

@@ -1,9 +1,7 @@
-using BelteNex.LocalPersistency;
 using BelteNex.Services.Data;
 using BelteNex.Services.Models;
 using BelteNex.Services.ModelClasses;
 using System;
-using BelteNex.ViewModels.LoginViewModels;
 using static BelteNex.Services.Data.CentralDataManager;
 
 namespace BelteNex.Services

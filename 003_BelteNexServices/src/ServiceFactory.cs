@@ -2,7 +2,6 @@ using BelteNex.Services.Models;
 using BelteNex.Services.ModelClasses;
 using BelteNex.Services.ViewModels;
 using BelteNex.ViewModels;
-using BelteNex.Services.Worker;
 
 namespace BelteNex.Services
 {
@@ -23,12 +22,9 @@ namespace BelteNex.Services
             return new EditNotificationService();
         }
 
-        /// <summary>
-        /// The model argument is not used.
-        /// </summary>
         public static IAuthService CreateAuthService(AuthViewModel model)
         {
-            return new AuthService();
+            return new AuthService { Model = model };
         }
 
         public static ISettingsService CreateSettingsService()
@@ -54,7 +50,7 @@ namespace BelteNex.Services
             return new ShopDetailsService(model);
         }
 
-        public static IEditOwnService CreateOwnDataService(OwnFieldsViewModel model,  OfflineViewModel offlineVM)
+        public static IEditOwnService CreateOwnDataService(OwnFieldsViewModel model,  OfflineViewModel offlineVM = null)
         {
             return new OwnFieldService(model, offlineVM);
         }

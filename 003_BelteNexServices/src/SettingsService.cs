@@ -695,7 +695,7 @@ namespace BelteNex.Services
                 // Each criterion is paired with every operator group of the same data type and
                 // ordered by criterion id; criteria without a matching type are dropped. The
                 // default operator is the first in the list, so an empty operator list throws.
-                var DefaultCriteriaFormat = new List<DefaultCriteria>(from G in g
+                var DefaultCriteriaFormat = new List<DefaultCriteria>((from G in g
                                                                       join OP in c on G.critType equals OP.DataType
                                                                       orderby G.critId
                                                                       select new { G, OP })
@@ -708,7 +708,7 @@ namespace BelteNex.Services
                             isAjax = x.G.isAjax,
                             oplist = x.OP.oplist,
                             OperatorValue = x.OP.oplist[0].OperatorName
-                        });
+                        }));
                 CentralDataManager.Instance.ShopsData.DefaultCriteria = DefaultCriteriaFormat;
 
             }

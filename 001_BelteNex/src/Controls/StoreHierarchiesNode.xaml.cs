@@ -2,7 +2,6 @@ using Plugin.Multilingual;
 using System;
 using System.Resources;
 using BelteNex.Models;
-using BelteNex.Resources;
 using BelteNex.Services.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -36,14 +36,17 @@ namespace BelteNex.Controls
         
         public async void CleareBtn(object sender, EventArgs e)
         {
+            Raise(OnLegendClear);
         }
         
         public async void ClickResetButton(object sender, EventArgs e)
         {
+            btn_TD_Reset_TDT_Query();
         }
         
         public async void ClickSaveQueryButton(object sender, EventArgs e)
         {
+            btn_TDT_FilterSave();
         }
         
         /// <summary>
@@ -151,6 +154,7 @@ namespace BelteNex.Controls
         
         public void StoreMenuIcon(object sender, EventArgs e)
         {
+            Raise(OnStoreMenuClick);
         }
 
         public void OnSearchIconTap(object sender, EventArgs e)
@@ -160,6 +164,7 @@ namespace BelteNex.Controls
 
         public async void OnDropDownButtonTap(object sender, EventArgs e)
         {
+            OnDropdownButton?.Invoke(this, e as TappedEventArgs ?? new TappedEventArgs(null));
         }
         
         public async void OnBookMarkIconTap(object sender, EventArgs e)

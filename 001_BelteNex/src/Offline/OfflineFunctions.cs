@@ -213,14 +213,14 @@ namespace BelteNex.Offline
 
         /// <summary>
         /// offlineVM is created before the sync starts because SyncOwnData hands it to every
-        /// own-data service. BeginInvoke runs the chain off the calling thread, so this method
+        /// own-data service. Task.Run runs the chain off the calling thread, so this method
         /// returns at once.
         /// </summary>
         public static async void InitSync()
         {
             offlineVM = new OfflineViewModel();
             Action trackduration = SyncCheckInData;
-            trackduration.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(trackduration);
         }
 
         public static async void SyncCheckInData()
@@ -256,7 +256,7 @@ namespace BelteNex.Offline
             // Own data is sent only after all check-ins. This step must come after because it
             // relies on getDatainOffline loaded above.
             Action trackduration1 = SyncOwnData;
-            trackduration1.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(trackduration1);
         }
 
         public static async void SyncOwnData()

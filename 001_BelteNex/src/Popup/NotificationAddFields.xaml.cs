@@ -1,4 +1,3 @@
-using Plugin.InputKit.Shared.Validators;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,6 +2,8 @@ using Android.Content;
 using Android.Views.InputMethods;
 using BelteNex.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BelteNex.Droid.DependencySevices.AndroidForceKeyboardDismissalService))]
+
 namespace BelteNex.Droid.DependencySevices
 {
     public class AndroidForceKeyboardDismissalService:IKeyBoardDismissService

@@ -8,6 +8,8 @@ using BelteNex.Droid.Renderers;
 using BelteNex.Controls;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(CustomPicker), typeof(CustomPickerRenderer))]
+
 namespace BelteNex.Droid.Renderers
 {
     [System.Obsolete]

@@ -6,6 +6,8 @@ using BelteNex.Droid.DependencySevices;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(BelteNex.Controls.SignInEntry), typeof(BelteNex.Droid.Renderers.customSignInEntryRenderer))]
+
 namespace BelteNex.Droid.Renderers
 {
     public class customSignInEntryRenderer : EntryRenderer

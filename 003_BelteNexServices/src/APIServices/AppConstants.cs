@@ -23,7 +23,7 @@ namespace BelteNex.Services.APIServices
         /// <summary>
         /// The BASE_URL.
         /// </summary>
-        public const string BASE_URL = "https://tdonline.example";
+        public static readonly string BASE_URL = System.Environment.GetEnvironmentVariable("BELTENEX_BASE_URL") ?? "https://tdonline.example";
 
 
         /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using BelteNex.Services.Models;
-using BelteNex.Services.Models.SavedQueries;
+using static BelteNex.Services.Models.SavedQueries;
 using BelteNex.Services.ModelClasses;
 using BelteNex.Services.ViewModels;
 using BelteNex.ViewModels;

@@ -20,6 +20,9 @@ namespace BelteNex.Services.Data
         ShopsNearMe,
         SignIn,
         StoresList,
-        StoreDetails
+        StoreDetails,
+        SignInPage,
+        MainPage,
+        SavedQueries
     }
 }

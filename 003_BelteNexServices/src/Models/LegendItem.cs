@@ -1,9 +1,12 @@
 namespace BelteNex.Services.Models
 {
     /// <summary>
-    /// Empty and internal, so it is not usable outside this assembly.
+    /// One row of the map legend: a field value, its pin icon and how many shown shops have it.
     /// </summary>
-    class LegendItem
+    public class LegendItem
     {
+        public string Value { get; set; }
+        public string Icon { get; set; }
+        public int ItemsCount { get; set; }
     }
 }

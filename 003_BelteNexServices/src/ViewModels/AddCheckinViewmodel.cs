@@ -3,8 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using BelteNex.Services;
-using BelteNex.Services.Classes;
-using BelteNex.Services.Services;
 using BelteNex.Services.Models;
 
 namespace BelteNex.Services.ViewModels

@@ -3,10 +3,9 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using BelteNex.Services;
-using BelteNex.Services.Classes;
-using BelteNex.Services.Services;
 using BelteNex.Services.Models;
 using BelteNex.ModelClasses;
+using CustomerNotificationCriteria = BelteNex.Services.Models.CustomerNotificationCriteria;
 
 namespace BelteNex.Services.ViewModels
 {

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using BelteNex.Services;
-using BelteNex.Services.Classes;
-using BelteNex.Services.Services;
 using BelteNex.Services.Models;
 using BelteNex.Helpers;
 

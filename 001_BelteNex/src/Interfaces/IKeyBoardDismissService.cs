@@ -1,0 +1,7 @@
+namespace BelteNex.Interfaces
+{
+    public interface IKeyBoardDismissService
+    {
+        void DismissKeyboard();
+    }
+}

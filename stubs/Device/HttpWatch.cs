@@ -1,0 +1,50 @@
+// Phone stand-in (stubs/Device): counts the web requests in flight, so a command waits for the
+// app's calls to the backend to come back before it prints the screen.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace BelteNex.PhoneStandIn
+{
+    static class HttpWatch
+    {
+        static int s_inFlight;
+        static int s_started;
+
+        public static int InFlight => Volatile.Read(ref s_inFlight);
+
+        public static void Start()
+        {
+            if (Interlocked.Exchange(ref s_started, 1) == 1)
+                return;
+            DiagnosticListener.AllListeners.Subscribe(new ListenerObserver());
+        }
+
+        sealed class ListenerObserver : IObserver<DiagnosticListener>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(new EventObserver(), name => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
+        }
+
+        sealed class EventObserver : IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(KeyValuePair<string, object> value)
+            {
+                if (value.Key == "System.Net.Http.Request")
+                    Interlocked.Increment(ref s_inFlight);
+                else if (value.Key == "System.Net.Http.Response")
+                    Interlocked.Decrement(ref s_inFlight);
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
+        }
+    }
+}
