@@ -10,8 +10,6 @@ using BelteNex.Popup;
 using BelteNex.Services;
 using BelteNex.Services.Data;
 using BelteNex.Services.Models;
-using BelteNex.Services.Models.DatabaseModel;
-using BelteNex.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static Microsoft.AppCenter.Analytics.Analytics;

@@ -13,7 +13,6 @@ using BelteNex.Offline;
 using BelteNex.Popup;
 using BelteNex.Services;
 using BelteNex.Services.Data;
-using BelteNex.Services.DataServices;
 using BelteNex.Services.Models;
 using BelteNex.Services.ModelClasses;
 using BelteNex.Services.ViewModels;

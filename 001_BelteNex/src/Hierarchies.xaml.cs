@@ -10,6 +10,7 @@ using BelteNex.ViewModels;
 using BelteNex.ObteLix;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using System.Diagnostics;

@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 using RestSharp;
 
 using BelteNex.Helpers;
-using BelteNex.AlertService;
 using BelteNex.Offline;
 using BelteNex.Controls;
 using BelteNex.Services.Data;

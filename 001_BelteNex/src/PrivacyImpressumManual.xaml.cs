@@ -3,7 +3,6 @@ using BelteNex.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BelteNex.Controls;
-using static BelteNex.Controls.GenericPopup;
 
 namespace BelteNex
 {

@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Globalization;
 using Plugin.Geolocator;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -30,6 +32,28 @@ namespace BelteNex.PhoneStandIn
             DependencyService.RegisterSingleton<ILocationSettingsService>(new LocationSettingsService(this));
             DependencyService.RegisterSingleton<BelteNex.Services.Interfaces.IDeviceService>(new DeviceService());
             DependencyService.RegisterSingleton<IPhotoPickerService>(_photos);
+            var saved = PermissionFile;
+            if (File.Exists(saved) && Enum.TryParse<PermissionStatus>(File.ReadAllText(saved).Trim(), out var status))
+                CrossPermissions.SetPermissionStatus(Permission.Location, status);
+        }
+
+        // ---- the location permission, kept by the phone across runs like Android keeps it ----
+
+        static string PermissionFile => Path.Combine(DataFolder, "permission-location");
+
+        PermissionStatus _locationBefore;
+
+        static PermissionStatus LocationPermission() => CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location).Result;
+
+        partial void BeforeAction() => _locationBefore = LocationPermission();
+
+        partial void AfterAction()
+        {
+            var now = LocationPermission();
+            if (now == _locationBefore)
+                return;
+            Say("PERMISSION: the app asked for the location; the user answered " + (now == PermissionStatus.Granted ? "Allow" : now.ToString()));
+            File.WriteAllText(PermissionFile, now.ToString());
         }
 
         partial void ReadPopups(List<Page> popups) => popups.AddRange(PopupNavigation.Instance.PopupStack);

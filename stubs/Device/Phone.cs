@@ -178,6 +178,17 @@ namespace BelteNex.PhoneStandIn
             {
                 return ex.Message + "\n" + Screen();
             }
+            catch (FormatException ex)
+            {
+                return ex.Message + "\n" + Screen();
+            }
+            catch (Exception ex) when (!(ex is OutOfMemoryException))
+            {
+                // What the app threw while handling the user's action (a phone would show a crash).
+                Console.Error.WriteLine(ex);
+                Settle();
+                return "APP ERROR: " + ex.GetType().Name + ": " + ex.Message + "\n" + Screen();
+            }
         }
 
         static double[] TwoNumbers(string text)
@@ -294,9 +305,22 @@ namespace BelteNex.PhoneStandIn
         {
             if (Ended)
                 throw new PhoneException("The app has ended.");
-            Loop.Invoke(action);
-            Settle();
+            BeforeAction();
+            try
+            {
+                Loop.Invoke(action);
+            }
+            finally
+            {
+                Settle();
+                AfterAction();
+            }
         }
+
+        /// <summary>Lets the app's own parts note the phone's state before and after a user's action.</summary>
+        partial void BeforeAction();
+
+        partial void AfterAction();
 
         /// <summary>
         /// Waits until the app is done with what the last action started: no work queued for a

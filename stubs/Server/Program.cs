@@ -646,7 +646,7 @@ app.MapGet("/geocode/json", (string latlng) => Locked(() =>
         return Json(new { status = "INVALID_REQUEST", results = Array.Empty<object>() });
     var store = D.stores.OrderBy(s => Data.DistanceM(lat, lon, s.lat, s.lon)).FirstOrDefault();
     var place = D.places.OrderBy(p => Data.DistanceM(lat, lon, p.lat, p.lng)).FirstOrDefault();
-    var results = new[] { store == null ? null : $"{Data.Raw(store, 5)}, {Data.Raw(store, 6)} {Data.Raw(store, 7)}, Austria", place?.description }
+    var results = new[] { store == null ? null : $"{Data.Raw(store, 5)}, {Data.Raw(store, 6)} {Data.Raw(store, 7)}, Österreich", place?.description }
         .Where(a => a != null).Select(a => new { formatted_address = a }).ToList();
     return Json(new { status = results.Count > 0 ? "OK" : "ZERO_RESULTS", results });
 }));

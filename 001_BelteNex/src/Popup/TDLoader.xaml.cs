@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BelteNex.Popup
 {
-    [XamlFilePath("Popup/TDLoader.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TDLoader : PopupPage
     {
