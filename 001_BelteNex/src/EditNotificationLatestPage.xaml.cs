@@ -819,7 +819,7 @@ namespace BelteNex
             TopBarInfo.OnBackButton += OnBackButton;
 
             var topBarLayout = new RelativeLayout();
-            topBarLayout.Children.Add(TopBarInfo);
+            topBarLayout.Children.Add(TopBarInfo, Constraint.Constant(0), Constraint.Constant(0));
 
             MyIndicator = new IndicatorView
             {
@@ -960,7 +960,7 @@ namespace BelteNex
             {
                 HorizontalOptions = LayoutOptions.End
             };
-            checkBoxLayout.Children.Add(checkBoxStack);
+            checkBoxLayout.Children.Add(checkBoxStack, Constraint.Constant(0), Constraint.Constant(0));
 
             CheckGeoCodeStackID = new StackLayout
             {
@@ -1021,7 +1021,7 @@ namespace BelteNex
             reviewerGrid.Children.Add(ReviewerCommentID);
 
             ReviewerCommentGridID = new RelativeLayout();
-            ReviewerCommentGridID.Children.Add(reviewerGrid);
+            ReviewerCommentGridID.Children.Add(reviewerGrid, Constraint.Constant(0), Constraint.Constant(0));
 
             var modifiedByTitleLabel = new Label
             {
@@ -1060,7 +1060,7 @@ namespace BelteNex
             modifierGrid.Children.Add(lbl_modifiedBy);
 
             ModifierCommentGridID = new RelativeLayout();
-            ModifierCommentGridID.Children.Add(modifierGrid);
+            ModifierCommentGridID.Children.Add(modifierGrid, Constraint.Constant(0), Constraint.Constant(0));
 
             stackGeocodeandCommentsID = new Frame
             {
@@ -1427,7 +1427,7 @@ namespace BelteNex
         /// The criteria are loaded once: NotificationAddFields removes the chosen ones from the
         /// list, so they are not offered again.
         /// </summary>
-        private async void addfieldsclick(object sender, MainEventArgs e)
+        private async void addfieldsclick(object sender, BottomMenuBar.MainEventArgs e)
         {
             if (editNotificationViewModel.FinalStatus)
             {
@@ -1462,7 +1462,7 @@ namespace BelteNex
         /// The phone's photo joins the images with id "-1" (not saved yet) and goes with the next
         /// save as Picture. Only one new photo is kept: a second one replaces the first.
         /// </summary>
-        private async void Cameraclick(object sender, MainEventArgs e)
+        private async void Cameraclick(object sender, BottomMenuBar.MainEventArgs e)
         {
             var photoPath = await DependencyService.Get<IPhotoPickerService>().PickPhotoAsync();
             if (string.IsNullOrEmpty(photoPath))
@@ -1489,7 +1489,7 @@ namespace BelteNex
         /// Shows the store's values from before the notification. Camera and add fields are
         /// disabled until the current values are shown again.
         /// </summary>
-        private void PrePageClick(object sender, MainEventArgs e)
+        private void PrePageClick(object sender, BottomMenuBar.MainEventArgs e)
         {
             ClonelistView.ItemsSource = model.CloneNotificationstoreCategoriesList.GroupBy(xe => xe.CategoryName);
             ClonelistView.HeightRequest = 80 * model.CloneNotificationstoreCategoriesList.Count;
@@ -1498,7 +1498,7 @@ namespace BelteNex
             NotificationBottombar.prePageIonVisibility = true;
         }
 
-        private void PreChangesclick(object sender, MainEventArgs e)
+        private void PreChangesclick(object sender, BottomMenuBar.MainEventArgs e)
         {
             ClonelistView.IsVisible = false;
             listView.IsVisible = true;

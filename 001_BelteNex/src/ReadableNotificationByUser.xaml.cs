@@ -125,7 +125,7 @@ namespace BelteNex
         /// <summary>
         /// Shows the previous values.
         /// </summary>
-        private void pre_page_click(object sender, MainEventArgs e)
+        private void pre_page_click(object sender, BottomMenuBar.MainEventArgs e)
         {
             listviewByUser.IsVisible = false;
             ClonelistviewByUser.IsVisible = true;
@@ -135,7 +135,7 @@ namespace BelteNex
         /// <summary>
         /// Shows the current values again.
         /// </summary>
-        private void preChangesclick(object sender, MainEventArgs e)
+        private void preChangesclick(object sender, BottomMenuBar.MainEventArgs e)
         {
             ClonelistviewByUser.IsVisible = false;
             listviewByUser.IsVisible = true;
@@ -189,7 +189,7 @@ namespace BelteNex
             TopBarInfo = new TopMenuBar { MenuType = TopMenuBarItems.NoMenu };
             TopBarInfo.OnBackButton += OnBackButton;
             var topBarLayout = new RelativeLayout();
-            topBarLayout.Children.Add(TopBarInfo);
+            topBarLayout.Children.Add(TopBarInfo, Constraint.Constant(0), Constraint.Constant(0));
             header.Children.Add(topBarLayout);
 
             var titleBar = new StackLayout
@@ -333,7 +333,7 @@ namespace BelteNex
             var checkBoxHolder = new StackLayout();
             checkBoxHolder.Children.Add(checkboxCheckGeoCodes);
             var checkBoxLayout = new RelativeLayout { HorizontalOptions = LayoutOptions.End };
-            checkBoxLayout.Children.Add(checkBoxHolder);
+            checkBoxLayout.Children.Add(checkBoxHolder, Constraint.Constant(0), Constraint.Constant(0));
             checkRow.Children.Add(checkBoxLayout);
             details.Children.Add(checkRow);
 
@@ -350,7 +350,7 @@ namespace BelteNex
             notifierGrid.Children.Add(lbl_NotifierComment);
             Grid.SetColumn(lbl_NotifierComment, 2);
             var notifierLayout = new RelativeLayout();
-            notifierLayout.Children.Add(notifierGrid);
+            notifierLayout.Children.Add(notifierGrid, Constraint.Constant(0), Constraint.Constant(0));
             details.Children.Add(notifierLayout);
 
             var reviewerGrid = CommentGrid();
@@ -378,7 +378,7 @@ namespace BelteNex
             reviewerGrid.Children.Add(lbl_ReviewerComment);
             Grid.SetColumn(lbl_ReviewerComment, 2);
             var reviewerLayout = new RelativeLayout();
-            reviewerLayout.Children.Add(reviewerGrid);
+            reviewerLayout.Children.Add(reviewerGrid, Constraint.Constant(0), Constraint.Constant(0));
             details.Children.Add(reviewerLayout);
 
             var modifiedGrid = CommentGrid();
@@ -394,7 +394,7 @@ namespace BelteNex
             modifiedGrid.Children.Add(lbl_modifiedBy);
             Grid.SetColumn(lbl_modifiedBy, 2);
             var modifiedLayout = new RelativeLayout();
-            modifiedLayout.Children.Add(modifiedGrid);
+            modifiedLayout.Children.Add(modifiedGrid, Constraint.Constant(0), Constraint.Constant(0));
             details.Children.Add(modifiedLayout);
 
             stackGeocodeandCommentsID = new Frame
@@ -422,7 +422,7 @@ namespace BelteNex
             footer.Children.Add(stackGeocodeandCommentsID);
             footer.Children.Add(ToggleSwitch);
             var footerLayout = new RelativeLayout { VerticalOptions = LayoutOptions.End };
-            footerLayout.Children.Add(footer);
+            footerLayout.Children.Add(footer, Constraint.Constant(0), Constraint.Constant(0));
             #endregion
 
             var mainStack = new StackLayout { Spacing = 0 };

@@ -56,6 +56,12 @@ namespace BelteNex.PhoneStandIn
             File.WriteAllText(PermissionFile, now.ToString());
         }
 
+        partial void ResetApp()
+        {
+            PopupNavigation.Instance.PopAllAsync(false);
+            _highlighted.Clear();
+        }
+
         partial void ReadPopups(List<Page> popups) => popups.AddRange(PopupNavigation.Instance.PopupStack);
 
         partial void BackOnPopup(Page popup) => PopupNavigation.SendBackButtonPressed();

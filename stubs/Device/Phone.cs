@@ -23,10 +23,11 @@ namespace BelteNex.PhoneStandIn
         readonly List<string> _events = new List<string>();
         readonly List<string> _toasts = new List<string>();
         readonly List<Dialog> _dialogs = new List<Dialog>();
+        readonly List<Exception> _errors = new List<Exception>();
         List<ScreenItem> _lastItems = new List<ScreenItem>();
         readonly HashSet<Page> _shown = new HashSet<Page>();
 
-        /// <summary>The folder of the phone's own files: env BELTENEX_DATA, else ./device-data.</summary>
+        /// <summary>The folder of the phone's own files: env BELTENEX_DATA, else beltenex-device-data in the temp folder.</summary>
         public static string DataFolder { get; private set; }
 
         /// <summary>The phone this process runs (there is one, as Forms keeps its state in statics).</summary>
@@ -45,6 +46,9 @@ namespace BelteNex.PhoneStandIn
         /// <summary>Alerts, action sheets and prompts waiting for an answer, the newest last.</summary>
         public IReadOnlyList<Dialog> Dialogs { get { lock (_gate) return _dialogs.ToList(); } }
 
+        /// <summary>Exceptions the app let escape on the main thread (a phone would crash on them).</summary>
+        public IReadOnlyList<Exception> Errors { get { lock (_gate) return _errors.ToList(); } }
+
         /// <summary>The longest a command waits for the app to settle, in ms (env BELTENEX_SETTLE_MS).</summary>
         public int SettleLimit { get; set; } = 30000;
 
@@ -53,6 +57,8 @@ namespace BelteNex.PhoneStandIn
             Loop = new MainLoop();
             Loop.Fault += ex =>
             {
+                lock (_gate)
+                    _errors.Add(ex);
                 Say("APP ERROR: " + ex.GetType().Name + ": " + ex.Message);
                 Console.Error.WriteLine(ex);
             };
@@ -70,7 +76,7 @@ namespace BelteNex.PhoneStandIn
             {
                 if (s_current == null)
                 {
-                    DataFolder = Path.GetFullPath(Environment.GetEnvironmentVariable("BELTENEX_DATA") ?? "device-data");
+                    DataFolder = Path.GetFullPath(Environment.GetEnvironmentVariable("BELTENEX_DATA") ?? Path.Combine(Path.GetTempPath(), "beltenex-device-data"));
                     Directory.CreateDirectory(DataFolder);
                     s_current = new Phone();
                     s_current.Loop.Invoke(s_current.Boot);
@@ -99,6 +105,9 @@ namespace BelteNex.PhoneStandIn
 
         partial void RegisterAppServices();
 
+        /// <summary>What the app kept on screen from an earlier start in this process goes (a new start is a new app).</summary>
+        partial void ResetApp();
+
         void Launch(Func<Application> createApp)
         {
             Loop.Invoke(() =>
@@ -110,6 +119,8 @@ namespace BelteNex.PhoneStandIn
                     _events.Clear();
                 }
                 _shown.Clear();
+                _rowViews.Clear();
+                ResetApp();
                 Ended = false;
                 App = createApp();
                 Application.SetCurrentApplication(App);

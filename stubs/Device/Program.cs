@@ -13,6 +13,12 @@ namespace BelteNex.PhoneStandIn
             Console.OutputEncoding = System.Text.Encoding.UTF8;
             var echo = Console.IsInputRedirected;
             var phone = Phone.Start();
+            // The app may end the process itself (Environment.Exit).
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                if (!phone.Ended)
+                    Console.WriteLine("(the app ended the program)");
+            };
             Console.WriteLine(phone.Screen());
             string line;
             while (!phone.Ended && (line = Console.ReadLine()) != null)

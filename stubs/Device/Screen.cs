@@ -166,13 +166,18 @@ namespace BelteNex.PhoneStandIn
         static readonly FieldInfo s_namesField = typeof(NameScope).GetField("_names", BindingFlags.Instance | BindingFlags.NonPublic);
 
         /// <summary>x:Names: the XAML-generated fields of the classes in the tree, and the name scopes.</summary>
-        static void CollectNames(Element element, Dictionary<Element, string> names)
+        static void CollectNames(Element element, Dictionary<Element, string> names) => CollectNames(element, names, new HashSet<Element>());
+
+        static void CollectNames(Element element, Dictionary<Element, string> names, HashSet<Element> fromScope)
         {
             if (NameScope.GetNameScope(element) is NameScope scope && s_namesField?.GetValue(scope) is IDictionary dict)
             {
                 foreach (DictionaryEntry entry in dict)
-                    if (entry.Value is Element named && !names.ContainsKey(named))
+                    if (entry.Value is Element named && !fromScope.Contains(named))
+                    {
                         names[named] = (string)entry.Key;
+                        fromScope.Add(named);
+                    }
             }
             var type = element.GetType();
             if (!type.Assembly.GetName().Name.StartsWith("Xamarin.Forms", StringComparison.Ordinal))
@@ -181,14 +186,15 @@ namespace BelteNex.PhoneStandIn
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
                     {
-                        if (typeof(Element).IsAssignableFrom(f.FieldType) && f.GetCustomAttribute<GeneratedCodeAttribute>() != null
-                            && f.GetValue(element) is Element el && !names.ContainsKey(el))
+                        // x:Name fields first; then the fields code-behind keeps its own views in.
+                        if (typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(element) is Element el && el != element
+                            && (!names.ContainsKey(el) || (f.GetCustomAttribute<GeneratedCodeAttribute>() != null && !fromScope.Contains(el))))
                             names[el] = f.Name;
                     }
                 }
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
-                CollectNames(child, names);
+                CollectNames(child, names, fromScope);
         }
 
         string NameOf(Element e, ScreenBuilder b)
@@ -364,7 +370,7 @@ namespace BelteNex.PhoneStandIn
                             return null;
                         if (string.IsNullOrEmpty(text) && bg.Length == 0 && name == null && tapHere == null)
                             return null;
-                        return new ScreenItem { Name = name, Kind = kind, Text = text, Element = e, Line = Quote(text) + bg, OnTap = tapNear };
+                        return new ScreenItem { Name = name, Kind = kind, Text = text, Element = e, Line = Quote(text) + bg + (tapHere != null ? " [tap]" : ""), OnTap = tapNear };
                     }
                 case Button bt:
                     {
@@ -391,7 +397,7 @@ namespace BelteNex.PhoneStandIn
                     {
                         if (row != null && tapHere == null && name == null)
                             return null;
-                        return new ScreenItem { Name = name, Kind = kind, Text = ImageName(im.Source), Element = e, Line = ImageName(im.Source) ?? "(empty)", OnTap = tapNear };
+                        return new ScreenItem { Name = name, Kind = kind, Text = ImageName(im.Source), Element = e, Line = (ImageName(im.Source) ?? "(empty)") + (tapHere != null ? " [tap]" : ""), OnTap = tapNear };
                     }
                 case Entry en:
                     {
@@ -843,16 +849,21 @@ namespace BelteNex.PhoneStandIn
                     return now;
                 }
             }
-            Func<ScreenItem, bool>[] tests =
+            // By name, then by the element's own text, then by a text inside it (the innermost
+            // container first); exact case before any case.
+            var ic = StringComparer.OrdinalIgnoreCase;
+            Func<IEnumerable<ScreenItem>, IEnumerable<ScreenItem>>[] tests =
             {
-                i => i.Name == target,
-                i => i.Text == target || i.Texts.Contains(target),
-                i => string.Equals(i.Name, target, StringComparison.OrdinalIgnoreCase),
-                i => string.Equals(i.Text, target, StringComparison.OrdinalIgnoreCase) || i.Texts.Any(t => string.Equals(t, target, StringComparison.OrdinalIgnoreCase)),
+                all => all.Where(i => i.Name == target),
+                all => all.Where(i => i.Text == target),
+                all => all.Where(i => i.Texts.Contains(target)).Reverse(),
+                all => all.Where(i => ic.Equals(i.Name ?? "", target)),
+                all => all.Where(i => ic.Equals(i.Text ?? "", target)),
+                all => all.Where(i => i.Texts.Contains(target, ic)).Reverse(),
             };
             foreach (var test in tests)
             {
-                var found = items.Where(test).ToList();
+                var found = test(items).ToList();
                 if (found.Count == 0)
                     continue;
                 var able = found.FirstOrDefault(can);

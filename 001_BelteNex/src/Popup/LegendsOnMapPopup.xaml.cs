@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Extensions;
 using BelteNex.Services.Data;
+using BelteNex.Services.Models;
 using BelteNex.Services.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
