@@ -159,7 +159,9 @@ namespace BelteNex
                 carousel.CurrentPage = carousel.Children.Last();
                 return;
             }
-            await NavigationManager.Instance.PushAsync(new StoreAndHierrachyTabbedPage(_tdLinx));
+            var tabbedPage = new StoreAndHierrachyTabbedPage(_tdLinx);
+            tabbedPage.CurrentPage = tabbedPage.Children.Last();
+            await NavigationManager.Instance.PushAsync(tabbedPage);
         }
 
         protected override bool OnBackButtonPressed()
