@@ -19,6 +19,7 @@ namespace BelteNex.Tests
         public static Phone Start()
         {
             var phone = PhoneCollection.StartPhone();
+            phone.Run("gps 48.2082 16.3738");
             phone.Do(() =>
             {
                 MySettings.Cookies = new List<TDCookie>();
