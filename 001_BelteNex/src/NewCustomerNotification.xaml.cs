@@ -96,14 +96,8 @@ namespace BelteNex
                     DependencyService.Get<IToastMessage>().ShowLongAlert(AppResources.trylater_err_msg_);
                     return;
                 }
-                // Enabled fields make the form; the others can be added from the bottom bar.
-                stackFields.Children.Clear();
-                shownFields.Clear();
-                otherFields = new ObservableCollection<StoreFields>(model.StoreFields.Where(F => !F.isEnabled));
-                foreach (var field in model.StoreFields.Where(F => F.isEnabled))
-                {
-                    AddFieldRow(field);
-                }
+                // The form starts empty; the fields are added from the bottom bar.
+                otherFields = new ObservableCollection<StoreFields>(model.StoreFields);
             });
         }
 

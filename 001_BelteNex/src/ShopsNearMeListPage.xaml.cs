@@ -25,6 +25,10 @@ namespace BelteNex
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             App.StartCheckifOnline(stackToolbarColor, this);
+            if (!App.CheckIfInternet())
+            {
+                stackToolbarColor.BackgroundColor = Color.Red;
+            }
             _offline = offline;
             listViewStores.ItemTapped += ListViewStores_ItemTapped;
         }

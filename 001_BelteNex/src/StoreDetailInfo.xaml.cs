@@ -31,6 +31,10 @@ namespace BelteNex
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             App.StartCheckifOnline(stackToolbarColor, this);
+            if (!App.CheckIfInternet())
+            {
+                stackToolbarColor.BackgroundColor = Color.Red;
+            }
             _tdLinx = tdLinx;
             _offline = offline;
 
