@@ -44,6 +44,7 @@ namespace BelteNex
             offlineCheckin = new OfflineOwnAndCheckinData();
             offlineCheckin.checkinList= new ObservableCollection<CheckinModel>();
             checkinModel = new AddCheckinViewmodel(null);
+            checkinModel.PropertyChanged += new PropertyChangedEventHandler(this.Model_PropertyChanged);
            
             tdLinx = TDLinx;
             // The visit time is taken when the page opens, not when Save is pressed.
@@ -167,11 +168,9 @@ namespace BelteNex
             // Disabling the top bar blocks a second save while one is running. On the online path
             // only Model_PropertyChanged enables it again.
             TopBarInfo.IsEnabled = false;
+            // The online result is reported through the view model's "Status" property change,
+            // not through a return value.
             await SaveCheckIn();
-            // The Status handler is attached only after SaveCheckIn returns. The online result is
-            // reported through the view model's "Status" property change, not through a return
-            // value.
-            checkinModel.PropertyChanged += new PropertyChangedEventHandler(this.Model_PropertyChanged);
         }
       
         protected void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
@@ -213,6 +212,10 @@ namespace BelteNex
         private async void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
 
+            if (e.PropertyName.Equals("Status"))
+            {
+                await NavigationManager.Instance.StopLoader();
+            }
             if (e.PropertyName.Equals("Status") && checkinModel.Status == true)
             {
                 // Subscribers to "Checkin" are told that the server accepted the visit.

@@ -300,6 +300,10 @@ namespace BelteNex
         {
             try
             {
+                if (e.PropertyName.Equals("Status"))
+                {
+                    await NavigationManager.Instance.StopLoader();
+                }
                 if (e.PropertyName.Equals("Status") && editModel.Status)
                 {
                     MessagingCenter.Send(this, "EditOwnField");

@@ -63,7 +63,8 @@ namespace BelteNex
 		{
 			base.OnAppearing();
 			await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(tDLoader);//Show pop up loader 
-			if (RootNode.BindingContext == null)
+			// The node is bound once the reply has come; binding builds its tree.
+			if (RootNode.BindingContext == null && viewmodel != null && viewmodel.Status)
             {
 
 				RootNode.BindingContext = viewmodel;
@@ -91,11 +92,16 @@ namespace BelteNex
 				if (viewmodel.Hierarchy.Count.Equals(0))
 				{
 					RootNode.IsVisible = false;
-					TopBarInfo.TitleText = AppResources.Detailed_Location;
+					TopBarInfo.NoMenuTitleText = AppResources.Detailed_Location;
 				}
 				else
 				{
-					TopBarInfo.TitleText = AppResources.hierarchies_title;
+					if (RootNode.BindingContext == null)
+					{
+						RootNode.BindingContext = viewmodel;
+					}
+					RootNode.IsVisible = true;
+					TopBarInfo.NoMenuTitleText = AppResources.hierarchies_title;
 				}
 
 				if (Device.RuntimePlatform == Device.iOS)

@@ -455,7 +455,9 @@ app.MapPost("/tdapi/Checkins/SaveCheckin", async (HttpRequest r) =>
         var c = new Checkin
         {
             TDLinx = Str(b, "TDLinx", "tdLinx"), Remark = (Str(b, "comment", "Remark", "Comments") ?? "").Trim(),
-            localDateTime = Str(b, "checkinDateTime", "chkinLocaldatetime", "checkinDate", "LocalDatetime") ?? Now(),
+            // Kept as the backend's time (UTC+2), which the app turns into the phone's local time.
+            localDateTime = DateTimeOffset.TryParse(Str(b, "checkinDateTime", "chkinLocaldatetime", "checkinDate", "LocalDatetime"), inv, DateTimeStyles.None, out var at)
+                ? at.ToOffset(TimeSpan.FromHours(2)).ToString("yyyy-MM-ddTHH:mm:ss", inv) : DateTimeOffset.UtcNow.ToOffset(TimeSpan.FromHours(2)).ToString("yyyy-MM-ddTHH:mm:ss", inv),
             lat = Num(b, "latitude") != 0 ? Num(b, "latitude") : Num(b, "userLatitude"),
             lon = Num(b, "longitude") != 0 ? Num(b, "longitude") : Num(b, "userLongitude"), timeZone = Str(b, "timeZone") ?? ""
         };
