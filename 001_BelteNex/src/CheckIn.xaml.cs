@@ -139,6 +139,8 @@ namespace BelteNex
             // two branches above both skip it.
             if ((!checkInternet) && (CentralDataManager.Instance.OfflineData.CurrentOfflineData == null))
             {
+                // Added to the check-ins already kept, so no unsent one is overwritten.
+                offlineCheckin.checkinList = OfflineFunctions.GetOfflineCheckInDetails();
                 offlineCheckin.checkinList.Add(checkinData);
                 OfflineFunctions.AddOfflineCheckInData(offlineCheckin.checkinList);
                 if (Device.RuntimePlatform == Device.iOS)

@@ -207,6 +207,8 @@ namespace BelteNex
                     // edit to it. Only without one does the edit go to the separate edit-own list.
                     if (CentralDataManager.Instance.OfflineData.CurrentOfflineData == null)
                     {
+                        // Added to the edits already kept, so no unsent one is overwritten.
+                        offlineEditOwn.EditOwnList = OfflineFunctions.GetOfflineOwnData();
                         offlineEditOwn.EditOwnList.Add(editModel);
                         OfflineFunctions.AddOfflineEditOwnDataData(offlineEditOwn.EditOwnList);
                     }

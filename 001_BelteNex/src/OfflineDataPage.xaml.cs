@@ -117,8 +117,11 @@ namespace BelteNex
                 offLineList.Remove(aritcleToDelete);
 
                 listView.ItemsSource = offLineList;
-                // The remaining list is written back to offline storage so the deletion persists.
-                OfflineFunctions.AddFullOfflineData(offLineList);
+                // The stored sets of every country and data area are read back, the set is removed
+                // from them, and they are written back so the deletion persists.
+                var fullOfflineDataList = OfflineFunctions.GetFullOfflineData();
+                fullOfflineDataList.Remove(fullOfflineDataList.FirstOrDefault(D => D.OfflineSavedName == aritcleToDelete.OfflineSavedName && D.SavedDateTime == aritcleToDelete.SavedDateTime));
+                OfflineFunctions.AddFullOfflineData(fullOfflineDataList);
             }
         }
 

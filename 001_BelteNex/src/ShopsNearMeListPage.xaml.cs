@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
 using BelteNex.Controls;
@@ -7,6 +8,7 @@ using BelteNex.Popup;
 using BelteNex.Services.Data;
 using BelteNex.Services.ModelClasses;
 using Xamarin.Forms;
+using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 
 namespace BelteNex
@@ -25,8 +27,12 @@ namespace BelteNex
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             App.StartCheckifOnline(stackToolbarColor, this);
+            // StartCheckifOnline leaves the strip green on a page opened offline.
+            MessagingCenter.Subscribe<App>(this, "RefreshPage", sender => stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red);
+            stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red;
             _offline = offline;
             listViewStores.ItemTapped += ListViewStores_ItemTapped;
+            mapStores.OnMarkerPinClick = OpenStore;
         }
 
         protected override void OnAppearing()
@@ -43,26 +49,51 @@ namespace BelteNex
             }
             listViewStores.ItemsSource = shops;
             lb_noStores.IsVisible = shops == null || shops.Count == 0;
-            listViewStores.IsVisible = !lb_noStores.IsVisible;
+            listViewStores.IsVisible = !lb_noStores.IsVisible && !mapStores.IsVisible;
+            if (_offline && !lb_noStores.IsVisible)
+            {
+                // The set's stores are also pinned on this page's map, as MainPage pins a result list.
+                mapStores.Pins.Clear();
+                var nfi = new CultureInfo("en-US");
+                foreach (var shop in shops)
+                {
+                    mapStores.Pins.Add(new BelteNexMapPin
+                    {
+                        Position = string.IsNullOrEmpty(shop.storeLatitude) || string.IsNullOrEmpty(shop.storeLongitude) ? new Position(0.0, 0.0) : new Position(double.Parse(shop.storeLatitude, nfi), double.Parse(shop.storeLongitude, nfi)),
+                        Type = PinType.Generic,
+                        Address = string.Format("{0}\n{1}\n{2}\n{3}", "TDLinx:" + shop.TDLInx, shop.storeName, shop.postcode, shop.street),
+                        Label = (Device.RuntimePlatform == Device.iOS) ? "Pin_" + shop.iconType : "drawable/pin_" + shop.iconType,
+                        TDLinx = shop.TDLInx,
+                        ShopInfo1 = shop
+                    });
+                }
+                mapStores.MoveToRegion(MapSpan.FromCenterAndRadius(mapStores.Pins[0].Position, Distance.FromKilometers(2)));
+            }
         }
 
-        private async void ListViewStores_ItemTapped(object sender, ItemTappedEventArgs e)
+        private void ListViewStores_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             listViewStores.SelectedItem = null;
-            var shop = (ShopInfo)e.Item;
+            OpenStore((ShopInfo)e.Item);
+        }
+
+        private async void OpenStore(ShopInfo shop)
+        {
             await NavigationManager.Instance.ShowLoader();
             await NavigationManager.Instance.PushAsync(new StoreDetailInfo(shop.TDLInx, _offline));
         }
 
         /// <summary>
         /// MainPage subscribes to "ApplyFilter": it pops this page and draws the list on the map.
-        /// An offline set has no map, so the map icon goes back to the offline sets.
+        /// MainPage draws nothing offline, so for an offline set the map icon switches between the
+        /// list and this page's own map.
         /// </summary>
-        protected async void OnMapClick(object sender, TopMenuBar.TopbarEventArgs e)
+        protected void OnMapClick(object sender, TopMenuBar.TopbarEventArgs e)
         {
             if (_offline)
             {
-                await NavigationManager.Instance.PopAsync();
+                mapStores.IsVisible = !mapStores.IsVisible && !lb_noStores.IsVisible;
+                listViewStores.IsVisible = !mapStores.IsVisible && !lb_noStores.IsVisible;
                 return;
             }
             MessagingCenter.Send(this, "ApplyFilter");

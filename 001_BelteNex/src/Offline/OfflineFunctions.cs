@@ -293,6 +293,14 @@ namespace BelteNex.Offline
             // remaining store data survives while the synced parts are dropped. Any write to this
             // file between the load and this save would be overwritten.
             AddFullOfflineData(getDatainOffline);
+            // The open set in memory drops the sent items as well, or its next offline save would
+            // store them again and the next sync would send them twice.
+            var openSet = Services.Data.CentralDataManager.Instance.OfflineData.CurrentOfflineData;
+            if (openSet != null)
+            {
+                openSet.Offlinecheckin = null;
+                openSet.OfflineOwnField = null;
+            }
         }
     }
 }

@@ -116,10 +116,11 @@ namespace BelteNex.Popup
                 // name is still read from the entry afterwards.
                 await ClosePopup();
                 await NavigationManager.Instance.ShowLoader();
+                AppConstants.Offline_DownloadSuccess = false;
                 await ShopsDetailsService.GetStoresDetailsForOffline(tdlinxValues.ToArray());
 
-                // The download's outcome comes from this global flag set by the service, not from
-                // the awaited call's result.
+                // The download's outcome comes from this global flag, reset above and set by the
+                // service, not from the awaited call's result.
                 if (AppConstants.Offline_DownloadSuccess == true)
                 {
                     //Get Full Offline Data
@@ -186,9 +187,6 @@ namespace BelteNex.Popup
             {
                 if (Device.RuntimePlatform == "Android")
                 {
-                    // On Android the top popup is popped and then this page is removed as well. On
-                    // iOS it is only removed.
-                    await Navigation.PopPopupAsync();
                     await Navigation.RemovePopupPageAsync(this);
                 }
                 if (Device.RuntimePlatform == "iOS")
