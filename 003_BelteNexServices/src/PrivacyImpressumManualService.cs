@@ -61,11 +61,11 @@ namespace BelteNex.Services
             RestResponse restResponse = (RestResponse)response;
             if (restResponse.StatusCode == HttpStatusCode.OK)
             {
-                this.privacyImpressumManualViewModel.Status = true;
                 // The body is a JSON string literal, so it is deserialized to strip the quotes and
                 // escapes.
                 var unpackedResponse = JsonConvert.DeserializeObject<string>(restResponse.Content);
                 this.privacyImpressumManualViewModel.HtmlString = unpackedResponse;
+                this.privacyImpressumManualViewModel.Status = true;
             }
             else
             {

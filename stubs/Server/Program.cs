@@ -11,6 +11,8 @@ using BelteNex.Server;
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
+// Each request is printed, so a run (and a test, through Backend.Log) sees which calls arrived.
+app.Use(async (ctx, next) => { Console.WriteLine($"REQ: {ctx.Request.Method} {ctx.Request.Path}{ctx.Request.QueryString}"); await next(); });
 
 var dataPath = new[] { Path.Combine(builder.Environment.ContentRootPath, "data.json"), Path.Combine(AppContext.BaseDirectory, "data.json") }.First(File.Exists);
 var D = Data.Load(dataPath);

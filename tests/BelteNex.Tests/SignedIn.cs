@@ -20,6 +20,7 @@ namespace BelteNex.Tests
         {
             var phone = PhoneCollection.StartPhone();
             phone.Run("gps 48.2082 16.3738");
+            System.Threading.Tasks.Task navigated = null;
             phone.Do(() =>
             {
                 MySettings.Cookies = new List<TDCookie>();
@@ -29,8 +30,11 @@ namespace BelteNex.Tests
                 props["TDUserName"] = "Anna Berger";
                 props["USER_EMIALID"] = CryptoCode.Encrypt("anna.berger@beltenex.example", AuthViewModel.secret);
                 var page = ((NavigationPage)Application.Current.MainPage).CurrentPage;
-                typeof(SignInPage).GetMethod("NavigationToNextPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
+                navigated = (System.Threading.Tasks.Task)typeof(SignInPage).GetMethod("NavigationToNextPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
             });
+            // NavigationToNextPage waits 5 s for the app data before it shows the map page.
+            while (!navigated.IsCompleted)
+                phone.Wait(250);
             return phone;
         }
     }

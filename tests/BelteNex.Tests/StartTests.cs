@@ -17,6 +17,8 @@ namespace BelteNex.Tests
             Assert.Contains("uPEntry", screen);
             Assert.Contains("signInbtn", screen);
             Assert.Contains("stackToolbarColor Label \"\" bg=#00F000 (green)", screen);
+            Assert.Contains("stackToolbarColor Label \"\" bg=#FF0000 (red)", phone.Run("offline"));
+            phone.Run("online");
         }
     }
 }
