@@ -95,6 +95,7 @@ namespace BelteNex
             InitializeComponent();
             this.viewModel = new ResultListViewModel();
             this.viewModel.PropertyChanged += ViewModel_PropertyChanged;
+            this.viewModel.IsEventBound = true;
             defaultCriteriaViewModel = new DefaultCriteriaViewModel(null);
             tDLoader = new TDLoader();
             NavigationPage.SetHasNavigationBar(this, false);
@@ -468,7 +469,11 @@ namespace BelteNex
                     queryForResult.criteria = criteria;
                     viewModel.IsSearchSelection = false;
                     this.viewModel?.ResultListCommand(queryForResult);
-                    this.viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                    if (!this.viewModel.IsEventBound)
+                    {
+                        this.viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                        this.viewModel.IsEventBound = true;
+                    }
                 }
             }
             catch (Exception ex)
@@ -598,6 +603,7 @@ namespace BelteNex
             if (this.viewModel != null && !this.viewModel.IsEventBound)
             {
                 this.viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                this.viewModel.IsEventBound = true;
             }            
         }
 
@@ -1034,6 +1040,8 @@ namespace BelteNex
                 else
                 {
                     actIndBackground.IsVisible = false;
+                    MainBottomMenu.IsVisible = true;
+                    isStoreDetails = false;
                 }
 
             }
@@ -1963,7 +1971,11 @@ namespace BelteNex
                 CentralDataManager.Instance.ShopsData.SaveDisplayingCountNumber(queryForResult.recordNumber);
                 viewModel.IsSearchSelection = false;
                 this.viewModel?.ResultListCommand(queryForResult);
-                this.viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                if (!this.viewModel.IsEventBound)
+                {
+                    this.viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                    this.viewModel.IsEventBound = true;
+                }
             }
             catch (Exception ex)
             {

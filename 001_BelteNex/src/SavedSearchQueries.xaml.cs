@@ -50,7 +50,7 @@ namespace BelteNex
                 UpdateDataAreaChanges();
                 pickerDataAreasList.SelectedIndexChanged += PickerDataAreasList_SelectedIndexChanged;
                 savedList = new ObservableCollection<SavedItems>();
-                _service = ServiceFactory.CreateSavedQueryService(null, null);
+                _service = ServiceFactory.CreateSavedQueryService(savedQueiresVM, null);
 
                 savedQueiresVM.SavedQueriesListCommand();
                 savedQueiresVM.PropertyChanged += SavedQueiresVM_PropertyChanged;

@@ -83,15 +83,15 @@ namespace BelteNex.Services
                 // unchanged.
                 if (restResponse.StatusCode == HttpStatusCode.InternalServerError)
                 {
-                    Model.Status = false;
                     Model.IsBusy = false;
+                    Model.Status = false;
 
                     Logger.Log(this.ToString(), " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
                 }
                 if (restResponse.StatusCode == HttpStatusCode.NotFound)
                 {
-                    Model.Status = false;
                     Model.IsBusy = false;
+                    Model.Status = false;
 
                     Logger.Log(this.ToString(), " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
                 }

@@ -688,7 +688,9 @@ namespace BelteNex.PhoneStandIn
                     else
                         tap = () => lv.NotifyRowTapped(index, cell);
                 }
-                AddRow(b, depth, (cell as ViewCell)?.View, texts, lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext), tap, cell.BindingContext);
+                // A tap gesture on the cell's own view takes the touch, as on the phone (no selection then).
+                var rootTap = (cell as ViewCell)?.View is View rv && rv.IsEnabled && lv.IsEnabled ? GestureTap(rv) : null;
+                AddRow(b, depth, (cell as ViewCell)?.View, texts, lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext), rootTap ?? tap, cell.BindingContext);
             }
             if (lv.IsGroupingEnabled)
             {

@@ -1,0 +1,235 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using BelteNex.PhoneStandIn;
+using BelteNex.Services.Data;
+using Xunit;
+
+namespace BelteNex.Tests
+{
+    /// <summary>Issue 10: the map page, its searches, the store panel, the legend and saved queries.</summary>
+    [Collection("Phone")]
+    public class MapSearchTests : IClassFixture<Backend>
+    {
+        readonly Backend _backend;
+
+        public MapSearchTests(Backend backend)
+        {
+            _backend = backend;
+        }
+
+        /// <summary>
+        /// Signed in, once NavigationToNextPage's 5 s wait has passed. The searches of an earlier
+        /// test are forgotten, as in a newly started app.
+        /// </summary>
+        static Phone Start()
+        {
+            var phone = SignedIn.Start();
+            phone.Do(() =>
+            {
+                CentralDataManager.Instance.ShopsData.SaveCurrentSearchContext(null);
+                CentralDataManager.Instance.ShopsData.SaveCurrentSearchFields(null);
+            });
+            phone.Wait(5500);
+            return phone;
+        }
+
+        static int ShopPins(string screen) => Regex.Matches(screen, "Pin \"drawable/pin_").Count;
+
+        [Fact]
+        public void HomeMapShowsTheAddressThePinAndTheShopsNearMeFromTheBottomBar()
+        {
+            var phone = Start();
+            var screen = phone.Show();
+            Assert.Contains("lbladdress Label \"Thaliastraße 140, 1170 Wien, Österreich\"", screen);
+            Assert.Contains("Pin \"drawable/ic_location_red\"", screen);
+
+            screen = phone.Run("tap nearMeStack");
+            Assert.Equal(16, ShopPins(screen));
+            Assert.Contains("lblMaxRecordCount Label \"16/16\"", screen);
+
+            screen = phone.Run("tap nearMeStack");
+            Assert.Equal(16, ShopPins(screen));
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void PlaceSearchMovesTheMapToThePlaceWithItsFiveNearestShops()
+        {
+            var phone = Start();
+            phone.Run("tap DropDownID");
+            phone.Run("type search_bar Wien");
+            var screen = phone.Wait(1500);
+            Assert.Contains("row \"Prater, Wien, Österreich\"", screen);
+
+            phone.Run("tap Prater, Wien, Österreich");
+            screen = phone.Wait(1500);
+            Assert.Contains("Pin \"drawable/ic_location\" address", screen);
+            Assert.Contains("center 48.2166,16.3958", screen);
+            Assert.Equal(5, ShopPins(screen));
+            Assert.Contains("lblMaxRecordCount Label \"5/14\"", screen);
+
+            // The result handler is bound once, however many searches ran: one toast.
+            phone.Run("tap DropDownID");
+            phone.Run("type search_bar xyzzy");
+            phone.Wait(1500);
+            Assert.Equal(1, phone.Toasts.Count(t => t == "No data available"));
+        }
+
+        [Fact]
+        public void StoreCodeSearchShowsTheChosenStoreWithItsPanelAndSaysWhenNothingMatches()
+        {
+            var phone = Start();
+            phone.Run("tap DropDownID");
+            phone.Run("tap iconNielson");
+            phone.Run("type entryCaltaviaSearch Thalia");
+            var screen = phone.Run("tap iconDoneCaltaviaSearch");
+            Assert.Contains("row \"1000016\"", screen);
+
+            screen = phone.Run("tap 1000016");
+            Assert.Equal(1, ShopPins(screen));
+            Assert.Contains("lblShopName Label \"Penny Thaliastraße\"", screen);
+            Assert.Contains("lblMaxRecordCount Label \"1/1\"", screen);
+
+            phone.Run("tap DropDownID");
+            phone.Run("type entryCaltaviaSearch qqqq");
+            phone.Run("tap iconDoneCaltaviaSearch");
+            Assert.Contains(phone.Dialogs, d => d.Message == "No data available");
+            phone.Run("answer Ok");
+        }
+
+        [Fact]
+        public void StorePanelShowsTheStoreItsDirectionsAndDetailsAndCloses()
+        {
+            var phone = Start();
+            phone.Run("tap nearMeStack");
+            var screen = phone.Run("tap Billa Stern");
+            Assert.Contains("lblShopName Label \"Billa Stern\"", screen);
+            Assert.Contains("lblDistance Label \"0.91 km\"", screen);
+            Assert.DoesNotContain("nearMeStack", screen);
+
+            phone.Run("tap btnInformarion");
+            Assert.Contains(phone.Dialogs, d => d.Title == "Information");
+            phone.Run("answer Ok");
+            screen = phone.Run("tap btnNavigation");
+            Assert.Contains("OPEN URI: http://maps.google.com/?saddr=48.2082,16.3738&daddr=48.216384,16.37352", screen);
+
+            screen = phone.Run("tap lblShopName");
+            Assert.Contains("== StoreDetailInfo", screen);
+            Assert.Contains("lblName Label \"Billa Stern GmbH\"", screen);
+            screen = phone.Run("tap StorebtnBack");
+            Assert.DoesNotContain("lblShopName", screen);
+            Assert.Contains("nearMeStack", screen);
+
+            phone.Run("tap Billa Stern");
+            screen = phone.Back();
+            Assert.DoesNotContain("lblShopName", screen);
+            phone.Run("tap Billa Stern");
+            screen = phone.Run("tap tdMap");
+            Assert.DoesNotContain("lblShopName", screen);
+            Assert.Contains("nearMeStack", screen);
+        }
+
+        [Fact]
+        public void LegendGroupsTheShopsOnTheMapByType()
+        {
+            var phone = Start();
+            phone.Run("tap nearMeStack");
+            var screen = phone.Run("tap iconGlobe");
+            Assert.Contains("== popup LegendsOnMapPopup", screen);
+            Assert.Contains("row \"[img Pin_02.png] | Supermarket | 7\"", screen);
+            Assert.Contains("row \"[img Pin_07.png] | Petrol Station | 3\"", screen);
+        }
+
+        [Fact]
+        public void AdvancedSearchFiltersByOperatorsAndValuesAndShowsOnlyTheMatchingStores()
+        {
+            var phone = Start();
+            phone.Run("tap btnSearh");
+            phone.Run("tap btnAddField");
+            phone.Run("tap Turnover (kEUR)");
+            phone.Run("tap Chain");
+            phone.Run("tap ic_done.png");
+            phone.Run("tap 28");
+            phone.Run("tap between");
+            phone.Run("tap iconOK");
+            phone.Run("type entryFrom 3000");
+            phone.Run("type entryTo 5000");
+            phone.Run("tap 37");
+            phone.Run("tap Billa");
+            phone.Run("tap Spar");
+            var screen = phone.Run("tap ic_done.png");
+            Assert.Contains("myEntry TDBorderedEntry \"Billa;Spar;\" (disabled)", screen);
+
+            screen = phone.Run("tap Apply search criteria");
+            Assert.Equal(3, ShopPins(screen));
+            Assert.Contains("store \"Spar Währinger\"", screen);
+
+            // The name field looks its values up as the user types; the chain field is removed.
+            phone.Run("tap btnSearh");
+            phone.Run("tap 17");
+            phone.Run("type mSearchBar Taborstraße");
+            screen = phone.Wait(2000);
+            Assert.Contains("row \"Shell Taborstraße\"", screen);
+            Assert.DoesNotContain("row \"Billa Stern\"", screen);
+            phone.Run("tap Shell Taborstraße");
+            phone.Run("tap ic_done.png");
+            phone.Run("tap 39");
+            screen = phone.Run("tap Apply search criteria");
+            Assert.Equal(1, ShopPins(screen));
+            Assert.Contains("store \"Shell Taborstraße\"", screen);
+        }
+
+        [Fact]
+        public void SavedQueryIsListedOpensItsCriteriaIsDeletedAndTheDataAreaSwitches()
+        {
+            var phone = Start();
+            phone.Run("tap btnSearh");
+            phone.Run("tap btnAddField");
+            phone.Run("tap Turnover (kEUR)");
+            phone.Run("tap ic_done.png");
+            phone.Run("tap 28");
+            phone.Run("tap between");
+            phone.Run("tap iconOK");
+            phone.Run("type entryFrom 3000");
+            phone.Run("type entryTo 5000");
+            phone.Run("tap btnSM_SaveQ");
+            phone.Run("answer Turnover 3-5k");
+            Assert.Contains("Saved successfully", phone.Toasts);
+            phone.Run("tap SearchbtnBack");
+
+            var screen = phone.Run("tap savedQueStack");
+            Assert.Contains("Turnover 3-5k", screen);
+            screen = phone.Run("tap Turnover 3-5k");
+            Assert.Contains("== AdvancedSearchLatest", screen);
+            Assert.Contains("entryFrom TDBorderedEntry \"3000;\"", screen);
+            Assert.Contains("entryTo TDBorderedEntry \"5000;\"", screen);
+            screen = phone.Run("tap Apply search criteria");
+            Assert.Equal(5, ShopPins(screen));
+
+            screen = phone.Run("tap savedQueStack");
+            var delete = Regex.Match(screen, @"row ""\[img ic_mobile.png\] \| Turnover 3-5k[^\n]*\n[^\n]*\n *(\d+)\. +Image ic_delete.png").Groups[1].Value;
+            phone.Run("tap " + delete);
+            screen = phone.Run("answer Yes");
+            Assert.DoesNotContain("Turnover 3-5k", screen);
+            Assert.DoesNotContain(_backend.Log, l => l.Contains("DeleteHandleResponse"));
+
+            phone.Run("pick pickerDataAreasList Gastro outlets");
+            phone.Run("answer Yes");
+            using (var http = new HttpClient())
+                Assert.Contains("1412", http.GetStringAsync(_backend.Url + "/tdapi/Settings/GetCurrentDataArea").Result);
+            screen = phone.Show();
+            Assert.Contains("row \"[img ic_mobile.png] | Supermarkets Vienna", screen);
+            phone.Run("pick pickerDataAreasList All outlets");
+            phone.Run("answer Yes");
+        }
+
+        [Fact]
+        public void PreviousCheckInsOpenFromTheBottomBar()
+        {
+            var phone = Start();
+            var screen = phone.Run("tap prevCheckStack");
+            Assert.Contains("== CheckInHistoryByUser", screen);
+        }
+    }
+}
