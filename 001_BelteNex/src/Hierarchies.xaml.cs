@@ -334,13 +334,15 @@ namespace BelteNex
                 }
             }
 
-            // Resets the tree state before the top level for the chosen type is requested again.
+            // Resets the tree state and the selection; the chosen type's continue-with groups
+            // load first, then (continue_PropertyChanged) its top level.
             viewmodel.ShowExpand = true;
             viewmodel.Isvisible = false;
             viewmodel.itemsPopulated = false;
             viewmodel.Items = null;
+            viewmodel.SelectedTDLinx.Clear();
             NavigationManager.Instance.StopLoader();
-           viewmodel.NextLevelCommand.Invoke("00000000");
+           viewmodel.ContinueWithCommand.Invoke();
             viewmodel.HierarchiesCompanyLevelCommand.Invoke(viewmodel.HierarchyTypeId);
             viewmodel.PropertyChanged += Model_PropertyChangedAsync;
         }

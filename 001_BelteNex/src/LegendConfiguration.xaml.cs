@@ -121,7 +121,7 @@ namespace BelteNex
                         await ShowMessage(AppResources.time_out_alert);
                         return;
                     }
-                    if (statusMessage == "No data!!")
+                    if (statusMessage == "No data!")
                     {
                         await ShowMessage(AppResources.NA);
                         return;
@@ -219,7 +219,7 @@ namespace BelteNex
                 {
                     await ShowMessage(AppResources.time_out_alert);
                 }
-                else if (statusMessage == "No data!!")
+                else if (statusMessage == "No data!")
                 {
                     await ShowMessage(AppResources.NA);
                 }

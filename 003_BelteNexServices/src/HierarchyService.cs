@@ -114,10 +114,11 @@ namespace BelteNex.Services
                     foreach (var company in Model.CompaniesType)
                     {
                         // If several types are marked default the last one wins; if none is,
-                        // CompanyName is left unchanged.
+                        // CompanyName and HierarchyTypeId are left unchanged.
                         if (company.isDefault)
                         {
                             Model.CompanyName = company.TypeName;
+                            Model.HierarchyTypeId = company.TypeId;
                         }
                         Model.CompanyNames.Add(company.TypeName);
                     }

@@ -78,7 +78,6 @@ namespace BelteNex.Services
                 }
                 else
                 {
-                    Model.LegendStatus = false;
                     // A status of 0 with this exact message is the only case given a timeout text;
                     // other transport failures leave the previous message in place.
                     if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
@@ -89,6 +88,7 @@ namespace BelteNex.Services
                     {
                         Model.ExceptionStatus = "No data!";
                     }
+                    Model.LegendStatus = false;
                 }
                 // Runs on success as well as failure; a null response URI throws here and lands in
                 // the catch below.
@@ -156,7 +156,6 @@ namespace BelteNex.Services
                 {
                     // A failed save clears the general status flag, not the legend post flag, so a
                     // previous true legend status stays set.
-                    Model.Status = false;
                     if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                     {
                         Model.ExceptionStatus = "Server is taking more time, please retry!";
@@ -166,6 +165,7 @@ namespace BelteNex.Services
                     {
                         Model.ExceptionStatus = "No data!";
                     }
+                    Model.Status = false;
                     Logger.Log(ToString(), " ", restResponse.ErrorException?.ToString(), restResponse.ResponseUri.ToString(), LogType.EXCEPTION);
                 }
             }

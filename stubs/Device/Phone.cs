@@ -181,8 +181,9 @@ namespace BelteNex.PhoneStandIn
                     case "gps": { var p = TwoNumbers(rest); return Gps(p[0], p[1]); }
                     case "longpress": { var p = TwoNumbers(rest); return LongPress(p[0], p[1]); }
                     case "photo": return Photo(rest);
+                    case "scroll": return Scroll(rest);
                     case "quit": return Quit();
-                    default: return "Unknown command: " + verb + ". Commands: show, tap <t>, type <t> <text>, pick <t> <item>, back, answer <button>, wait <ms>, offline, online, gps <lat> <lon>, longpress <lat> <lon>, photo <file>, quit";
+                    default: return "Unknown command: " + verb + ". Commands: show, tap <t>, type <t> <text>, pick <t> <item>, back, answer <button>, wait <ms>, offline, online, gps <lat> <lon>, longpress <lat> <lon>, photo <file>, scroll <list>, quit";
                 }
             }
             catch (PhoneException ex)
@@ -285,6 +286,24 @@ namespace BelteNex.PhoneStandIn
                 dialog.Answer(button);
                 lock (_gate)
                     _dialogs.Remove(dialog);
+            });
+            return Screen();
+        }
+
+        /// <summary>
+        /// Scrolls a list (named by its x:Name) to its end: the renderer reports its last screenful
+        /// of rows as appearing (ListView.ItemAppearing).
+        /// </summary>
+        public string Scroll(string name)
+        {
+            Do(() =>
+            {
+                var popups = Popups();
+                var page = popups.Count > 0 ? popups[popups.Count - 1] : Leaf(ShownRoot());
+                var list = page?.FindByName<ListView>(name) ?? throw new PhoneException("No list \"" + name + "\" is on the screen.");
+                var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                for (int i = Math.Max(0, cells.Count - MaxRows); i < cells.Count; i++)
+                    list.SendCellAppearing(cells[i]);
             });
             return Screen();
         }
@@ -456,6 +475,8 @@ namespace BelteNex.PhoneStandIn
             if (element is VisualElement visual && !(bool)s_isPlatformEnabled.GetValue(visual))
             {
                 s_isPlatformEnabled.SetValue(visual, true);
+                if (visual is Picker picker)
+                    picker.FocusChangeRequested += (s, a) => { SetFocus(picker, a.Focus); a.Result = true; };
                 Rendered(visual);
             }
             if (deep)

@@ -309,7 +309,10 @@ namespace BelteNex.PhoneStandIn
         {
             if (e is VisualElement visual)
             {
-                if (!visual.IsVisible)
+                // A hidden Picker still has its renderer: Focus() opens its list (Android's dialog).
+                if (visual is Picker)
+                    EnablePlatform(visual, false);
+                if (!visual.IsVisible && !(visual is Picker && visual.IsFocused))
                     return;
                 EnablePlatform(visual, false);
             }

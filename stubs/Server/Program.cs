@@ -192,7 +192,7 @@ app.MapGet("/tdapi/Settings/GetCurrentDataArea", () => Locked(() =>
 app.MapGet("/tdapi/Settings/Fields4MapLegend/{**rest}", (string rest) => Locked(() =>
 {
     var area = Segments(rest).LastOrDefault(x => x != "");
-    return D.Area(area) == null ? NotFound() : Json(Tree(area, f => f.dropDown || f.type == "boolean"));
+    return D.Area(area) == null ? NotFound() : Json(Tree(area, f => f.dropDown || f.ajax || f.type == "boolean"));
 }));
 app.MapPost("/tdapi/Settings/PutField4MapLegend/{**rest}", (string rest) => Locked(() =>
 {

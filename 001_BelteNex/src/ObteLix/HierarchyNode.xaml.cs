@@ -106,7 +106,7 @@ namespace BelteNex.ObteLix
         {
             var onBubbleEvent = e is NodeEventArgs && ((NodeEventArgs)e).IsBubbleEvent;
 
-            if (OnExpand != null)
+            if (OnCollapse != null)
             {
                 var element = (Element)sender;
                 var args = (onBubbleEvent) ? e as NodeEventArgs : new NodeEventArgs() { Model = (HierarchiesViewModel)this.BindingContext };

@@ -1,0 +1,220 @@
+using System.Linq;
+using System.Net.Http;
+using BelteNex.Helpers;
+using BelteNex.PhoneStandIn;
+using Xunit;
+
+namespace BelteNex.Tests
+{
+    /// <summary>
+    /// Issue 12: company hierarchies (menu) and the map-legend settings (settings page). The
+    /// backend's default hierarchy type is "Key accounts" (10503); "Sales organisation" is 1416.
+    /// </summary>
+    [Collection("Phone")]
+    public class HierarchiesAndLegendTests : IClassFixture<Backend>
+    {
+        readonly Backend _backend;
+
+        public HierarchiesAndLegendTests(Backend backend)
+        {
+            _backend = backend;
+        }
+
+        static Phone SignedInOnMap()
+        {
+            var phone = SignedIn.Start();
+            for (int i = 0; i < 40 && !phone.Show().Contains("== MainPage"); i++)
+                phone.Run("wait 250");
+            return phone;
+        }
+
+        static Phone OpenHierarchies()
+        {
+            var phone = SignedInOnMap();
+            phone.Run("tap btnMenuMain");
+            phone.Run("tap hierarchiesMenu");
+            return phone;
+        }
+
+        /// <summary>A tree node's part, by its name: -2 is its +/- button, +1 its check box.</summary>
+        static string Node(Phone phone, string name, int offset) =>
+            (phone.Items().First(i => i.Kind == "Label" && i.Text == name).Number + offset).ToString();
+
+        static Phone OpenLegendField()
+        {
+            var phone = SignedInOnMap();
+            phone.Run("tap btnMenuMain");
+            phone.Run("tap settingsMenu");
+            phone.Run("tap imageBtn1");
+            return phone;
+        }
+
+        static Phone EditIconsOf(string field)
+        {
+            var phone = OpenLegendField();
+            phone.Run("tap " + field);
+            phone.Run("tap SettingsLegendSave");
+            phone.Run("tap SettingsLegendbtnBack");
+            phone.Run("tap BtnEdit");
+            return phone;
+        }
+
+        [Fact]
+        public void HierarchiesOpenOnTheDefaultTypesRootAndTree()
+        {
+            var phone = OpenHierarchies();
+
+            Assert.Contains("Label \"Key accounts\"", phone.Show());
+            var tree = phone.Run("tap ButtonExpand");
+            Assert.Contains("Label \"Billa Austria\"", tree);
+            Assert.DoesNotContain("Region North-West", tree);
+        }
+
+        [Fact]
+        public void NodesExpandToTheirChildrenAndCollapse()
+        {
+            var phone = OpenHierarchies();
+            phone.Run("tap ButtonExpand");
+
+            var open = phone.Run("tap " + Node(phone, "Billa Austria", -2));
+            Assert.Contains("LevelIcon Image h_5.png", open);
+            Assert.Contains("Label \"Billa Wien\"", open);
+
+            var closed = phone.Run("tap " + Node(phone, "Billa Austria", -2));
+            Assert.DoesNotContain("Billa Wien", closed);
+            Assert.Contains("Label \"BP Austria\"", closed);
+        }
+
+        [Fact]
+        public void TheCheckedNodesAreWhatContinueWithSends()
+        {
+            var phone = OpenHierarchies();
+            phone.Run("tap ButtonExpand");
+            phone.Run("tap " + Node(phone, "Billa Austria", 1));
+            phone.Run("tap " + Node(phone, "BP Austria", 1));
+            phone.Run("tap " + Node(phone, "Billa Austria", 1));
+
+            phone.Run("tap btnHM_ContinueW");
+            var map = phone.Run("answer Stores");
+
+            Assert.Contains("== MainPage", map);
+            Assert.Contains("store \"BP Reumannplatz\"", map);
+            Assert.DoesNotContain("store \"Billa Stern\"", map);
+        }
+
+        [Fact]
+        public void SwitchingTheTypeShowsItsTreeAndGroupsAndDropsTheSelection()
+        {
+            var phone = OpenHierarchies();
+            phone.Run("tap ButtonExpand");
+            phone.Run("tap " + Node(phone, "Billa Austria", 1));
+
+            phone.Run("tap btnHM_CompanyTypes");
+            phone.Run("pick CompanyAccountPicker Sales organisation");
+            var tree = phone.Run("tap ButtonExpand");
+            Assert.Contains("Label \"Region North-East\"", tree);
+            phone.Run("tap btnHM_ContinueW");
+            Assert.Contains("Please select at least one node", phone.Toasts);
+
+            phone.Run("tap " + Node(phone, "Region North-East", 1));
+            Assert.Contains("[All outlets] [Retail outlets] [Gastro outlets] [Cancel]", phone.Run("tap btnHM_ContinueW"));
+            var map = phone.Run("answer Gastro outlets");
+            Assert.Contains("store \"Vapiano Stern\"", map);
+            Assert.DoesNotContain("store \"Penny Praterstraße\"", map);
+        }
+
+        [Fact]
+        public void TheHierarchyLegendListsTheLevelsOfTheType()
+        {
+            var phone = OpenHierarchies();
+
+            var legend = phone.Run("tap btnHM_SelectType");
+
+            Assert.Contains("popup HierarchiesLegendList", legend);
+            Assert.Contains("row \"[img h_4.png] | Key account\"", legend);
+            Assert.Contains("row \"[img h_5.png] | Branch group\"", legend);
+            Assert.DoesNotContain("popup", phone.Run("tap iconClose"));
+        }
+
+        [Fact]
+        public void ContinueWithPutsTheStoresUnderTheSelectionOnTheMap()
+        {
+            var phone = OpenHierarchies();
+            phone.Run("tap btnHM_ContinueW");
+            Assert.Contains("Please select at least one node", phone.Toasts);
+
+            phone.Run("tap ButtonExpand");
+            phone.Run("tap " + Node(phone, "Billa Austria", 1));
+            phone.Run("tap btnHM_ContinueW");
+            var map = phone.Run("answer Stores");
+
+            Assert.Contains("== MainPage", map);
+            Assert.Contains("store \"Billa Stern\"", map);
+            Assert.Contains("store \"Billa Post\"", map);
+        }
+
+        [Fact]
+        public void TheLegendFieldIsChosenFromItsGroupsAndSaved()
+        {
+            var phone = OpenLegendField();
+            Assert.Contains("group: \"Basic Data\"", phone.Show());
+            var found = phone.Run("type mSearchBar chan");
+            Assert.Contains("row \"Channel\"", found);
+            Assert.DoesNotContain("row \"Chain\"", found);
+
+            phone.Run("tap Channel");
+            phone.Run("tap SettingsLegendSave");
+            Assert.Contains("Saved successfully", phone.Toasts);
+            Assert.Contains("LegendLabel TDBorderedEntry \"Basic Data->Channel\"", phone.Run("tap SettingsLegendbtnBack"));
+            using (var http = new HttpClient())
+                Assert.Contains("\"mapLegendCritId\":\"4|1409", http.GetStringAsync(_backend.Url + "/tdapi/Settings/V1/Settings").Result);
+        }
+
+        [Fact]
+        public void LegendFieldsOfAnAreaTheBackendDoesNotKnowShowNoData()
+        {
+            var phone = SignedInOnMap();
+            phone.Run("tap btnMenuMain");
+            phone.Run("tap settingsMenu");
+            // The backend answers 404 for a data area it does not know.
+            phone.Do(() => MySettings.DataAreaInfo = "9999");
+
+            phone.Run("tap imageBtn1");
+
+            Assert.Contains("No data available", phone.Toasts);
+        }
+
+        [Fact]
+        public void IconsPerValueAreSearchedPagedChosenAndSaved()
+        {
+            var phone = EditIconsOf("Street");
+            Assert.Contains("row \"Neubaugasse 132 | [img pin_00b.png]\"", phone.Show());
+
+            phone.Run("type mSearchBar str");
+            var found = phone.Run("wait 1500");
+            Assert.Contains("row \"Alser Straße 61 | [img pin_00b.png]\"", found);
+            Assert.DoesNotContain("Neubaugasse", found);
+            phone.Run("scroll listValueMappings");
+            Assert.Contains("No data available", phone.Toasts);
+
+            phone.Run("tap Alser Straße 61");
+            Assert.Contains("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap 10"));
+            phone.Run("tap btnOS_Save");
+            Assert.Contains("Saved successfully", phone.Toasts);
+            Assert.Contains("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap BtnEdit"));
+        }
+
+        [Fact]
+        public void TheStripsClearIconAsksThenClearsTheIcons()
+        {
+            var phone = EditIconsOf("Type");
+            Assert.Contains("row \"Supermarket | [img pin_02b.png]\"", phone.Show());
+
+            phone.Run("tap lblClear");
+            phone.Run("answer Yes");
+
+            Assert.Contains("Mapping icons cleared", phone.Toasts);
+            Assert.Contains("row \"Supermarket | [img pin_00b.png]\"", phone.Run("tap BtnEdit"));
+        }
+    }
+}
