@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Globalization;
+using System.Reflection;
 using Plugin.Geolocator;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -60,6 +61,8 @@ namespace BelteNex.PhoneStandIn
         {
             PopupNavigation.Instance.PopAllAsync(false);
             _highlighted.Clear();
+            // The app's navigation singleton (with its loader flag) starts afresh too.
+            typeof(NavigationManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         partial void ReadPopups(List<Page> popups) => popups.AddRange(PopupNavigation.Instance.PopupStack);

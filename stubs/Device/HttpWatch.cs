@@ -12,7 +12,12 @@ namespace BelteNex.PhoneStandIn
         static int s_inFlight;
         static int s_started;
 
+        static long s_lastEvent = Environment.TickCount64;
+
         public static int InFlight => Volatile.Read(ref s_inFlight);
+
+        /// <summary>Milliseconds since a request last started or ended (its handler is posted back after it ends).</summary>
+        public static long QuietFor => Environment.TickCount64 - Interlocked.Read(ref s_lastEvent);
 
         public static void Start()
         {
@@ -37,6 +42,7 @@ namespace BelteNex.PhoneStandIn
         {
             public void OnNext(KeyValuePair<string, object> value)
             {
+                Interlocked.Exchange(ref s_lastEvent, Environment.TickCount64);
                 if (value.Key == "System.Net.Http.Request")
                     Interlocked.Increment(ref s_inFlight);
                 else if (value.Key == "System.Net.Http.Response")

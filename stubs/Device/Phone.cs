@@ -117,6 +117,7 @@ namespace BelteNex.PhoneStandIn
                 {
                     _dialogs.Clear();
                     _events.Clear();
+                    _toasts.Clear();
                 }
                 _shown.Clear();
                 _rowViews.Clear();
@@ -367,7 +368,7 @@ namespace BelteNex.PhoneStandIn
                 bool dialogOpen;
                 lock (_gate)
                     dialogOpen = _dialogs.Count > 0;
-                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 100 || HttpWatch.InFlight > 0
+                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 250 || HttpWatch.InFlight > 0 || HttpWatch.QuietFor < 250
                     || (!dialogOpen && Loop.PendingAsyncVoids > 0);
                 calm = busy ? 0 : calm + 1;
                 if (calm >= 4 || Ended)

@@ -23,8 +23,11 @@ namespace BelteNex.Tests
         static Phone SignedInOnMap()
         {
             var phone = SignedIn.Start();
-            for (int i = 0; i < 40 && !phone.Show().Contains("== MainPage"); i++)
+            // The map page comes after sign-in's own 5 s wait; its loader ends when its data is in.
+            for (int i = 0; i < 60 && (!phone.Show().Contains("== MainPage") || phone.Show().Contains("TDLoader")); i++)
                 phone.Run("wait 250");
+            // The map page's own start (location, address, stores) goes on a moment after it shows.
+            phone.Run("wait 2000");
             return phone;
         }
 
@@ -36,9 +39,12 @@ namespace BelteNex.Tests
             return phone;
         }
 
+        static void Shows(string text, string screen) =>
+            Assert.True(screen.Contains(text), "Not on the screen: " + text + "\n" + screen);
+
         /// <summary>A tree node's part, by its name: -2 is its +/- button, +1 its check box.</summary>
         static string Node(Phone phone, string name, int offset) =>
-            (phone.Items().First(i => i.Kind == "Label" && i.Text == name).Number + offset).ToString();
+            ((phone.Items().FirstOrDefault(i => i.Kind == "Label" && i.Text == name) ?? throw new Xunit.Sdk.XunitException("No " + name + " on:\n" + phone.Show())).Number + offset).ToString();
 
         static Phone OpenLegendField()
         {
@@ -64,9 +70,9 @@ namespace BelteNex.Tests
         {
             var phone = OpenHierarchies();
 
-            Assert.Contains("Label \"Key accounts\"", phone.Show());
+            Shows("Label \"Key accounts\"", phone.Show());
             var tree = phone.Run("tap ButtonExpand");
-            Assert.Contains("Label \"Billa Austria\"", tree);
+            Shows("Label \"Billa Austria\"", tree);
             Assert.DoesNotContain("Region North-West", tree);
         }
 
@@ -77,12 +83,12 @@ namespace BelteNex.Tests
             phone.Run("tap ButtonExpand");
 
             var open = phone.Run("tap " + Node(phone, "Billa Austria", -2));
-            Assert.Contains("LevelIcon Image h_5.png", open);
-            Assert.Contains("Label \"Billa Wien\"", open);
+            Shows("LevelIcon Image h_5.png", open);
+            Shows("Label \"Billa Wien\"", open);
 
             var closed = phone.Run("tap " + Node(phone, "Billa Austria", -2));
             Assert.DoesNotContain("Billa Wien", closed);
-            Assert.Contains("Label \"BP Austria\"", closed);
+            Shows("Label \"BP Austria\"", closed);
         }
 
         [Fact]
@@ -97,8 +103,8 @@ namespace BelteNex.Tests
             phone.Run("tap btnHM_ContinueW");
             var map = phone.Run("answer Stores");
 
-            Assert.Contains("== MainPage", map);
-            Assert.Contains("store \"BP Reumannplatz\"", map);
+            Shows("== MainPage", map);
+            Shows("store \"BP Reumannplatz\"", map);
             Assert.DoesNotContain("store \"Billa Stern\"", map);
         }
 
@@ -112,14 +118,14 @@ namespace BelteNex.Tests
             phone.Run("tap btnHM_CompanyTypes");
             phone.Run("pick CompanyAccountPicker Sales organisation");
             var tree = phone.Run("tap ButtonExpand");
-            Assert.Contains("Label \"Region North-East\"", tree);
+            Shows("Label \"Region North-East\"", tree);
             phone.Run("tap btnHM_ContinueW");
             Assert.Contains("Please select at least one node", phone.Toasts);
 
             phone.Run("tap " + Node(phone, "Region North-East", 1));
-            Assert.Contains("[All outlets] [Retail outlets] [Gastro outlets] [Cancel]", phone.Run("tap btnHM_ContinueW"));
+            Shows("[All outlets] [Retail outlets] [Gastro outlets] [Cancel]", phone.Run("tap btnHM_ContinueW"));
             var map = phone.Run("answer Gastro outlets");
-            Assert.Contains("store \"Vapiano Stern\"", map);
+            Shows("store \"Vapiano Stern\"", map);
             Assert.DoesNotContain("store \"Penny Praterstraße\"", map);
         }
 
@@ -130,9 +136,9 @@ namespace BelteNex.Tests
 
             var legend = phone.Run("tap btnHM_SelectType");
 
-            Assert.Contains("popup HierarchiesLegendList", legend);
-            Assert.Contains("row \"[img h_4.png] | Key account\"", legend);
-            Assert.Contains("row \"[img h_5.png] | Branch group\"", legend);
+            Shows("popup HierarchiesLegendList", legend);
+            Shows("row \"[img h_4.png] | Key account\"", legend);
+            Shows("row \"[img h_5.png] | Branch group\"", legend);
             Assert.DoesNotContain("popup", phone.Run("tap iconClose"));
         }
 
@@ -148,24 +154,24 @@ namespace BelteNex.Tests
             phone.Run("tap btnHM_ContinueW");
             var map = phone.Run("answer Stores");
 
-            Assert.Contains("== MainPage", map);
-            Assert.Contains("store \"Billa Stern\"", map);
-            Assert.Contains("store \"Billa Post\"", map);
+            Shows("== MainPage", map);
+            Shows("store \"Billa Stern\"", map);
+            Shows("store \"Billa Post\"", map);
         }
 
         [Fact]
         public void TheLegendFieldIsChosenFromItsGroupsAndSaved()
         {
             var phone = OpenLegendField();
-            Assert.Contains("group: \"Basic Data\"", phone.Show());
+            Shows("group: \"Basic Data\"", phone.Show());
             var found = phone.Run("type mSearchBar chan");
-            Assert.Contains("row \"Channel\"", found);
+            Shows("row \"Channel\"", found);
             Assert.DoesNotContain("row \"Chain\"", found);
 
             phone.Run("tap Channel");
             phone.Run("tap SettingsLegendSave");
             Assert.Contains("Saved successfully", phone.Toasts);
-            Assert.Contains("LegendLabel TDBorderedEntry \"Basic Data->Channel\"", phone.Run("tap SettingsLegendbtnBack"));
+            Shows("LegendLabel TDBorderedEntry \"Basic Data->Channel\"", phone.Run("tap SettingsLegendbtnBack"));
             using (var http = new HttpClient())
                 Assert.Contains("\"mapLegendCritId\":\"4|1409", http.GetStringAsync(_backend.Url + "/tdapi/Settings/V1/Settings").Result);
         }
@@ -188,33 +194,33 @@ namespace BelteNex.Tests
         public void IconsPerValueAreSearchedPagedChosenAndSaved()
         {
             var phone = EditIconsOf("Street");
-            Assert.Contains("row \"Neubaugasse 132 | [img pin_00b.png]\"", phone.Show());
+            Shows("row \"Neubaugasse 132 | [img pin_00b.png]\"", phone.Show());
 
             phone.Run("type mSearchBar str");
             var found = phone.Run("wait 1500");
-            Assert.Contains("row \"Alser Straße 61 | [img pin_00b.png]\"", found);
+            Shows("row \"Alser Straße 61 | [img pin_00b.png]\"", found);
             Assert.DoesNotContain("Neubaugasse", found);
             phone.Run("scroll listValueMappings");
             Assert.Contains("No data available", phone.Toasts);
 
             phone.Run("tap Alser Straße 61");
-            Assert.Contains("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap 10"));
+            Shows("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap 10"));
             phone.Run("tap btnOS_Save");
             Assert.Contains("Saved successfully", phone.Toasts);
-            Assert.Contains("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap BtnEdit"));
+            Shows("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap BtnEdit"));
         }
 
         [Fact]
         public void TheStripsClearIconAsksThenClearsTheIcons()
         {
             var phone = EditIconsOf("Type");
-            Assert.Contains("row \"Supermarket | [img pin_02b.png]\"", phone.Show());
+            Shows("row \"Supermarket | [img pin_02b.png]\"", phone.Show());
 
             phone.Run("tap lblClear");
             phone.Run("answer Yes");
 
             Assert.Contains("Mapping icons cleared", phone.Toasts);
-            Assert.Contains("row \"Supermarket | [img pin_00b.png]\"", phone.Run("tap BtnEdit"));
+            Shows("row \"Supermarket | [img pin_00b.png]\"", phone.Run("tap BtnEdit"));
         }
     }
 }
