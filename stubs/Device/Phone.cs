@@ -117,6 +117,7 @@ namespace BelteNex.PhoneStandIn
                 {
                     _dialogs.Clear();
                     _events.Clear();
+                    _toasts.Clear();
                 }
                 _shown.Clear();
                 _rowViews.Clear();
@@ -181,8 +182,9 @@ namespace BelteNex.PhoneStandIn
                     case "gps": { var p = TwoNumbers(rest); return Gps(p[0], p[1]); }
                     case "longpress": { var p = TwoNumbers(rest); return LongPress(p[0], p[1]); }
                     case "photo": return Photo(rest);
+                    case "scroll": return Scroll(rest);
                     case "quit": return Quit();
-                    default: return "Unknown command: " + verb + ". Commands: show, tap <t>, type <t> <text>, pick <t> <item>, back, answer <button>, wait <ms>, offline, online, gps <lat> <lon>, longpress <lat> <lon>, photo <file>, quit";
+                    default: return "Unknown command: " + verb + ". Commands: show, tap <t>, type <t> <text>, pick <t> <item>, back, answer <button>, wait <ms>, offline, online, gps <lat> <lon>, longpress <lat> <lon>, photo <file>, scroll <list>, quit";
                 }
             }
             catch (PhoneException ex)
@@ -289,6 +291,24 @@ namespace BelteNex.PhoneStandIn
             return Screen();
         }
 
+        /// <summary>
+        /// Scrolls a list (named by its x:Name) to its end: the renderer reports its last screenful
+        /// of rows as appearing (ListView.ItemAppearing).
+        /// </summary>
+        public string Scroll(string name)
+        {
+            Do(() =>
+            {
+                var popups = Popups();
+                var page = popups.Count > 0 ? popups[popups.Count - 1] : Leaf(ShownRoot());
+                var list = page?.FindByName<ListView>(name) ?? throw new PhoneException("No list \"" + name + "\" is on the screen.");
+                var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                for (int i = Math.Max(0, cells.Count - MaxRows); i < cells.Count; i++)
+                    list.SendCellAppearing(cells[i]);
+            });
+            return Screen();
+        }
+
         /// <summary>Lets the app run for ms milliseconds.</summary>
         public string Wait(int ms)
         {
@@ -348,7 +368,7 @@ namespace BelteNex.PhoneStandIn
                 bool dialogOpen;
                 lock (_gate)
                     dialogOpen = _dialogs.Count > 0;
-                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 100 || HttpWatch.InFlight > 0
+                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 250 || HttpWatch.InFlight > 0 || HttpWatch.QuietFor < 250
                     || (!dialogOpen && Loop.PendingAsyncVoids > 0);
                 calm = busy ? 0 : calm + 1;
                 if (calm >= 4 || Ended)
@@ -456,6 +476,8 @@ namespace BelteNex.PhoneStandIn
             if (element is VisualElement visual && !(bool)s_isPlatformEnabled.GetValue(visual))
             {
                 s_isPlatformEnabled.SetValue(visual, true);
+                if (visual is Picker picker)
+                    picker.FocusChangeRequested += (s, a) => { SetFocus(picker, a.Focus); a.Result = true; };
                 Rendered(visual);
             }
             if (deep)
