@@ -35,32 +35,39 @@ namespace BelteNex.Services
 
         private void HandleHistoryResponse(object response)
         {
+            var items = ReadHistory(response, ToString());
+            if (items != null)
+            {
+                Model.CheckInList = items;
+            }
+            Model.IsBusy = false;
+            Model.Status = items != null;
+        }
+
+        /// <summary>
+        /// The check-ins of a history reply, with their local times; null when the call failed.
+        /// </summary>
+        internal static ObservableCollection<CheckInHistoryUserModel> ReadHistory(object response, string caller)
+        {
             try
             {
                 var restResponse = (RestResponse)response;
-                if (restResponse.StatusCode == HttpStatusCode.OK)
+                if (restResponse.StatusCode != HttpStatusCode.OK)
                 {
-                    var items = JsonConvert.DeserializeObject<ObservableCollection<CheckInHistoryUserModel>>(restResponse.Content) ?? new ObservableCollection<CheckInHistoryUserModel>();
-                    foreach (var item in items)
-                    {
-                        item.LocalDatetime = item.checkinDate.TDLocalDateTime().ToString("dd.MM.yyyy HH:mm");
-                    }
-                    Model.CheckInList = items;
-                    Model.IsBusy = false;
-                    Model.Status = true;
+                    Logger.Log(caller, " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
+                    return null;
                 }
-                else
+                var items = JsonConvert.DeserializeObject<ObservableCollection<CheckInHistoryUserModel>>(restResponse.Content) ?? new ObservableCollection<CheckInHistoryUserModel>();
+                foreach (var item in items)
                 {
-                    Logger.Log(ToString(), " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
-                    Model.IsBusy = false;
-                    Model.Status = false;
+                    item.LocalDatetime = item.checkinDate.TDLocalDateTime().ToString("dd.MM.yyyy HH:mm");
                 }
+                return items;
             }
             catch (Exception ex)
             {
-                Model.IsBusy = false;
-                Model.Status = false;
                 Console.WriteLine(ex.Message);
+                return null;
             }
         }
     }

@@ -1,11 +1,4 @@
-using System;
-using System.Collections.ObjectModel;
-using System.Net;
-using Newtonsoft.Json;
-using RestSharp;
 using BelteNex.Services.APIServices;
-using BelteNex.Services.Models;
-using BelteNex.Services.Utils;
 using BelteNex.Services.ViewModels;
 
 namespace BelteNex.Services
@@ -35,33 +28,13 @@ namespace BelteNex.Services
 
         private void HandleHistoryResponse(object response)
         {
-            try
+            var items = CheckInHistoryStoreService.ReadHistory(response, ToString());
+            if (items != null)
             {
-                var restResponse = (RestResponse)response;
-                if (restResponse.StatusCode == HttpStatusCode.OK)
-                {
-                    var items = JsonConvert.DeserializeObject<ObservableCollection<CheckInHistoryUserModel>>(restResponse.Content) ?? new ObservableCollection<CheckInHistoryUserModel>();
-                    foreach (var item in items)
-                    {
-                        item.LocalDatetime = item.checkinDate.TDLocalDateTime().ToString("dd.MM.yyyy HH:mm");
-                    }
-                    Model.CheckInListByUser = items;
-                    Model.IsBusy = false;
-                    Model.Status = true;
-                }
-                else
-                {
-                    Logger.Log(ToString(), " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
-                    Model.IsBusy = false;
-                    Model.Status = false;
-                }
+                Model.CheckInListByUser = items;
             }
-            catch (Exception ex)
-            {
-                Model.IsBusy = false;
-                Model.Status = false;
-                Console.WriteLine(ex.Message);
-            }
+            Model.IsBusy = false;
+            Model.Status = items != null;
         }
     }
 }
