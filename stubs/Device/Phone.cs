@@ -120,6 +120,7 @@ namespace BelteNex.PhoneStandIn
                 }
                 _shown.Clear();
                 _rowViews.Clear();
+                _listCells.Clear();
                 ResetApp();
                 Ended = false;
                 App = createApp();

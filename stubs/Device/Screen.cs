@@ -676,6 +676,7 @@ namespace BelteNex.PhoneStandIn
                 if (shown >= MaxRows)
                     return;
                 shown++;
+                cell = ShownCell(lv, cell);
                 cell.Parent = cell.Parent ?? lv;
                 var texts = CellTexts(cell);
                 Action tap = null;
@@ -713,6 +714,24 @@ namespace BelteNex.PhoneStandIn
                 b.Note(depth, "(no rows)");
             if (lv.FooterElement != null)
                 Walk(lv.FooterElement, depth, b, null);
+        }
+
+        readonly Dictionary<ListView, Dictionary<object, Cell>> _listCells = new Dictionary<ListView, Dictionary<object, Cell>>();
+
+        /// <summary>
+        /// A recycling ListView makes a new cell each time a row is asked for; a phone keeps the cell
+        /// of a row on screen, with what the user did to it (an editor shown), so the first is kept.
+        /// </summary>
+        Cell ShownCell(ListView lv, Cell fresh)
+        {
+            var data = fresh.BindingContext;
+            if (lv.CachingStrategy == ListViewCachingStrategy.RetainElement || data == null)
+                return fresh;
+            if (!_listCells.TryGetValue(lv, out var cells))
+                _listCells[lv] = cells = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
+            if (cells.TryGetValue(data, out var kept))
+                return kept;
+            return cells[data] = fresh;
         }
 
         readonly Dictionary<ItemsView, Dictionary<object, View>> _rowViews = new Dictionary<ItemsView, Dictionary<object, View>>();
