@@ -58,6 +58,8 @@ namespace BelteNex
         List<BelteNex.Services.Models.NotificationImage> myList = new List<BelteNex.Services.Models.NotificationImage>();
         BelteNex.Services.ViewModels.NotificationDetailsVM model;
         private string NotifierID;
+        private NotificationPicklist picklist;
+        private DetailsCategory pickRow;
         private ObservableCollection<DetailsCategory> tempListItems;
         private Label stackToolbarColor;
         private TopMenuBar TopBarInfo;
@@ -297,6 +299,17 @@ namespace BelteNex
         /// </summary>
         private void BindEvents()
         {
+            // Only the picklist this page opened is answered; the choice becomes the row's value.
+            MessagingCenter.Subscribe<NotificationPicklist>(this, "EditNotification", (sender) =>
+            {
+                if (sender != picklist || sender.SearchPickerList == null)
+                {
+                    return;
+                }
+                pickRow.Value = sender.SearchPickerList.picklistValue;
+                pickRow.entryTextChangeFlag = true;
+                pickRow.RaisedOnPropertyChanged("Value");
+            });
             MessagingCenter.Subscribe<NotificationAddFields>(this, "Refresh", async (sender) =>
             {
                 try
@@ -1508,9 +1521,18 @@ namespace BelteNex
         /// <summary>
         /// The pencil makes its row editable, so DetailsContentVIew flags the row's edits.
         /// </summary>
-        private void DetailsContentVIew_EditTapped(object sender, DetailsContentVIew.DetailsContentEventArgs e)
+        private async void DetailsContentVIew_EditTapped(object sender, DetailsContentVIew.DetailsContentEventArgs e)
         {
             e.NotificationDetaisl.EntryEnabling = true;
+            // Once the fields are loaded (add fields), a field with a value list takes its value
+            // from NotificationPicklist.
+            var field = editNotificationViewModel.StoreFields?.FirstOrDefault(F => F.critId == e.NotificationDetaisl.CritID && F.isDropDown);
+            if (field != null)
+            {
+                pickRow = e.NotificationDetaisl;
+                picklist = new NotificationPicklist(field.critId, "EditNotification", field.isAjax);
+                await PopupNavigation.PushAsync(picklist);
+            }
         }
 
         /// <summary>

@@ -264,6 +264,11 @@ namespace BelteNex {
             }
         }
 
+        async void ShowComments(object sender, EventArgs e)
+        {
+            await PopupNavigation.PushAsync(new NotificationHistoryPopup((NotificationHistoryByUserModel)((BindableObject)sender).BindingContext));
+        }
+
         protected async void MissingBtn(object sender, TopMenuBar.TopbarEventArgs e)
         {
             await NavigationManager.Instance.ShowLoader();

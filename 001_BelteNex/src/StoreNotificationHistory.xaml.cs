@@ -140,6 +140,11 @@ namespace BelteNex
             listViewnotifybystore.IsEnabled = true;
         }
 
+        async void ShowComments(object sender, EventArgs e)
+        {
+            await PopupNavigation.PushAsync(new NotificationHistoryPopup((NotificationHistoryByUserModel)((BindableObject)sender).BindingContext));
+        }
+
         protected void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
         {
             TopBarInfo.IsEnabled = false;

@@ -83,7 +83,8 @@ namespace BelteNex.Services
                                      isAjax = c.C.isAjax,
                                      isSelectable = c.C.isSelectable,
                                      sort = c.C.sort,
-                                     Value = ""
+                                     Value = "",
+                                     isEnabled = c.C.isEnabled
                                  })).ToList());
                     Model.Status = true;
                 }
