@@ -12,12 +12,25 @@ namespace BelteNex.PhoneStandIn
         static int s_inFlight;
         static int s_started;
 
+        static long s_lastResponse;
+
         public static int InFlight => Volatile.Read(ref s_inFlight);
+
+        /// <summary>
+        /// Ms since the last response came in. The response event comes with the headers; the
+        /// client reads the body and hands the result to the main thread after it, on a busy
+        /// machine a good while later.
+        /// </summary>
+        public static double SinceLastResponse => (Stopwatch.GetTimestamp() - Volatile.Read(ref s_lastResponse)) * 1000.0 / Stopwatch.Frequency;
 
         public static void Start()
         {
             if (Interlocked.Exchange(ref s_started, 1) == 1)
                 return;
+            // The body of a response is read on a pool thread; with few cores a starved pool adds
+            // new threads slowly, and the reply would reach the app after the screen is printed.
+            ThreadPool.GetMinThreads(out var workers, out var io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), Math.Max(io, 16));
             DiagnosticListener.AllListeners.Subscribe(new ListenerObserver());
         }
 
@@ -40,7 +53,10 @@ namespace BelteNex.PhoneStandIn
                 if (value.Key == "System.Net.Http.Request")
                     Interlocked.Increment(ref s_inFlight);
                 else if (value.Key == "System.Net.Http.Response")
+                {
+                    Volatile.Write(ref s_lastResponse, Stopwatch.GetTimestamp());
                     Interlocked.Decrement(ref s_inFlight);
+                }
             }
 
             public void OnCompleted() { }

@@ -349,7 +349,7 @@ namespace BelteNex.PhoneStandIn
                 bool dialogOpen;
                 lock (_gate)
                     dialogOpen = _dialogs.Count > 0;
-                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 100 || HttpWatch.InFlight > 0
+                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 100 || HttpWatch.InFlight > 0 || HttpWatch.SinceLastResponse < 400
                     || (!dialogOpen && Loop.PendingAsyncVoids > 0);
                 calm = busy ? 0 : calm + 1;
                 if (calm >= 4 || Ended)

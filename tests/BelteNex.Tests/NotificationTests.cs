@@ -1,0 +1,218 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using BelteNex.PhoneStandIn;
+using Xunit;
+
+namespace BelteNex.Tests
+{
+    /// <summary>
+    /// Issue 13: notification histories, edit an open notification, read a closed one, new and
+    /// missing-store notifications. The tests share one backend, so each works on its own
+    /// notification or asserts only what the others leave alone.
+    /// </summary>
+    [Collection("Phone")]
+    public class NotificationTests : IClassFixture<Backend>
+    {
+        public NotificationTests(Backend backend) { }
+
+        /// <summary>Signed in, on my notification history (menu).</summary>
+        static Phone MyNotifications()
+        {
+            var phone = SignedIn.Start();
+            phone.Wait(6000);
+            phone.Tap("btnMenuMain");
+            phone.Tap("notificationsID");
+            return phone;
+        }
+
+        /// <summary>Signed in, the store menu of a store reached by its map pin.</summary>
+        static Phone StoreMenu(string store)
+        {
+            var phone = SignedIn.Start();
+            phone.Wait(6000);
+            phone.Tap("nearMeStack");
+            phone.Tap(store);
+            phone.Tap("stackStoreInfo");
+            phone.Tap("StoreMenuList");
+            return phone;
+        }
+
+        static int Pictures(string screen) => Regex.Matches(screen, @"row ""\[img \(picture\)\]""").Count;
+
+        [Fact]
+        public void MyNotificationsNewestFirstFilteredByStatusWithoutTheirText()
+        {
+            var phone = MyNotifications();
+
+            var open = phone.Show();
+            Assert.Contains("StatusPickerID CustomPicker \"Open\"", open);
+            Assert.True(open.IndexOf("Kiosk Schottentor") < open.IndexOf("Shell Post"));
+            Assert.DoesNotContain("Spar Landstraßer", open);
+            var notAccepted = phone.Pick("StatusPickerID", "Not accepted");
+            Assert.Contains("Bar Margaretenstraße", notAccepted);
+            Assert.DoesNotContain("Shell Post", notAccepted);
+            var accepted = phone.Pick("StatusPickerID", "Accepted");
+            Assert.Contains("Spar Landstraßer | 18 Sep 2025 at 02:40 PM", accepted);
+            Assert.DoesNotContain("Manager changed", accepted);
+        }
+
+        [Fact]
+        public void StoreMenuShowsTheStoresNotifications()
+        {
+            var screen = StoreMenu("Spar Landstraßer").Tap("Notifications");
+
+            Assert.Contains("== StoreNotificationHistory", screen);
+            Assert.Contains("row \"Anna Berger | 18 Sep 2025 at 02:40 PM | Status | accepted | [img ic_chat_bubble.png] | Manager changed\"", screen);
+            Assert.DoesNotContain("Store was renovated", screen);
+        }
+
+        [Fact]
+        public void AnOpenNotificationOpensForEditAnyOtherReadOnly()
+        {
+            var phone = MyNotifications();
+
+            var edit = phone.Tap("Shell Post");
+            Assert.Contains("== EditNotificationLatestPage", edit);
+            Assert.Contains("row \"Street | : | Margaretenstraße 30 | [img ic_edit_field]\"", edit);
+            Assert.Contains("CommentBox CustomEditor", edit);
+            Assert.Contains("checkboxCheckGeoCodes", edit);
+            phone.Tap("btnBack");
+            phone.Pick("StatusPickerID", "Accepted");
+            var read = phone.Tap("Spar Landstraßer");
+            Assert.Contains("== ReadableNotificationByUser", read);
+            Assert.Contains("row \"Manager | : | Clara Winkler\"", read);
+            Assert.Contains("lbl_ReviewerComment Label \"Updated in master data\"", read);
+            Assert.Contains("lbl_modifiedBy Label \"Backoffice\"", read);
+        }
+
+        [Fact]
+        public void AnInlineEditTheCommentAndTheGeocodeCheckAreSaved()
+        {
+            var phone = MyNotifications();
+            phone.Tap("Shell Post");
+
+            var editing = phone.Tap(phone.Items().First(i => i.Line.Contains("Phone | :")).Number + 2 + "");
+            Assert.Contains("customEntryID CustomEditor \"+43 1 5550101\"", editing);
+            phone.Type("customEntryID", "+43 1 5550199");
+            phone.Type("CommentBox", "Phone number changed again");
+            phone.Tap(phone.Items().First(i => i.Line.Contains("StackLayout [tap] \"[x]\"")).Number + "");
+            var history = phone.Tap("btnOS_Save");
+            Assert.Contains("TOAST: Saved successfully", history);
+            Assert.Contains("== NotificationHistoryByUser", history);
+            var again = phone.Tap("Shell Post");
+            Assert.Contains("row \"Phone | : | +43 1 5550199 | [img ic_edit_field]\"", again);
+            Assert.Contains("CommentBox CustomEditor \"Phone number changed again\"", again);
+            Assert.Contains("checkboxCheckGeoCodes CheckBox [ ]", again);
+        }
+
+        [Fact]
+        public void AnAddedFieldWithAValueListTakesThePicklistChoiceAndIsSavedById()
+        {
+            var phone = MyNotifications();
+            phone.Tap("Kiosk Schottentor");
+
+            Assert.Contains("== NotificationAddFields", phone.Tap("AddFieldsstack"));
+            phone.Tap("Chain");
+            var added = phone.Tap("lblDone");
+            Assert.Contains("row \"Chain | : | [img ic_edit_field]\"", added);
+            var picklist = phone.Tap(phone.Items().First(i => i.Line.Contains("Chain | :")).Number + 2 + "");
+            Assert.Contains("== popup NotificationPicklist", picklist);
+            phone.Tap("Trafik");
+            Assert.Contains("customEntryID CustomEditor \"Trafik\"", phone.Tap("lblDone"));
+            Assert.Contains("TOAST: Saved successfully", phone.Tap("btnOS_Save"));
+            Assert.Contains("row \"Chain | : | Trafik | [img ic_edit_field]\"", phone.Tap("Kiosk Schottentor"));
+        }
+
+        [Fact]
+        public void APhonePhotoIsSavedAndASavedPhotoIsDeleted()
+        {
+            var phone = MyNotifications();
+            var before = Pictures(phone.Tap("Kiosk Schottentor"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Phone.DataFolder, "shop.png"), System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEUlEQVR4nGM4IaeBFTEMLQkAiE5DgcTIHLQAAAAASUVORK5CYII="));
+
+            phone.Photo(System.IO.Path.Combine(Phone.DataFolder, "shop.png"));
+            Assert.Equal(before + 1, Pictures(phone.Tap("cameraStack")));
+            phone.Tap("btnOS_Save");
+            Assert.Equal(before + 1, Pictures(phone.Tap("Kiosk Schottentor")));
+            Assert.Contains("== popup NotificationImagePagePopUp", phone.Tap(phone.Items().First(i => i.Line.Contains("Image (picture) [tap]")).Number + ""));
+            phone.Tap("deleteImageID");
+            Assert.Contains("TOAST: Picture deleted successfully", phone.Answer("Yes"));
+            phone.Tap("iconClose");
+            phone.Tap("btnBack");
+            Assert.Equal(before, Pictures(phone.Tap("Kiosk Schottentor")));
+        }
+
+        [Fact]
+        public void TheBottomBarTogglesPreviousAndCurrentValuesOnBothPages()
+        {
+            var phone = MyNotifications();
+            phone.Tap("Shell Post");
+
+            var previous = phone.Tap("currentpageStack");
+            Assert.Contains("row \"Phone | : | +43 1 8235262\"", previous);
+            Assert.Contains("lbl_preChangePage Label \"Current values\"", previous);
+            Assert.Contains("[img ic_edit_field]", phone.Tap("previousPageStack"));
+            phone.Tap("btnBack");
+            phone.Pick("StatusPickerID", "Accepted");
+            phone.Tap("Spar Landstraßer");
+            Assert.Contains("row \"Manager | : | Stefan Berger\"", phone.Tap("pre_pageStack1"));
+            Assert.Contains("row \"Manager | : | Clara Winkler\"", phone.Tap("preChangeStack1"));
+        }
+
+        [Fact]
+        public void AMissingStoreIsReportedWithFieldsValuesAndAComment()
+        {
+            var phone = MyNotifications();
+
+            var form = phone.Tap("lblmissingStore");
+            Assert.Contains("== NewCustomerNotification", form);
+            Assert.Contains("== NotificationAddFields", phone.Tap("Add field"));
+            phone.Tap("Phone");
+            phone.Tap("lblDone");
+            var entries = phone.Items().Where(i => i.Line.Contains("TDBorderedEntry")).Select(i => i.Number + "").ToList();
+            phone.Type(entries[0], "Kiosk Votivpark");
+            phone.Type(entries[1], "Votivpark 3");
+            phone.Type(entries[2], "+43 1 4001234");
+            phone.Tap(phone.Items().First(i => i.Line.Contains("Please select a value")).Number + "");
+            phone.Tap("Kiosk");
+            phone.Tap("lblDone");
+            phone.Type("CommentBox", "Kiosk without a TDLinx");
+            var history = phone.Tap("btnOS_Save");
+            Assert.Contains("TOAST: Saved successfully", history);
+            Assert.Contains("row \"Kiosk Votivpark |", history);
+            var saved = phone.Tap("Kiosk Votivpark");
+            Assert.Contains("row \"Street | : | Votivpark 3 | [img ic_edit_field]\"", saved);
+            Assert.Contains("row \"Phone | : | +43 1 4001234 | [img ic_edit_field]\"", saved);
+            Assert.Contains("CommentBox CustomEditor \"Kiosk without a TDLinx\"", saved);
+        }
+
+        [Fact]
+        public void ANewNotificationForAStoreIsCreatedForThatStore()
+        {
+            var phone = StoreMenu("Billa Stern");
+
+            var form = phone.Tap("AddNotifications");
+            Assert.Contains("== NotificationDetailsPage", form);
+            phone.Type(phone.Items().First(i => i.Line.Contains("TDBorderedEntry \"+43 1 5842726\"")).Number + "", "+43 1 5842799");
+            phone.Type("CommentBox", "New phone number");
+            Assert.Contains("TOAST: Saved successfully", phone.Tap("btnOS_Save"));
+            phone.Tap("StoreMenuList");
+            var open = phone.Tap("AddNotifications");
+            Assert.Contains("== EditNotificationLatestPage", open);
+            Assert.Contains("row \"Phone | : | +43 1 5842799 | [img ic_edit_field]\"", open);
+        }
+
+        [Fact]
+        public void TheCommentsPopupShowsANotificationsComments()
+        {
+            var phone = MyNotifications();
+            phone.Pick("StatusPickerID", "Not accepted");
+
+            var popup = phone.Tap("iconComments");
+            Assert.Contains("== popup NotificationHistoryPopup", popup);
+            Assert.Contains("lbl_comment_notifier Label \"Bar closed, new owner\"", popup);
+            Assert.Contains("lbl_comment_review Label \"Owner could not be confirmed\"", popup);
+            Assert.DoesNotContain("NotificationHistoryPopup", phone.Tap("iconClose"));
+        }
+    }
+}
