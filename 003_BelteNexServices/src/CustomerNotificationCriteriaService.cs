@@ -83,8 +83,7 @@ namespace BelteNex.Services
                                      isAjax = c.C.isAjax,
                                      isSelectable = c.C.isSelectable,
                                      sort = c.C.sort,
-                                     Value = "",
-                                     isEnabled = c.C.isEnabled
+                                     Value = ""
                                  })).ToList());
                     Model.Status = true;
                 }

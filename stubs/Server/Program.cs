@@ -572,9 +572,7 @@ app.MapGet("/tdapi/CustomerNotifications/CustomerNotificationFields/{isNewRecord
     var children = defs.Select(d => new
     {
         critId = Data.CritId(d.f.no, area), critName = d.f.name, critType = d.f.type, parentCritId = Data.CritId(d.f.group, area),
-        isDropDown = d.f.dropDown, isAjax = d.f.ajax, isSelectable = true, sort = d.nf.sort,
-        // A missing store's form starts with the first four fields (name, type, city, street); the rest are added.
-        isEnabled = isNewRecord != "True" || d.nf.sort <= 4
+        isDropDown = d.f.dropDown, isAjax = d.f.ajax, isSelectable = true, sort = d.nf.sort, isEnabled = true
     });
     return Json(new { Items = groups.Concat(children) });
 }));

@@ -19,7 +19,6 @@ namespace BelteNex.Tests
         static Phone MyNotifications()
         {
             var phone = SignedIn.Start();
-            phone.Wait(6000);
             phone.Tap("btnMenuMain");
             phone.Tap("notificationsID");
             return phone;
@@ -29,7 +28,6 @@ namespace BelteNex.Tests
         static Phone StoreMenu(string store)
         {
             var phone = SignedIn.Start();
-            phone.Wait(6000);
             phone.Tap("nearMeStack");
             phone.Tap(store);
             phone.Tap("stackStoreInfo");
@@ -167,7 +165,8 @@ namespace BelteNex.Tests
             var form = phone.Tap("lblmissingStore");
             Assert.Contains("== NewCustomerNotification", form);
             Assert.Contains("== NotificationAddFields", phone.Tap("Add field"));
-            phone.Tap("Phone");
+            foreach (var field in new[] { "Name", "Type", "Street", "Phone" })
+                phone.Tap(field);
             phone.Tap("lblDone");
             var entries = phone.Items().Where(i => i.Line.Contains("TDBorderedEntry")).Select(i => i.Number + "").ToList();
             phone.Type(entries[0], "Kiosk Votivpark");
