@@ -23,6 +23,10 @@ namespace BelteNex.PhoneStandIn
         {
             if (Interlocked.Exchange(ref s_started, 1) == 1)
                 return;
+            // The body of a response is read on a pool thread; with few cores a starved pool adds
+            // new threads slowly, and the reply would reach the app after the screen is printed.
+            ThreadPool.GetMinThreads(out var workers, out var io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), Math.Max(io, 16));
             DiagnosticListener.AllListeners.Subscribe(new ListenerObserver());
         }
 
@@ -46,7 +50,9 @@ namespace BelteNex.PhoneStandIn
                 if (value.Key == "System.Net.Http.Request")
                     Interlocked.Increment(ref s_inFlight);
                 else if (value.Key == "System.Net.Http.Response")
+                {
                     Interlocked.Decrement(ref s_inFlight);
+                }
             }
 
             public void OnCompleted() { }

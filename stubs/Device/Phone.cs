@@ -121,6 +121,7 @@ namespace BelteNex.PhoneStandIn
                 }
                 _shown.Clear();
                 _rowViews.Clear();
+                _listCells.Clear();
                 ResetApp();
                 Ended = false;
                 App = createApp();
@@ -368,7 +369,7 @@ namespace BelteNex.PhoneStandIn
                 bool dialogOpen;
                 lock (_gate)
                     dialogOpen = _dialogs.Count > 0;
-                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 250 || HttpWatch.InFlight > 0 || HttpWatch.QuietFor < 250
+                bool busy = Loop.HasQueuedWork || Loop.QuietFor < 250 || HttpWatch.InFlight > 0 || HttpWatch.QuietFor < 400
                     || (!dialogOpen && Loop.PendingAsyncVoids > 0);
                 calm = busy ? 0 : calm + 1;
                 if (calm >= 4 || Ended)
