@@ -63,6 +63,11 @@ namespace BelteNex.PhoneStandIn
             _highlighted.Clear();
             // The app's navigation singleton (with its loader flag) starts afresh too.
             typeof(NavigationManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // So does its data cache (the last location, searches and settings read), as in a new process.
+            typeof(BelteNex.Services.Data.CentralDataManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // The old app's network handler goes with it, and the phone is online again for the new one.
+            typeof(Connectivity).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
         }
 
         partial void ReadPopups(List<Page> popups) => popups.AddRange(PopupNavigation.Instance.PopupStack);

@@ -16,7 +16,8 @@ namespace BelteNex.PhoneStandIn
         readonly Thread _thread;
         readonly Stopwatch _clock = Stopwatch.StartNew();
         long _lastWork;
-        int _asyncVoids;
+        MainContext _context;
+        Action _running;
 
         public event Action<Exception> Fault;
 
@@ -37,7 +38,10 @@ namespace BelteNex.PhoneStandIn
         public bool HasQueuedWork { get { lock (_gate) return _queue.Count > 0; } }
 
         /// <summary>Async void methods started on the main thread that have not finished.</summary>
-        public int PendingAsyncVoids => Volatile.Read(ref _asyncVoids);
+        public int PendingAsyncVoids => Volatile.Read(ref _context._asyncVoids);
+
+        /// <summary>The longest a caller waits for the main thread to run its work, in ms.</summary>
+        const int InvokeLimit = 60000;
 
         public void Post(Action action)
         {
@@ -55,15 +59,18 @@ namespace BelteNex.PhoneStandIn
                 return func();
             T result = default(T);
             Exception error = null;
-            using (var done = new ManualResetEventSlim())
+            var done = new ManualResetEventSlim();
+            Post(() =>
             {
-                Post(() =>
-                {
-                    try { result = func(); }
-                    catch (Exception ex) { error = ex; }
-                    finally { done.Set(); }
-                });
-                done.Wait();
+                try { result = func(); }
+                catch (Exception ex) { error = ex; }
+                finally { done.Set(); }
+            });
+            if (!done.Wait(InvokeLimit))
+            {
+                var running = _running?.Method;
+                throw new TimeoutException("The phone's main thread did not get to this work in " + InvokeLimit / 1000 + " s: it is blocked in "
+                    + (running == null ? "(nothing)" : running.DeclaringType + "." + running.Name) + ".");
             }
             if (error != null)
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
@@ -94,16 +101,22 @@ namespace BelteNex.PhoneStandIn
                 _timers.Remove((LoopTimer)timer);
         }
 
-        /// <summary>Stops the timers an app started (a new app starts in this process).</summary>
+        /// <summary>
+        /// Stops the timers an app started and forgets its async handlers still waiting (a new app
+        /// starts in this process). Runs on the main thread.
+        /// </summary>
         public void StopAppTimers()
         {
             lock (_gate)
                 _timers.RemoveAll(t => !t.Platform);
+            _context = new MainContext(this);
+            SynchronizationContext.SetSynchronizationContext(_context);
         }
 
         void Run()
         {
-            SynchronizationContext.SetSynchronizationContext(new MainContext(this));
+            _context = new MainContext(this);
+            SynchronizationContext.SetSynchronizationContext(_context);
             while (true)
             {
                 Action work = null;
@@ -135,6 +148,7 @@ namespace BelteNex.PhoneStandIn
                 }
                 try
                 {
+                    _running = work;
                     work();
                 }
                 catch (Exception ex)
@@ -191,6 +205,7 @@ namespace BelteNex.PhoneStandIn
         sealed class MainContext : SynchronizationContext
         {
             readonly MainLoop _loop;
+            internal int _asyncVoids;
 
             public MainContext(MainLoop loop) { _loop = loop; }
 
@@ -198,9 +213,9 @@ namespace BelteNex.PhoneStandIn
 
             public override void Send(SendOrPostCallback d, object state) => _loop.Invoke(() => d(state));
 
-            public override void OperationStarted() => Interlocked.Increment(ref _loop._asyncVoids);
+            public override void OperationStarted() => Interlocked.Increment(ref _asyncVoids);
 
-            public override void OperationCompleted() => Interlocked.Decrement(ref _loop._asyncVoids);
+            public override void OperationCompleted() => Interlocked.Decrement(ref _asyncVoids);
 
             public override SynchronizationContext CreateCopy() => this;
         }

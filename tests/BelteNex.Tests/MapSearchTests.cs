@@ -158,7 +158,8 @@ namespace BelteNex.Tests
             phone.Run("tap 37");
             phone.Run("tap Billa");
             phone.Run("tap Spar");
-            var screen = phone.Run("tap ic_done.png");
+            phone.Run("tap ic_done.png");
+            var screen = PhoneCollection.Until(phone, "myEntry TDBorderedEntry \"Billa;Spar;\"");
             Assert.Contains("myEntry TDBorderedEntry \"Billa;Spar;\" (disabled)", screen);
 
             screen = phone.Run("tap Apply search criteria");

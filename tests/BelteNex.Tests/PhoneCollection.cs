@@ -26,5 +26,14 @@ namespace BelteNex.Tests
                 Environment.SetEnvironmentVariable("BELTENEX_PLACES_URL", "http://127.0.0.1:5080");
             return Phone.Start();
         }
+
+        /// <summary>Lets the app run until the screen shows the text, 30 s at most (the details read photos after the reply).</summary>
+        public static string Until(Phone phone, string text)
+        {
+            var screen = phone.Show();
+            for (int i = 0; i < 60 && !screen.Contains(text); i++)
+                screen = phone.Run("wait 500");
+            return screen;
+        }
     }
 }

@@ -33,8 +33,9 @@ namespace BelteNex.Tests
                 navigated = (System.Threading.Tasks.Task)typeof(SignInPage).GetMethod("NavigationToNextPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
             });
             // NavigationToNextPage waits 5 s for the app data before it shows the map page.
-            while (!navigated.IsCompleted)
+            for (int i = 0; i < 120 && !navigated.IsCompleted; i++)
                 phone.Wait(250);
+            Xunit.Assert.True(navigated.IsCompleted, "Sign-in's NavigationToNextPage did not end.\n" + phone.Show());
             return phone;
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using BelteNex.PhoneStandIn;
 using Xunit;
+using static BelteNex.Tests.PhoneCollection;
 
 namespace BelteNex.Tests
 {
@@ -23,15 +24,6 @@ namespace BelteNex.Tests
             phone.Run("tap stackStoreInfo");
             Until(phone, "TDLinx: " + tdLinx);
             return phone;
-        }
-
-        /// <summary>Lets the app run until the screen shows the text (the details read photos after the reply).</summary>
-        internal static string Until(Phone phone, string text)
-        {
-            var screen = phone.Show();
-            for (int i = 0; i < 60 && !screen.Contains(text); i++)
-                screen = phone.Run("wait 500");
-            return screen;
         }
 
         [Fact]
@@ -209,6 +201,5 @@ namespace BelteNex.Tests
             }
         }
 
-        static string Until(Phone phone, string text) => StoreTests.Until(phone, text);
     }
 }
