@@ -355,26 +355,21 @@ namespace BelteNex.PhoneStandIn
 
         /// <summary>
         /// Waits until the app is done with what the last action started: no work queued for a
-        /// moment, no web request in flight or on its way out of the thread pool, no async handler
-        /// still running (unless a dialog waits for the user).
+        /// moment, no web request in flight, no async handler still running (unless a dialog waits
+        /// for the user).
         /// </summary>
         public void Settle()
         {
             var start = DateTime.UtcNow;
             int calm = 0;
-            long poolDone = ThreadPool.CompletedWorkItemCount;
             while ((DateTime.UtcNow - start).TotalMilliseconds < SettleLimit)
             {
                 Thread.Sleep(25);
                 bool dialogOpen;
                 lock (_gate)
                     dialogOpen = _dialogs.Count > 0;
-                // A web call is sent from the thread pool a moment after the app starts it, and timers fire there.
-                long poolNow = ThreadPool.CompletedWorkItemCount;
                 bool busy = Loop.HasQueuedWork || Loop.QuietFor < 250 || HttpWatch.InFlight > 0 || HttpWatch.QuietFor < 250
-                    || ThreadPool.PendingWorkItemCount > 0 || poolNow != poolDone
                     || (!dialogOpen && Loop.PendingAsyncVoids > 0);
-                poolDone = poolNow;
                 calm = busy ? 0 : calm + 1;
                 if (calm >= 4 || Ended)
                     return;
