@@ -223,6 +223,17 @@ namespace BelteNex.Tests
             Assert.Contains("row \"[img ic_mobile.png] | Supermarkets Vienna", screen);
             phone.Run("pick pickerDataAreasList All outlets");
             phone.Run("answer Yes");
+            // The backend keeps the data area for the tests after this one.
+            using (var http = new HttpClient())
+            {
+                var area = http.GetStringAsync(_backend.Url + "/tdapi/Settings/GetCurrentDataArea").Result;
+                for (int i = 0; i < 60 && !area.Contains("1409"); i++)
+                {
+                    phone.Run("wait 500");
+                    area = http.GetStringAsync(_backend.Url + "/tdapi/Settings/GetCurrentDataArea").Result;
+                }
+                Assert.Contains("1409", area);
+            }
         }
 
         [Fact]
