@@ -57,6 +57,9 @@ namespace BelteNex.PhoneStandIn
             File.WriteAllText(PermissionFile, now.ToString());
         }
 
+        static readonly System.Globalization.CultureInfo s_phoneCulture = System.Globalization.CultureInfo.CurrentCulture;
+        static readonly System.Globalization.CultureInfo s_phoneUICulture = System.Globalization.CultureInfo.CurrentUICulture;
+
         partial void ResetApp()
         {
             PopupNavigation.Instance.PopAllAsync(false);
@@ -68,6 +71,9 @@ namespace BelteNex.PhoneStandIn
             // The old app's network handler goes with it, and the phone is online again for the new one.
             typeof(Connectivity).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            // The old app set the main thread's culture (the histories do); a new process starts with the phone's own.
+            System.Threading.Thread.CurrentThread.CurrentCulture = s_phoneCulture;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = s_phoneUICulture;
         }
 
         partial void ReadPopups(List<Page> popups) => popups.AddRange(PopupNavigation.Instance.PopupStack);
