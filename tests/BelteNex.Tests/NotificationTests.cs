@@ -71,6 +71,7 @@ namespace BelteNex.Tests
 
             var edit = phone.Tap("Shell Post");
             Assert.Contains("== EditNotificationLatestPage", edit);
+            edit = PhoneCollection.Until(phone, "row \"Street | : | Margaretenstraße 30 | [img ic_edit_field]\"");
             Assert.Contains("row \"Street | : | Margaretenstraße 30 | [img ic_edit_field]\"", edit);
             Assert.Contains("CommentBox CustomEditor", edit);
             Assert.Contains("checkboxCheckGeoCodes", edit);
