@@ -19,6 +19,8 @@ namespace BelteNex
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             App.StartCheckifOnline(this.stackToolbarColor, this);
+            MessagingCenter.Subscribe<App>(this, "RefreshPage", sender => stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red);
+            stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red;
             TopBarInfo.NoMenuTitleText = AppResources.menuabout;
 
             lblTitle.Text = "BelteNex";

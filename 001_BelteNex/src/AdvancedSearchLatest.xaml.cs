@@ -97,6 +97,8 @@ namespace BelteNex
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             App.StartCheckifOnline(stackToolbarColor, this);
+            MessagingCenter.Subscribe<App>(this, "RefreshPage", sender => stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red);
+            stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red;
             criteriaViewModel = new CriteriaViewModel(null, MySettings.DataAreaInfo);
             criteriaViewModel.DataAreaId = MySettings.DataAreaInfo;
 

@@ -136,6 +136,8 @@ namespace BelteNex
                 model.PropertyChanged += this.DetailsVMModel_PropertyChanged;
             }
             this.BindEvents();
+            // The fields tell which rows take their value from a value list.
+            editNotificationViewModel.GetEditNotificationFieldsCommand(editNotificationViewModel.TDLlinx == "00000000");
             // Must exist before PopulateFieldsList or PrepareTempList add to it.
             editNotificationViewModel.OriginaFieldValue = new ObservableCollection<Services.Models.DetailsCategory>();
             SetToolBarColor();
@@ -1437,14 +1439,14 @@ namespace BelteNex
         }
 
         /// <summary>
-        /// The criteria are loaded once: NotificationAddFields removes the chosen ones from the
-        /// list, so they are not offered again.
+        /// The criteria are loaded when the page opens: NotificationAddFields removes the chosen
+        /// ones from the list, and the fields the page shows are left out, so neither is offered again.
         /// </summary>
         private async void addfieldsclick(object sender, BottomMenuBar.MainEventArgs e)
         {
             if (editNotificationViewModel.FinalStatus)
             {
-                await Navigation.PushAsync(new NotificationAddFields(editNotificationViewModel));
+                await OpenAddFields();
                 return;
             }
             await NavigationManager.Instance.ShowLoader();
@@ -1463,12 +1465,19 @@ namespace BelteNex
             if (editNotificationViewModel.FinalStatus)
             {
                 await NavigationManager.Instance.StopLoader();
-                await Navigation.PushAsync(new NotificationAddFields(editNotificationViewModel));
+                await OpenAddFields();
             }
             else
             {
                 await ShowMessage(AppResources.trylater_err_msg_, false);
             }
+        }
+
+        private async Task OpenAddFields()
+        {
+            editNotificationViewModel.EditNotificationCriterias = new ObservableCollection<StoreFields>(
+                editNotificationViewModel.EditNotificationCriterias.Where(F => !copyofstoreNotificationFields.Any(C => C.CritID == F.critId)));
+            await Navigation.PushAsync(new NotificationAddFields(editNotificationViewModel));
         }
 
         /// <summary>
@@ -1524,8 +1533,7 @@ namespace BelteNex
         private async void DetailsContentVIew_EditTapped(object sender, DetailsContentVIew.DetailsContentEventArgs e)
         {
             e.NotificationDetaisl.EntryEnabling = true;
-            // Once the fields are loaded (add fields), a field with a value list takes its value
-            // from NotificationPicklist.
+            // A field with a value list takes its value from NotificationPicklist.
             var field = editNotificationViewModel.StoreFields?.FirstOrDefault(F => F.critId == e.NotificationDetaisl.CritID && F.isDropDown);
             if (field != null)
             {

@@ -36,6 +36,8 @@ namespace BelteNex
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             App.StartCheckifOnline(stackToolbarColor, this);
+            MessagingCenter.Subscribe<App>(this, "RefreshPage", sender => stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red);
+            stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red;
             TopBarInfo.TitleText = AppResources.add_notification;
 
             // Only the picklist and the field list this page opened are answered.

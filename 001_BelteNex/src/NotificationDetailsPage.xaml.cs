@@ -40,7 +40,11 @@ namespace BelteNex
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             App.StartCheckifOnline(stackToolbarColor, this);
+            MessagingCenter.Subscribe<App>(this, "RefreshPage", sender => stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red);
+            stackToolbarColor.BackgroundColor = App.CheckIfInternet() ? Color.FromHex("#00F000") : Color.Red;
             TopBarInfo.TitleText = AppResources.add_notification;
+            // A new notification has no previous values.
+            NotificationBottombar.CurrentAndprePageIconVisibility = false;
             _tdLinx = tdLinx;
 
             // Only the picklist and the field list this page opened are answered.

@@ -294,7 +294,8 @@ namespace BelteNex.PhoneStandIn
 
         /// <summary>
         /// Scrolls a list (named by its x:Name) to its end: the renderer reports its last screenful
-        /// of rows as appearing (ListView.ItemAppearing).
+        /// of rows as appearing (ListView.ItemAppearing), or a CollectionView's scroll to its last
+        /// item (ItemsView.Scrolled).
         /// </summary>
         public string Scroll(string name)
         {
@@ -302,7 +303,14 @@ namespace BelteNex.PhoneStandIn
             {
                 var popups = Popups();
                 var page = popups.Count > 0 ? popups[popups.Count - 1] : Leaf(ShownRoot());
-                var list = page?.FindByName<ListView>(name) ?? throw new PhoneException("No list \"" + name + "\" is on the screen.");
+                var view = page?.FindByName<VisualElement>(name);
+                if (view is ItemsView items)
+                {
+                    var count = items.ItemsSource?.Cast<object>().Count() ?? 0;
+                    items.SendScrolled(new ItemsViewScrolledEventArgs { VerticalDelta = 1, FirstVisibleItemIndex = Math.Max(0, count - MaxRows), LastVisibleItemIndex = count - 1 });
+                    return;
+                }
+                var list = view as ListView ?? throw new PhoneException("No list \"" + name + "\" is on the screen.");
                 var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
                 for (int i = Math.Max(0, cells.Count - MaxRows); i < cells.Count; i++)
                     list.SendCellAppearing(cells[i]);

@@ -1,5 +1,5 @@
 // Stand-in for Plugin.DeviceInfo (package Plugin.DeviceInfo): the phone's id, app version and
-// OS version, set by the phone stand-in.
+// OS version.
 using System;
 using Plugin.DeviceInfo.Abstractions;
 
@@ -7,10 +7,9 @@ namespace Plugin.DeviceInfo.Abstractions
 {
     public interface IDeviceInfo
     {
-        // The setters are for the phone stand-in.
-        string Id { get; set; }
-        string AppVersion { get; set; }
-        string VersionNumber { get; set; }
+        string Id { get; }
+        string AppVersion { get; }
+        string VersionNumber { get; }
     }
 }
 
@@ -24,9 +23,9 @@ namespace Plugin.DeviceInfo
     class DeviceInfoImplementation : IDeviceInfo
     {
         // The id stays the same on this machine: 16 hex digits from its name.
-        public string Id { get; set; } = StableId(Environment.MachineName);
-        public string AppVersion { get; set; } = "1.0";
-        public string VersionNumber { get; set; } = "9";
+        public string Id { get; } = StableId(Environment.MachineName);
+        public string AppVersion { get; } = "1.0";
+        public string VersionNumber { get; } = "9";
 
         static string StableId(string name)
         {

@@ -9,18 +9,12 @@ namespace Plugin.Geolocator.Abstractions
 {
     public class Position
     {
-        public Position()
-        {
-        }
-
         public Position(double latitude, double longitude)
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.Now;
         }
 
-        public DateTimeOffset Timestamp { get; set; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
     }

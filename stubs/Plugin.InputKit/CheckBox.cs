@@ -1,6 +1,5 @@
 // Stand-in for Plugin.InputKit's CheckBox (package Plugin.InputKit): a box that a tap checks
 // and unchecks. The box is a Label showing "[x]" or "[ ]".
-using System;
 using Xamarin.Forms;
 
 namespace Plugin.InputKit.Shared.Controls
@@ -30,8 +29,6 @@ namespace Plugin.InputKit.Shared.Controls
             BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(CheckBox), 5f);
 
         readonly Label box = new Label { Text = "[ ]" };
-
-        public event EventHandler CheckChanged;
 
         public CheckBox()
         {
@@ -73,7 +70,6 @@ namespace Plugin.InputKit.Shared.Controls
         void OnIsCheckedChanged()
         {
             box.Text = IsChecked ? "[x]" : "[ ]";
-            CheckChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Plugin.Permissions (package Plugin.Permissions): the phone's permission state,
-// which the phone stand-in sets; a request gets the answer the stand-in gives for the user.
+// which the phone stand-in sets; a request is answered as if the user taps Allow.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Permissions.Abstractions;
@@ -41,9 +41,6 @@ namespace Plugin.Permissions
         {
             implementation.Statuses[permission] = status;
         }
-
-        // Set by the phone stand-in: how the user answers a request (Granted: taps Allow).
-        public static PermissionStatus RequestAnswer { get; set; } = PermissionStatus.Granted;
     }
 
     class PermissionsImplementation : IPermissions
@@ -55,7 +52,7 @@ namespace Plugin.Permissions
             return Task.FromResult(Statuses.TryGetValue(permission, out var status) ? status : PermissionStatus.Unknown);
         }
 
-        // Only permissions not yet granted are asked; the user's answer is kept.
+        // Only permissions not yet granted are asked; the user taps Allow, and the answer is kept.
         public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
         {
             var results = new Dictionary<Permission, PermissionStatus>();
@@ -63,7 +60,7 @@ namespace Plugin.Permissions
             {
                 if (!Statuses.TryGetValue(permission, out var status) || status != PermissionStatus.Granted)
                 {
-                    status = CrossPermissions.RequestAnswer;
+                    status = PermissionStatus.Granted;
                     Statuses[permission] = status;
                 }
                 results[permission] = status;

@@ -1,7 +1,6 @@
 // Stand-in for Rg.Plugins.Popup's PopupPage (package Rg.Plugins.Popup): a page shown above the
 // current page by PopupNavigation. Only the members BelteNex uses.
 using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
@@ -39,13 +38,6 @@ namespace Rg.Plugins.Popup.Pages
         protected override bool OnBackButtonPressed()
         {
             return false;
-        }
-
-        // Called by the phone stand-in when the user taps outside the popup's content.
-        public void SendBackgroundClick()
-        {
-            if (CloseWhenBackgroundIsClicked)
-                PopupNavigation.Instance.RemovePageAsync(this);
         }
     }
 }
