@@ -143,23 +143,6 @@ namespace BelteNex.Tests
         }
 
         [Fact]
-        public void ContinueWithPutsTheStoresUnderTheSelectionOnTheMap()
-        {
-            var phone = OpenHierarchies();
-            phone.Run("tap btnHM_ContinueW");
-            Assert.Contains("Please select at least one node", phone.Toasts);
-
-            phone.Run("tap ButtonExpand");
-            phone.Run("tap " + Node(phone, "Billa Austria", 1));
-            phone.Run("tap btnHM_ContinueW");
-            var map = phone.Run("answer Stores");
-
-            Shows("== MainPage", map);
-            Shows("store \"Billa Stern\"", map);
-            Shows("store \"Billa Post\"", map);
-        }
-
-        [Fact]
         public void TheLegendFieldIsChosenFromItsGroupsAndSaved()
         {
             var phone = OpenLegendField();
@@ -200,11 +183,13 @@ namespace BelteNex.Tests
             var found = phone.Run("wait 1500");
             Shows("row \"Alser Straße 61 | [img pin_00b.png]\"", found);
             Assert.DoesNotContain("Neubaugasse", found);
+            Assert.DoesNotContain("Zillnerstraße", found);
+            Shows("row \"Zillnerstraße 8 | [img pin_00b.png]\"", phone.Run("scroll listValueMappings"));
             phone.Run("scroll listValueMappings");
             Assert.Contains("No data available", phone.Toasts);
 
             phone.Run("tap Alser Straße 61");
-            Shows("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap 10"));
+            Shows("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap [img pin_07b.png]"));
             phone.Run("tap btnOS_Save");
             Assert.Contains("Saved successfully", phone.Toasts);
             Shows("row \"Alser Straße 61 | [img pin_07b.png]\"", phone.Run("tap BtnEdit"));

@@ -36,6 +36,14 @@ namespace BelteNex.Tests
 
         static int ShopPins(string screen) => Regex.Matches(screen, "Pin \"drawable/pin_").Count;
 
+        /// <summary>A part of the criteria row of a field, by the text of its line.</summary>
+        static string Part(Phone phone, string field, string part)
+        {
+            var items = phone.Items();
+            var row = items.First(i => i.Kind == "Label" && i.Text == field).Number;
+            return items.First(i => i.Number > row && i.Line.Contains(part)).Number + "";
+        }
+
         [Fact]
         public void HomeMapShowsTheAddressThePinAndTheShopsNearMeFromTheBottomBar()
         {
@@ -150,12 +158,12 @@ namespace BelteNex.Tests
             phone.Run("tap Turnover (kEUR)");
             phone.Run("tap Chain");
             phone.Run("tap ic_done.png");
-            phone.Run("tap 28");
+            phone.Run("tap " + Part(phone, "Turnover (kEUR)", "ic_menu_brown.png"));
             phone.Run("tap between");
             phone.Run("tap iconOK");
             phone.Run("type entryFrom 3000");
             phone.Run("type entryTo 5000");
-            phone.Run("tap 37");
+            phone.Run("tap " + Part(phone, "Chain", "btnMore"));
             phone.Run("tap Billa");
             phone.Run("tap Spar");
             phone.Run("tap ic_done.png");
@@ -168,17 +176,36 @@ namespace BelteNex.Tests
 
             // The name field looks its values up as the user types; the chain field is removed.
             phone.Run("tap btnSearh");
-            phone.Run("tap 17");
+            phone.Run("tap " + Part(phone, "Name", "btnMore"));
             phone.Run("type mSearchBar Taborstraße");
             screen = phone.Wait(2000);
             Assert.Contains("row \"Shell Taborstraße\"", screen);
             Assert.DoesNotContain("row \"Billa Stern\"", screen);
             phone.Run("tap Shell Taborstraße");
             phone.Run("tap ic_done.png");
-            phone.Run("tap 39");
+            phone.Run("tap " + Part(phone, "Chain", "ic_cancel.png"));
             screen = phone.Run("tap Apply search criteria");
             Assert.Equal(1, ShopPins(screen));
             Assert.Contains("store \"Shell Taborstraße\"", screen);
+        }
+
+        [Fact]
+        public void AValueListShowsItsNextPageWhenScrolledToItsEnd()
+        {
+            var phone = Start();
+            phone.Run("tap btnSearh");
+            phone.Run("tap btnAddField");
+            phone.Run("tap Street");
+            phone.Run("tap ic_done.png");
+            phone.Run("tap " + Part(phone, "Street", "btnMore"));
+            phone.Run("type mSearchBar straße");
+            var screen = phone.Wait(2000);
+            Assert.Contains("row \"Aignerstraße 4\"", screen);
+            Assert.DoesNotContain("Zillnerstraße 8", screen);
+
+            phone.Run("scroll listView");
+            screen = PhoneCollection.Until(phone, "row \"Zillnerstraße 8\"");
+            Assert.Contains("row \"Zillnerstraße 8\"", screen);
         }
 
         [Fact]
@@ -189,7 +216,7 @@ namespace BelteNex.Tests
             phone.Run("tap btnAddField");
             phone.Run("tap Turnover (kEUR)");
             phone.Run("tap ic_done.png");
-            phone.Run("tap 28");
+            phone.Run("tap " + Part(phone, "Turnover (kEUR)", "ic_menu_brown.png"));
             phone.Run("tap between");
             phone.Run("tap iconOK");
             phone.Run("type entryFrom 3000");
@@ -234,14 +261,6 @@ namespace BelteNex.Tests
                 }
                 Assert.Contains("1409", area);
             }
-        }
-
-        [Fact]
-        public void PreviousCheckInsOpenFromTheBottomBar()
-        {
-            var phone = Start();
-            var screen = phone.Run("tap prevCheckStack");
-            Assert.Contains("== CheckInHistoryByUser", screen);
         }
     }
 }

@@ -123,6 +123,21 @@ namespace BelteNex.Tests
         }
 
         [Fact]
+        public void AValueListFieldTakesThePicklistFromTheFirstTapAndAddFieldLeavesOutTheShownFields()
+        {
+            var phone = MyNotifications();
+            phone.Tap("Kiosk Schottentor");
+
+            var picklist = phone.Tap(phone.Items().First(i => i.Line.Contains("Type | :")).Number + 2 + "");
+            Assert.Contains("== popup NotificationPicklist", picklist);
+            phone.Tap("Kiosk");
+            phone.Tap("lblDone");
+            var offered = phone.Tap("AddFieldsstack");
+            Assert.Contains("row \"Postcode\"", offered);
+            Assert.DoesNotContain("row \"Street\"", offered);
+        }
+
+        [Fact]
         public void APhonePhotoIsSavedAndASavedPhotoIsDeleted()
         {
             var phone = MyNotifications();
@@ -193,6 +208,8 @@ namespace BelteNex.Tests
 
             var form = phone.Tap("AddNotifications");
             Assert.Contains("== NotificationDetailsPage", form);
+            // A new notification has no previous values to show.
+            Assert.DoesNotContain("currentpageStack", form);
             phone.Type(phone.Items().First(i => i.Line.Contains("TDBorderedEntry \"+43 1 5842726\"")).Number + "", "+43 1 5842799");
             phone.Type("CommentBox", "New phone number");
             Assert.Contains("TOAST: Saved successfully", phone.Tap("btnOS_Save"));

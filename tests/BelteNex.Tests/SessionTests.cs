@@ -183,6 +183,8 @@ namespace BelteNex.Tests
             phone.Run("tap btnNoMenuBack");
             Assert.Contains("web: \"Imprint BelteNex Demo", phone.Run("tap ImpressumId"));
             Assert.True(Saw("REQ: GET /tdapi/TDApiDoc/Impressum/en"));
+            phone.Run("tap btnNoMenuBack");
+            Assert.Contains(TopBarStrip("#FF0000"), phone.Run("offline"));
         }
 
         [Fact]

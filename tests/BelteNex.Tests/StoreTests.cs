@@ -97,7 +97,7 @@ namespace BelteNex.Tests
             Assert.Contains("row \"Billa Stern | ", screen);
             Assert.Contains("Street | : | Thaliastraße 140 | Monthly visi", screen);
 
-            phone.Run("tap 5");
+            phone.Run("tap " + phone.Items().First(i => i.Line.Contains("row \"Billa Stern |")).Number);
             screen = Until(phone, "TDLinx: 1000001");
             Assert.Contains("[stack: MainPage > CheckInHistoryByUser > StoreDetailInfo]", screen);
             Assert.Contains("lblName Label \"Billa Stern GmbH\"", screen);
