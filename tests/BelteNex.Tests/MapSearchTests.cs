@@ -34,6 +34,18 @@ namespace BelteNex.Tests
             return phone;
         }
 
+        /// <summary>Signed in, on the advanced search with these fields added.</summary>
+        static Phone AdvancedSearchWith(params string[] fields)
+        {
+            var phone = Start();
+            phone.Run("tap btnSearh");
+            phone.Run("tap btnAddField");
+            foreach (var field in fields)
+                phone.Run("tap " + field);
+            phone.Run("tap ic_done.png");
+            return phone;
+        }
+
         static int ShopPins(string screen) => Regex.Matches(screen, "Pin \"drawable/pin_").Count;
 
         /// <summary>A part of the criteria row of a field, by the text of its line.</summary>
@@ -152,12 +164,7 @@ namespace BelteNex.Tests
         [Fact]
         public void AdvancedSearchFiltersByOperatorsAndValuesAndShowsOnlyTheMatchingStores()
         {
-            var phone = Start();
-            phone.Run("tap btnSearh");
-            phone.Run("tap btnAddField");
-            phone.Run("tap Turnover (kEUR)");
-            phone.Run("tap Chain");
-            phone.Run("tap ic_done.png");
+            var phone = AdvancedSearchWith("Turnover (kEUR)", "Chain");
             phone.Run("tap " + Part(phone, "Turnover (kEUR)", "ic_menu_brown.png"));
             phone.Run("tap between");
             phone.Run("tap iconOK");
@@ -192,11 +199,7 @@ namespace BelteNex.Tests
         [Fact]
         public void AValueListShowsItsNextPageWhenScrolledToItsEnd()
         {
-            var phone = Start();
-            phone.Run("tap btnSearh");
-            phone.Run("tap btnAddField");
-            phone.Run("tap Street");
-            phone.Run("tap ic_done.png");
+            var phone = AdvancedSearchWith("Street");
             phone.Run("tap " + Part(phone, "Street", "btnMore"));
             phone.Run("type mSearchBar straße");
             var screen = phone.Wait(2000);
@@ -211,11 +214,7 @@ namespace BelteNex.Tests
         [Fact]
         public void SavedQueryIsListedOpensItsCriteriaIsDeletedAndTheDataAreaSwitches()
         {
-            var phone = Start();
-            phone.Run("tap btnSearh");
-            phone.Run("tap btnAddField");
-            phone.Run("tap Turnover (kEUR)");
-            phone.Run("tap ic_done.png");
+            var phone = AdvancedSearchWith("Turnover (kEUR)");
             phone.Run("tap " + Part(phone, "Turnover (kEUR)", "ic_menu_brown.png"));
             phone.Run("tap between");
             phone.Run("tap iconOK");

@@ -203,7 +203,7 @@ namespace BelteNex.Services.APIServices
                 // StatusCode itself.
                 var response = await client.ExecuteTaskAsync(request);
                 var output = ParseApiResponse(response);
-                // Hand the reply on only after the caller's current work on its thread has finished
+                // Hand the reply on only after the caller's current work on its thread has finished.
                 await Task.Yield();
                 finalHandler?.Invoke(output);
             }
