@@ -103,10 +103,10 @@ namespace BelteNex
             }
          }
 
-        protected void OnBackButton(Object sender, Controls.TopMenuBar.TopbarEventArgs e)
+        protected async void OnBackButton(Object sender, Controls.TopMenuBar.TopbarEventArgs e)
         {
             TopBarInfo.IsEnabled = false;
-            NavigationManager.Instance.PopAsync();
+            await NavigationManager.Instance.PopAsync();
             TopBarInfo.IsEnabled = true;
         }
     }

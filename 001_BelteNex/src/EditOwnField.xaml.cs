@@ -164,15 +164,15 @@ namespace BelteNex
 
                 var hasData = false;
                 // The save goes ahead only if at least one field differs from its loaded value.
-                // The loop stops at the first difference. With no configured fields, nothing is
-                // saved and the no-update message is shown.
+                // Every field is checked, so each date field is put in its string form before the
+                // post. With no configured fields, nothing is saved and the no-update message is
+                // shown.
                 foreach (var field in editModel.Items)
                 {
                     var verifiedField = VerifyFieldValue(field);
                     if (!verifiedField.value.Equals(field.value))
                     {
                         hasData = true;
-                        break;
                     }
 
                 }
@@ -326,10 +326,10 @@ namespace BelteNex
 
         }
 
-        protected void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
+        protected async void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
         {
             TopBarInfo.IsEnabled = false;
-            NavigationManager.Instance.PopAsync();
+            await NavigationManager.Instance.PopAsync();
             TopBarInfo.IsEnabled = true;
         }
 

@@ -125,10 +125,10 @@ namespace BelteNex
             }
         }
 
-        protected void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
+        protected async void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)
         {
             TopBarInfo.IsEnabled = false;
-            NavigationManager.Instance.PopAsync();
+            await NavigationManager.Instance.PopAsync();
             TopBarInfo.IsEnabled = true;
         }
 

@@ -429,6 +429,7 @@ app.MapPost("/tdapi/Details/V1/Details", (string ids, HttpRequest r) => Locked((
 app.MapPost("/tdapi/OwnFields/UpdateOwnFields", async (string TDLinx, HttpRequest r) =>
 {
     var b = await Body(r);
+    Console.WriteLine("OWN FIELDS: " + b?.ToJsonString());
     return Locked(() =>
     {
         var s = D.StoreById(TDLinx);

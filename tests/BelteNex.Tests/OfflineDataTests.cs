@@ -210,5 +210,20 @@ namespace BelteNex.Tests
             Assert.Single(remarks, "set visit two");
             Assert.Null(Read(phone, OfflineFunctions.GetFullOfflineData).Single().Offlinecheckin);
         }
+
+        /// <summary>Linz: store 1000036's details carry no TDLinx value, so its result row has no details entry.</summary>
+        [Fact]
+        public void ASetWhoseRowHasNoDownloadedDetailsIsStillSaved()
+        {
+            var phone = Start();
+            phone.Run("longpress 48.2950 14.2700");
+
+            var screen = SaveNearMeAs(phone, "Linz");
+
+            Assert.Contains("TOAST: Saved successfully", screen);
+            Assert.DoesNotContain("TDLoader", screen);
+            var set = Assert.Single(Read(phone, OfflineFunctions.GetFullOfflineData));
+            Assert.Contains(set.OfflineResultList, r => r.TDLInx == "1000036" && r.base64String == null);
+        }
     }
 }

@@ -10,8 +10,11 @@ namespace BelteNex.Tests
     [Collection("Phone")]
     public class StoreTests : IClassFixture<Backend>
     {
+        readonly Backend _backend;
+
         public StoreTests(Backend backend)
         {
+            _backend = backend;
         }
 
         /// <summary>Signs in, waits for the map, then opens the store's details from its pin and the store panel.</summary>
@@ -143,6 +146,21 @@ namespace BelteNex.Tests
             Assert.Contains("Label \"Billa Wien\"", screen);
             Assert.Contains("AddressFirst Label \"Billa Stern,Supermarket\"", screen);
             Assert.Contains("Pin \"drawable/hier_pin48\" at 48.21638,16.37352", screen);
+        }
+
+        [Fact]
+        public void EditOwnFieldsPostsADatePickedAfterAChangedFieldAsADate()
+        {
+            var phone = OpenStore("1000007");
+            phone.Run("tap StoreMenuList");
+            phone.Run("tap EditOwnData");
+            phone.Run("type 13 Call the manager");
+            phone.Run("pick " + phone.Items().First(i => i.Kind == "DatePicker").Number + " 2026-03-15");
+
+            phone.Run("tap btnOS_Save");
+            Until(phone, "Next visit: 2026-03-15");
+
+            Assert.Contains(_backend.Log, l => l.StartsWith("OWN FIELDS: ") && l.Contains("\"value\":\"2026-03-15\""));
         }
     }
 

@@ -65,6 +65,8 @@ namespace BelteNex.Controls
         private void CustomEnt_TextChanged(object sender, TextChangedEventArgs e)
         {
             var vm = this.BindingContext as DetailsCategory;
+            // An editor whose text was never set reports a null old text; it counts as empty.
+            e = new TextChangedEventArgs(e.OldTextValue ?? string.Empty, e.NewTextValue);
             var current = e.NewTextValue.Count();
             var old = e.OldTextValue.Count();
            

@@ -59,7 +59,8 @@ namespace BelteNex.Popup
         {
             _sb = new StringBuilder();
             byte[] _byte = this.GetImage(url);
-            _sb.Append(Convert.ToBase64String(_byte, 0, _byte.Length));
+            if (_byte != null)
+                _sb.Append(Convert.ToBase64String(_byte, 0, _byte.Length));
             return _sb.ToString();
         }
 
@@ -128,8 +129,8 @@ namespace BelteNex.Popup
                     foreach (var item in OfflineSaveResultList)
                     {
                         // Each result row is matched to its downloaded details by TDLinx and takes
-                        // that entry's PhotoURL.
-                        item.base64String = OfflineStoreDetailsList.FirstOrDefault(x => x.TDLinx == item.TDLInx).PhotoURL;
+                        // that entry's PhotoURL; a row without downloaded details gets none.
+                        item.base64String = OfflineStoreDetailsList.FirstOrDefault(x => x.TDLinx == item.TDLInx)?.PhotoURL;
                         item.isOffline = true;
                     }
 
