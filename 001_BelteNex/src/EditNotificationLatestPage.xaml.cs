@@ -379,14 +379,17 @@ namespace BelteNex
                 if (e.PropertyName.Equals("Status"))
                 {
                     // A failed load shows the retry message and pops the page. When offline,
-                    // nothing is populated.
+                    // nothing is populated, but the loader is still stopped.
                     if (!editNotificationViewModel.Status)
                     {
                         await ShowMessage(AppResources.trylater_err_msg_);
                         return;
                     }
                     if (!isOnline)
+                    {
+                        await NavigationManager.Instance.StopLoader();
                         return;
+                    }
                     // Fields with this critId are left out of every list built below.
                     var NotificationFieldNotAPI = editNotificationViewModel.NotificationFields.Where(F => F.critId != "1|1409|1");
                     // Order matters: PopulateFieldsList fills tempListItems, PrepareTempList
@@ -470,7 +473,7 @@ namespace BelteNex
         private void SetUIProperties()
         {
             // Every pass overwrites the same controls, so the last item in NotificationField wins.
-            // The checks read SelectedFields, but the displayed values come from
+            // The checks read SelectedFields, but the displayed texts come from
             // notificationHistoryByUserModel.
             foreach (var SelectedFields in editNotificationViewModel.NotificationField)
             {
@@ -485,12 +488,11 @@ namespace BelteNex
 
                 #region GeoCode
                 checkedStatus = checkboxCheckGeoCodes.IsChecked = ((SelectedFields.CheckGeoCode != null) && (SelectedFields.CheckGeoCode != ""));
-                if (!string.IsNullOrEmpty(SelectedFields.CheckGeoCode))
+                // A loaded value of "True" or "False" (any case) decides the check; any other
+                // non-empty value leaves it checked.
+                if (Boolean.TryParse(SelectedFields.CheckGeoCode, out bool checkGeoCode))
                 {
-                    // Boolean.Parse accepts only "True" or "False" in any case, so any other value
-                    // throws. The caller's catch then skips the rest of the setup, including the
-                    // rotator source and the list height.
-                    checkboxCheckGeoCodes.IsChecked = Boolean.Parse(notificationHistoryByUserModel.CheckGeoCode);
+                    checkboxCheckGeoCodes.IsChecked = checkGeoCode;
                     checkedStatus = checkboxCheckGeoCodes.IsChecked;
                 }
                 #endregion
@@ -713,6 +715,7 @@ namespace BelteNex
                         await NavigationManager.Instance.StopLoader();
                         return;
                     }
+                    await NavigationManager.Instance.StopLoader();
                 }
                 else if (e.PropertyName.Equals("Status")
                              && !editNotificationViewModel.Status)

@@ -105,6 +105,7 @@ namespace BelteNex {
 
                 model.GetNotificationHistoryCommand.Invoke(null);
 
+                model.PropertyChanged -= Model_PropertyChanged;
                 model.PropertyChanged += Model_PropertyChanged;
             });
 
@@ -120,6 +121,7 @@ namespace BelteNex {
 
                 model.GetNotificationHistoryCommand.Invoke(null);
 
+                model.PropertyChanged -= Model_PropertyChanged;
                 model.PropertyChanged += Model_PropertyChanged;
             });
 

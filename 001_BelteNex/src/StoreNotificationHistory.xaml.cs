@@ -67,6 +67,7 @@ namespace BelteNex
                 lb_noNotification.IsVisible = false;
 
                 model.GetStoreNotificationHistoryCommand(null);
+                model.PropertyChanged -= Model_PropertyChanged;
                 model.PropertyChanged += Model_PropertyChanged;
             }
 

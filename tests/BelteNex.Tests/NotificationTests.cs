@@ -231,5 +231,99 @@ namespace BelteNex.Tests
             Assert.Contains("lbl_comment_review Label \"Owner could not be confirmed\"", popup);
             Assert.DoesNotContain("NotificationHistoryPopup", phone.Tap("iconClose"));
         }
+
+        /// <summary>
+        /// Has the history page's view model report a failed reload, as its service does on a
+        /// reply other than 200, and counts the error toasts it brings.
+        /// </summary>
+        static int ErrorToastsOfAFailedReload<TPage>(Phone phone, string modelField) where TPage : Xamarin.Forms.Page
+        {
+            var before = phone.Toasts.Count(t => t.Contains("Something went wrong"));
+            phone.Do(() =>
+            {
+                var page = Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.OfType<TPage>().Last();
+                var model = typeof(TPage).GetField(modelField, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page);
+                model.GetType().GetProperty("Status").SetValue(model, false);
+            });
+            return phone.Toasts.Count(t => t.Contains("Something went wrong")) - before;
+        }
+
+        [Fact]
+        public void MyHistoryReloadedAfterAnEditAndAMissingStoreReportsAFailureOnce()
+        {
+            var phone = MyNotifications();
+            phone.Tap("Shell Post");
+            PhoneCollection.Until(phone, "row \"Phone | : |");
+            Assert.Contains("== NotificationHistoryByUser", phone.Tap("btnOS_Save"));
+            phone.Tap("lblmissingStore");
+            phone.Tap("Add field");
+            phone.Tap("Name");
+            phone.Tap("lblDone");
+            phone.Type(phone.Items().First(i => i.Line.Contains("TDBorderedEntry")).Number + "", "Trafik Rathausplatz");
+            Assert.Contains("== NotificationHistoryByUser", phone.Tap("btnOS_Save"));
+
+            Assert.Equal(1, ErrorToastsOfAFailedReload<BelteNex.NotificationHistoryByUser>(phone, "model"));
+        }
+
+        /// <summary>Signed in, the notification history of Shell Post, whose open notification is mine.</summary>
+        static Phone ShellPostNotifications()
+        {
+            var phone = SignedIn.Start();
+            phone.Tap("DropDownID");
+            phone.Tap("iconNielson");
+            phone.Type("entryCaltaviaSearch", "Shell Post");
+            phone.Tap("iconDoneCaltaviaSearch");
+            phone.Tap("1000003");
+            phone.Tap("stackStoreInfo");
+            phone.Tap("StoreMenuList");
+            phone.Tap("Notifications");
+            return phone;
+        }
+
+        [Fact]
+        public void AStoresHistoryReloadedAfterTwoEditsReportsAFailureOnce()
+        {
+            var phone = ShellPostNotifications();
+            for (int i = 0; i < 2; i++)
+            {
+                phone.Tap(phone.Items().First(r => r.Line.Contains("| open |")).Number + "");
+                PhoneCollection.Until(phone, "row \"Phone | : |");
+                Assert.Contains("== StoreNotificationHistory", phone.Tap("btnOS_Save"));
+            }
+
+            Assert.Equal(1, ErrorToastsOfAFailedReload<BelteNex.StoreNotificationHistory>(phone, "model"));
+        }
+
+        [Fact]
+        public void AnOpenNotificationOpenedOfflineStopsTheLoader()
+        {
+            var phone = ShellPostNotifications();
+            phone.Offline();
+            phone.Tap(phone.Items().First(r => r.Line.Contains("| open |")).Number + "");
+
+            var screen = phone.Run("wait 1000");
+            Assert.Contains("== EditNotificationLatestPage", screen);
+            Assert.DoesNotContain("TDLoader", screen);
+        }
+
+        [Fact]
+        public void ThePicklistShowsItsWholeListAgainWhenTheSearchIsCleared()
+        {
+            var phone = MyNotifications();
+            phone.Tap("Kiosk Schottentor");
+            var all = phone.Tap(phone.Items().First(i => i.Line.Contains("Type | :")).Number + 2 + "");
+            Assert.Contains("row \"Supermarket\"", all);
+
+            phone.Type("mSearchBar", "Ki");
+            var filtered = phone.Run("wait 1500");
+            Assert.Contains("row \"Kiosk\"", filtered);
+            Assert.DoesNotContain("row \"Supermarket\"", filtered);
+            phone.Type("mSearchBar", "");
+            Assert.Contains("row \"Supermarket\"", phone.Run("wait 1500"));
+            // Cleared within the second the search waits for more typing.
+            phone.Type("mSearchBar", "Ki");
+            phone.Type("mSearchBar", "");
+            Assert.Contains("row \"Supermarket\"", phone.Run("wait 1500"));
+        }
     }
 }

@@ -65,7 +65,7 @@ namespace BelteNex.Popup
 			{
 				// Sent before the pop so the previous screen refreshes with the new selection.
 				MessagingCenter.Send(this, "Refresh");
-				ClosePopUp();
+				await ClosePopUp();
 			}
 			else
 			{

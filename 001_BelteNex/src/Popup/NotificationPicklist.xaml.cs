@@ -80,8 +80,14 @@ namespace BelteNex.Popup
         {
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                // Bind a new empty collection so the list is visibly cleared.
-                viewModel.SearchPickListVal = new System.Collections.ObjectModel.ObservableCollection<SearchFieldPicklist>();
+                // A throttled search still waiting for the old text is dropped.
+                throttleCts.Cancel();
+                // In server mode, bind a new empty collection so the list is visibly cleared until
+                // the reload below; otherwise the loaded picklist is shown whole again.
+                if (ajaxValue)
+                {
+                    viewModel.SearchPickListVal = new System.Collections.ObjectModel.ObservableCollection<SearchFieldPicklist>();
+                }
                 listView.ItemsSource = viewModel.SearchPickListVal;
                 
                 // Clearing the text in server mode reloads the full picklist and hides the search
