@@ -488,9 +488,9 @@ namespace BelteNex
 
                 #region GeoCode
                 checkedStatus = checkboxCheckGeoCodes.IsChecked = ((SelectedFields.CheckGeoCode != null) && (SelectedFields.CheckGeoCode != ""));
-                // A loaded value of "True" or "False" (any case) decides the check; any other
-                // non-empty value leaves it checked.
-                if (Boolean.TryParse(SelectedFields.CheckGeoCode, out bool checkGeoCode))
+                // Boolean.TryParse accepts only "True" or "False" in any case; any other value of
+                // the history model leaves the check as the loaded value set it.
+                if (!string.IsNullOrEmpty(SelectedFields.CheckGeoCode) && Boolean.TryParse(notificationHistoryByUserModel.CheckGeoCode, out bool checkGeoCode))
                 {
                     checkboxCheckGeoCodes.IsChecked = checkGeoCode;
                     checkedStatus = checkboxCheckGeoCodes.IsChecked;
