@@ -384,6 +384,9 @@ namespace BelteNex
 
                     TopBarInfo.IsEnabled = false;
                     viewmodel.HierarchiesResultListCommand.Invoke(10503);
+                    // Removing first keeps one handler when continue-with is tried again after a
+                    // failed request.
+                    viewmodel.PropertyChanged -= Model_ResultListPropertyChanged;
                     viewmodel.PropertyChanged += Model_ResultListPropertyChanged;
 
                     return;
@@ -404,6 +407,7 @@ namespace BelteNex
                         TopBarInfo.IsEnabled = false;
                         currentdataArea = model.groupId;
                          viewmodel.HierarchiesResultListCommand.Invoke(model.groupId);
+                         viewmodel.PropertyChanged -= Model_ResultListPropertyChanged;
                          viewmodel.PropertyChanged += Model_ResultListPropertyChanged;
                      }
                  }

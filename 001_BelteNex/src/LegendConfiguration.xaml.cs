@@ -223,6 +223,10 @@ namespace BelteNex
                 {
                     await ShowMessage(AppResources.NA);
                 }
+                else
+                {
+                    await ShowMessage(AppResources.trylater_err_msg_);
+                }
             }
         }
         protected async void OnBackButton(object sender, TopMenuBar.TopbarEventArgs e)

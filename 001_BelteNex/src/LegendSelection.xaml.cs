@@ -113,11 +113,14 @@ namespace BelteNex
                             // prefix that SetupMappingIcons writes. For example "Pin_07.png" or
                             // "pin_07b.png" both give "07". A name shorter than six characters
                             // throws, and the catch below logs it.
+                            // An earlier pick for the same row is dropped, so one icon is sent.
+                            viewModel.sendMappingIconList.Remove(viewModel.sendMappingIconList.FirstOrDefault(F => F.CritValue.Equals("1")));
                             SetIconModel unspecified = new SetIconModel("1", dataItem.MappingIcon.Substring(4, 2));
                             viewModel.sendMappingIconList.Add(unspecified);
                         }
                         else if (dataItem.picklistValue == "No")
                         {
+                            viewModel.sendMappingIconList.Remove(viewModel.sendMappingIconList.FirstOrDefault(F => F.CritValue.Equals("0")));
                             SetIconModel unspecified = new SetIconModel("0", dataItem.MappingIcon.Substring(4, 2));
                             viewModel.sendMappingIconList.Add(unspecified);
                         }
@@ -325,7 +328,9 @@ namespace BelteNex
                         await NavigationManager.Instance.ShowLoader();
                         viewModel.CearLegendFieldOfIconCommand.Invoke(criterId);
                         // This handler watches for ClearIconApiStatus. On success it shows the
-                        // cleared message and leaves the page.
+                        // cleared message and leaves the page. Removing it first keeps one
+                        // attached when a clear is tried again.
+                        viewModel.PropertyChanged -= ClearAPI_PropertyChanged;
                         viewModel.PropertyChanged += ClearAPI_PropertyChanged;
                     }
                     else
@@ -343,6 +348,7 @@ namespace BelteNex
                     {
                         await NavigationManager.Instance.ShowLoader();
                         viewModel.CearLegendFieldOfIconCommand.Invoke(criterId);
+                        viewModel.PropertyChanged -= ClearAPI_PropertyChanged;
                         viewModel.PropertyChanged += ClearAPI_PropertyChanged;
                     }
                     else if (answere == AppResources.no)
@@ -372,7 +378,7 @@ namespace BelteNex
                 await NavigationManager.Instance.StopLoader();
                 NavigationManager.Instance.PopAsync();
             }
-            else
+            else if (e.PropertyName.Equals("ClearIconApiStatus"))
             {
                 if (Device.RuntimePlatform == "iOS")
                 {
@@ -409,14 +415,16 @@ namespace BelteNex
 
         /// <summary>
         /// Besides dropping the popup and refresh subscriptions, this sends the icon list and
-        /// leaves the page. Where it goes next depends on which page opened it. Only the
-        /// SettingsPage branch listens for the save status.
+        /// leaves the page. Where it goes next depends on which page opened it: LegendConfiguration
+        /// has its own branch, any other page (SettingsPage) the first. Only the first branch
+        /// listens for the save status.
         /// </summary>
         private async Task UnsubscribeMessagingHandlers()
         {
-            if (CentralDataManager.Instance.ShopsData.GetPageName() == "SettingsPage")
+            if (CentralDataManager.Instance.ShopsData.GetPageName() != "LegendConfiguration")
             {
                 viewModel.SetMappingIconCommand.Invoke(criterId);
+                viewModel.PropertyChanged -= SetMappingModel_PropertyChanged;
                 viewModel.PropertyChanged += SetMappingModel_PropertyChanged;
                 MessagingCenter.Unsubscribe<MyMessage>(this, "PopUpData");
                 MessagingCenter.Unsubscribe<MappingIconList>(this, "RefreshMainPage");
@@ -434,8 +442,8 @@ namespace BelteNex
             }
         }
         /// <summary>
-        /// Status true means the icon list was saved. Any other property change on the view model
-        /// lands in the failure branch.
+        /// Status true means the icon list was saved and Status false that it was not. Other
+        /// property changes on the view model are not about the save.
         /// </summary>
         private async void SetMappingModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -462,7 +470,7 @@ namespace BelteNex
                 DependencyService.Get<IToastMessage>().ShowLongAlert(AppResources.success_save_msg);
 
             }
-            else
+            else if (e.PropertyName.Equals("Status"))
             {
                 if (Device.RuntimePlatform == "iOS")
                 {
@@ -517,9 +525,10 @@ namespace BelteNex
             Task.Delay(TimeSpan.FromMilliseconds(1000), throttleCts.Token)
                 .ContinueWith(delegate
                 {
-                    // A search runs only when 30 or more values were loaded and the text has more
-                    // than two characters: "ab" does nothing, "abc" queries.
-                    if (viewModel.CountOfRecords && e.NewTextValue.Length > 2)
+                    // A server search runs only when 30 or more values were loaded and the text has
+                    // more than two characters: "ab" does nothing, "abc" queries. Fewer values are
+                    // filtered here on every text.
+                    if (!viewModel.CountOfRecords || e.NewTextValue.Length > 2)
                     {
                         if (viewModel.CountOfRecords)
                         {
@@ -542,6 +551,8 @@ namespace BelteNex
                                 viewModel.LegendFieldsData.Clear();
                                 viewModel.AutoCompletePickList.Clear();
                                 viewModel.LoadMoreItemsCommand.Invoke();
+                                // The constructor attached it already; removing first keeps one.
+                                viewModel.PropertyChanged -= Model_PropertyChanged;
                                 viewModel.PropertyChanged += Model_PropertyChanged;
 
                             }
@@ -631,6 +642,7 @@ namespace BelteNex
                     mSearchBar.IsEnabled = false;
                     await NavigationManager.Instance.ShowLoader();
                     viewModel.LoadMoreItemsCommand.Invoke();
+                    viewModel.PropertyChanged -= Model_PropertyChanged;
                     viewModel.PropertyChanged += Model_PropertyChanged;
                 }
             }

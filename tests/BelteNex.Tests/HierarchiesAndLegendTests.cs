@@ -207,5 +207,99 @@ namespace BelteNex.Tests
             Assert.Contains("Mapping icons cleared", phone.Toasts);
             Shows("row \"Supermarket | [img pin_00b.png]\"", phone.Run("tap BtnEdit"));
         }
+
+        [Fact]
+        public void IconsOfAShortValueListAreFilteredAsTyped()
+        {
+            var phone = EditIconsOf("Type");
+
+            phone.Run("type mSearchBar super");
+            var found = phone.Run("wait 1500");
+
+            Shows("row \"Supermarket | ", found);
+            Assert.DoesNotContain("Restaurant", found);
+        }
+
+        /// <summary>
+        /// Saves, clears and continue-with while the backend cannot be reached, then again when it
+        /// is back. Each test runs its own backend, as it stops it midway.
+        /// </summary>
+        [Collection("Phone")]
+        public class WhileTheBackendIsDown
+        {
+            [Fact]
+            public void ALegendFieldSaveThatFailsSaysSoAndEndsTheLoader()
+            {
+                var backend = new Backend();
+                try
+                {
+                    var phone = OpenLegendField();
+                    phone.Run("tap Channel");
+                    backend.Dispose();
+
+                    var screen = phone.Run("tap SettingsLegendSave");
+
+                    Assert.Contains("Something went wrong, please try again later", phone.Toasts);
+                    Assert.DoesNotContain("TDLoader", screen);
+                }
+                finally
+                {
+                    backend.Dispose();
+                }
+            }
+
+            [Fact]
+            public void AClearTriedAgainAfterAFailureClearsOnceAndLeavesOnePage()
+            {
+                var backend = new Backend();
+                try
+                {
+                    var phone = EditIconsOf("Type");
+                    backend.Dispose();
+                    phone.Run("tap lblClear");
+                    phone.Run("answer Yes");
+                    Assert.Contains("Configured icons are cleared fail", phone.Toasts);
+
+                    backend = new Backend();
+                    phone.Run("tap lblClear");
+                    var screen = phone.Run("answer Yes");
+
+                    Assert.Single(phone.Toasts, t => t == "Mapping icons cleared");
+                    Shows("== SettingsPage", screen);
+                }
+                finally
+                {
+                    backend.Dispose();
+                }
+            }
+
+            [Fact]
+            public void ContinueWithTriedAgainAfterAFailureLoadsTheSettingsOnceAndShowsTheMap()
+            {
+                var backend = new Backend();
+                try
+                {
+                    var phone = OpenHierarchies();
+                    phone.Run("tap ButtonExpand");
+                    phone.Run("tap " + Node(phone, "Billa Austria", 1));
+                    backend.Dispose();
+                    phone.Run("tap btnHM_ContinueW");
+                    phone.Run("answer Stores");
+                    Assert.Contains("The server is taking more time, please retry", phone.Toasts);
+
+                    backend = new Backend();
+                    phone.Run("tap btnHM_ContinueW");
+                    var map = phone.Run("answer Stores");
+
+                    Shows("== MainPage", map);
+                    Shows("store \"Billa Stern\"", map);
+                    Assert.Single(backend.Log, l => l.Contains("/tdapi/Settings/V1/Settings"));
+                }
+                finally
+                {
+                    backend.Dispose();
+                }
+            }
+        }
     }
 }

@@ -74,6 +74,8 @@ namespace BelteNex.Controls
                 var fullStore = this.BindingContext as ShowStoreHierarchiesViewModel;
 
                 fullStore.ShowCollapse = false;
+                // A new binding context replaces the child nodes instead of adding to them.
+                ItemsContainer.Children.Clear();
 
                 if (fullStore.Hierarchy != null && fullStore.Hierarchy.Count > 0)
                 {

@@ -745,7 +745,7 @@ namespace BelteNex.Controls
                 Margin = new Thickness(0, 0, 5, 0)
             };
             Grid.SetColumn(SettingsLegendSave, 3);
-            AddTapHandler(SettingsLegendSave, RaiseSave);
+            AddTapHandler(SettingsLegendSave, RaiseSaveLegend);
             legendGrid.Children.Add(SettingsLegendSave);
 
             SettingsLegendmenu.Children.Add(legendGrid);

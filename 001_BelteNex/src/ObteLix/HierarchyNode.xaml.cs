@@ -60,11 +60,19 @@ namespace BelteNex.ObteLix
             }
         }
 
+        // The Items collection this node listens to; a new binding context drops it.
+        System.Collections.ObjectModel.ObservableCollection<HierarchiesViewModel> subscribedItems;
+
         protected override async void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
 
-            var model = (HierarchiesViewModel)this.BindingContext;
+            if (subscribedItems != null)
+                subscribedItems.CollectionChanged -= ChildrenCollectionChanged;
+            // A null or inherited context of another type is no node to show.
+            var model = this.BindingContext as HierarchiesViewModel;
+            if (model == null)
+                return;
 
             // Each nested node adds 5 units of left margin, so depth shows as indentation.
             this.Margin = new Thickness(5, 0, 0, 0);
@@ -77,6 +85,7 @@ namespace BelteNex.ObteLix
 
             // Children that arrive later are built by ChildrenCollectionChanged, even if the node
             // was expanded before Items was filled.
+            subscribedItems = model.Items;
             model.Items.CollectionChanged += ChildrenCollectionChanged;
 
             // Only nodes built with the bool constructor show a checkbox, and then only the one
