@@ -53,10 +53,9 @@ namespace BelteNex.Services
         #region Private
         private void ConfigureRequest(RestSharp.RestRequest request)
         {
-            // The values are appended unescaped, so a search string containing '&' or '=' changes
-            // the query.
-            request.Resource = string.Format("/tdapi/PickLists/AddressesByFullText?Project=" + _project
-                + "&SearchStr=" + _searchString + "&Limit=" + _limit);
+            // The search string is escaped, so '&', '=', '#' or braces in it stay part of its value.
+            request.Resource = string.Format("/tdapi/PickLists/AddressesByFullText?Project={0}&SearchStr={1}&Limit={2}",
+                _project, Uri.EscapeDataString(_searchString), _limit);
             request.AddHeader("ContentType", "application/json");
             // Ten minutes, in milliseconds.
             request.Timeout = 600000; 
@@ -79,8 +78,8 @@ namespace BelteNex.Services
                     Model.IsBusy = false;
                     Model.Status = true;
                 }
-                // Only 200, 500 and 404 are handled; any other status leaves Status and IsBusy
-                // unchanged.
+                // 200 and 500 are handled apart; any other status (404, 400, 401, 403, or 0 when
+                // the network fails) ends the search as failed.
                 if (restResponse.StatusCode == HttpStatusCode.InternalServerError)
                 {
                     Model.IsBusy = false;
@@ -88,7 +87,7 @@ namespace BelteNex.Services
 
                     Logger.Log(this.ToString(), " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
                 }
-                if (restResponse.StatusCode == HttpStatusCode.NotFound)
+                if (restResponse.StatusCode != HttpStatusCode.OK && restResponse.StatusCode != HttpStatusCode.InternalServerError)
                 {
                     Model.IsBusy = false;
                     Model.Status = false;
@@ -99,8 +98,8 @@ namespace BelteNex.Services
             }
             catch (Exception)
             {
+                Model.IsBusy = false;
                 Model.Status = false;
-                Model.IsBusy = true;
             }
         }
         #endregion

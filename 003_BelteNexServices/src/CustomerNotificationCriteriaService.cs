@@ -125,42 +125,57 @@ namespace BelteNex.Services
 
         void HandleGetCustomerPickList(object response)
         {
-            RestResponse res = (RestResponse)response;
-            if (res.StatusCode == HttpStatusCode.OK)
+            try
             {
-                var items = JsonConvert.DeserializeObject<List<SearchFieldPicklist>>(res.Content);
-                // A body of "null" deserializes to null and is treated as no data.
-                if (items != null)
+                RestResponse res = (RestResponse)response;
+                if (res.StatusCode == HttpStatusCode.OK)
                 {
-                    Model.Status = true;
-                    // The auto-complete list is reset on every picklist load, even though results
-                    // go into the normal list while isAutoComplete is false.
-                    Model.SearchPickListAutoCompleteVal = new ObservableCollection<SearchFieldPicklist>();
-                    ObservableCollection<SearchFieldPicklist> resVal = isAutoComplete ? Model.SearchPickListAutoCompleteVal : Model.SearchPickListVal;
-                    foreach (var item in items)
+                    var items = JsonConvert.DeserializeObject<List<SearchFieldPicklist>>(res.Content);
+                    // A body of "null" deserializes to null and is treated as no data.
+                    if (items != null)
                     {
-                        resVal.Add(new SearchFieldPicklist
+                        Model.Status = true;
+                        // The auto-complete list is reset on every picklist load, even though results
+                        // go into the normal list while isAutoComplete is false.
+                        Model.SearchPickListAutoCompleteVal = new ObservableCollection<SearchFieldPicklist>();
+                        ObservableCollection<SearchFieldPicklist> resVal = isAutoComplete ? Model.SearchPickListAutoCompleteVal : Model.SearchPickListVal;
+                        foreach (var item in items)
                         {
-                            picklistId = item.picklistId,
-                            picklistValue = item.picklistValue
-                        });
-                    }
+                            resVal.Add(new SearchFieldPicklist
+                            {
+                                picklistId = item.picklistId,
+                                picklistValue = item.picklistValue
+                            });
+                        }
 
-                    CentralDataManager.Instance.ShopsData.SaveSearchPickListViewModel(_viewModel);
-                    Model.Status = true;
-                    Model.PickIsBusy = false;
-                    _viewModel.IsBusy = false;
-                    _viewModel.PickIsBusy = false;
+                        CentralDataManager.Instance.ShopsData.SaveSearchPickListViewModel(_viewModel);
+                        Model.Status = true;
+                        Model.PickIsBusy = false;
+                        _viewModel.IsBusy = false;
+                        _viewModel.PickIsBusy = false;
+                    }
+                    else
+                    {
+                        // NoDataAvailable is set to false both here and on NotFound.
+                        Model.NoDataAvailable = false;
+                    }
+                }
+                else if (res.StatusCode == HttpStatusCode.NotFound)
+                {
+                    Model.NoDataAvailable = false;
                 }
                 else
                 {
-                    // NoDataAvailable is set to false both here and on NotFound.
-                    Model.NoDataAvailable = false;
+                    Model.PickIsBusy = false;
+                    Model.Status = false;
                 }
             }
-            else if (res.StatusCode == HttpStatusCode.NotFound)
+            catch (Exception ex)
             {
-                Model.NoDataAvailable = false;
+                // A reply that cannot be read ends the load as failed.
+                Model.PickIsBusy = false;
+                Model.Status = false;
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -218,9 +233,8 @@ namespace BelteNex.Services
             {
                 start = limit - 49;
             }
-            // criteriaId, searchstr and dataAreaId are placed in path segments without escaping,
-            // so a search string containing '/' changes the route.
-            string Url = $"/tdapi/PickLists/AutoCompleteResults/{criteriaId}/{searchstr}/{start}/{limit}/{dataAreaId}";
+            // The search string is escaped, so a '/', '?' or '#' in it stays inside its path segment.
+            string Url = $"/tdapi/PickLists/AutoCompleteResults/{criteriaId}/{Uri.EscapeDataString(searchstr)}/{start}/{limit}/{dataAreaId}";
             apiService.ExecuteGet((request) =>
             {
                 request.Resource = Url;

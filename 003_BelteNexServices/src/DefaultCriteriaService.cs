@@ -21,8 +21,8 @@ namespace BelteNex.Services
         private readonly IApiRequests apiService;
          
         /// <summary>
-        /// This constructor leaves defCriteriaViewModel null, so the response handler throws when
-        /// it sets Status.
+        /// This constructor leaves defCriteriaViewModel null, so the response handler only stores
+        /// the criteria and reports no status.
         /// </summary>
         public DefaultCriteriaService(IApiRequests apiRequests)
         {
@@ -66,11 +66,13 @@ namespace BelteNex.Services
 
                 CentralDataManager.Instance.ShopsData.DefaultCriteria = newDefaultCriteriaList;
 
-                defCriteriaViewModel.Status = true;
+                if (defCriteriaViewModel != null)
+                    defCriteriaViewModel.Status = true;
             }
             else
             {
-                defCriteriaViewModel.Status = false;
+                if (defCriteriaViewModel != null)
+                    defCriteriaViewModel.Status = false;
             }
         }
 

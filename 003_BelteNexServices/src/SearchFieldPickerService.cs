@@ -65,7 +65,7 @@ namespace BelteNex.Services
                     apiService.ExecutePost(viewModel.DynamicPicklist, (request) =>
                     {
                         request.Resource = "/tdapi/PickLists/V1/PickList/";
-                    }, HandleResponse);
+                    }, response => { this.isAutoComplete = false; HandleResponse(response); });
                 }
                 else
                 {
@@ -75,7 +75,7 @@ namespace BelteNex.Services
                     apiService.ExecuteGet((request) =>
                     {
                         request.Resource = uri;
-                    }, HandleResponse);
+                    }, response => { this.isAutoComplete = false; HandleResponse(response); });
                 }//end of else
             }
             catch (Exception ex)
@@ -90,8 +90,8 @@ namespace BelteNex.Services
         {
             try
             {
-                // This flag decides how the shared HandleResponse merges the result. Both request
-                // kinds share it, so overlapping requests can mix up which branch runs.
+                // This flag decides how the shared HandleResponse merges the result; each request's
+                // callback sets it again for its own reply, so overlapping requests keep their lists.
                 this.isAutoComplete = true;
                 activePickList = viewModel.SearchPickListAutoComplete;
 
@@ -111,7 +111,7 @@ namespace BelteNex.Services
                 apiService.ExecutePost(autoCompleteInput, (request) =>
                 {
                     request.Resource = "/tdapi/PickLists/V1/AutoCompleteResults/";
-                }, HandleResponse);
+                }, response => { this.isAutoComplete = true; HandleResponse(response); });
             }
             catch (Exception ex)
             {

@@ -154,8 +154,9 @@ namespace BelteNex.Services
                 }
                 else
                 {
-                    // A failed save clears the general status flag, not the legend post flag, so a
-                    // previous true legend status stays set.
+                    // A failed save clears the legend post flag left by an earlier success, then the
+                    // general status flag.
+                    Model.PostLegendStatus = false;
                     if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                     {
                         Model.ExceptionStatus = "Server is taking more time, please retry!";
@@ -498,7 +499,7 @@ namespace BelteNex.Services
                 start = limit - 50;
             }
             limit = 49;
-            var Url = string.Format("/tdapi/PickLists/AutoCompleteResults/{0}/{1}/{2}/{3}/{4}", criteriaID, searchstr, start, limit, dataAreaID);
+            var Url = string.Format("/tdapi/PickLists/AutoCompleteResults/{0}/{1}/{2}/{3}/{4}", criteriaID, Uri.EscapeDataString(searchstr), start, limit, dataAreaID);
 
             apiService.ExecuteGet(request =>
             {
@@ -589,9 +590,8 @@ namespace BelteNex.Services
         }
 
         /// <summary>
-        /// The index advances only past non-empty values, so an empty value at index n is re-read
-        /// on every later loop pass and the rest are skipped; ids match list positions only while
-        /// no value is empty.
+        /// The index advances past every value, so an empty value is left out and the later ones
+        /// still follow; ids match list positions.
         /// </summary>
         private int ModelPicklistValues(int val)
         {
@@ -603,8 +603,8 @@ namespace BelteNex.Services
                     picklistValue = Model.MappingIconList[val].picklistValue,
                     MappingIcon = MappingIconWithoutImageName()
                 });
-                val++;
             }
+            val++;
             return val;
         }
 
@@ -665,13 +665,13 @@ namespace BelteNex.Services
             if (restResponse.StatusCode == HttpStatusCode.OK)
             {
                 var tmp = JsonConvert.DeserializeObject<List<DataAreas>>(restResponse.Content);
-                if (tmp != null)
+                if (tmp != null && tmp.Count > 0)
                 {
                     CentralDataManager.Instance.SettingsData.SaveDataAreasList(tmp);
                     var RootSettings = CentralDataManager.Instance.SettingsData.GetSettings();
                     // Picks the first data area whose id contains the stored settings value; with
-                    // no match, data[0] throws, and this handler has no catch.
-                    var data = tmp.Where(x => x.dataAreaId.Contains(RootSettings.dataAreaVal)).ToList();
+                    // no match, the first data area of the list.
+                    var data = tmp.Where(x => x.dataAreaId.Contains(RootSettings.dataAreaVal)).DefaultIfEmpty(tmp[0]).ToList();
                     MySettings.DataAreaInfo = data[0].dataAreaId;
                     Globals.ApplicationProperties["dataAreaId"] = MySettings.DataAreaInfo;
                     Console.WriteLine("API Output Time: /tdapi/PickLists/DataAreas" + DateTime.Now.ToString());

@@ -50,7 +50,8 @@ List<Criterion> Criteria(JsonNode o) =>
     (Get(o, "criteria") ?? Get(o, "criteriaWithOperators")) is JsonArray a
         ? a.Select(c => new Criterion { id = Str(c, "id"), Operator = Str(c, "Operator"), valFrom = Str(c, "valFrom") ?? "", valTo = Str(c, "valTo") ?? "" }).ToList()
         : new List<Criterion>();
-string[] Segments(string rest) => (rest ?? "").Split('/');
+// A '/' escaped inside a segment reaches the route still escaped; each segment is unescaped after the split.
+string[] Segments(string rest) => (rest ?? "").Split('/').Select(Uri.UnescapeDataString).ToArray();
 string PicBase(HttpRequest r) => $"{r.Scheme}://{r.Host}/pictures/";
 string Now() => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss", inv);
 string Address(Store s) => $"{Data.Raw(s, 5)}<br />{Data.Raw(s, 6)} {Data.Raw(s, 7)}";

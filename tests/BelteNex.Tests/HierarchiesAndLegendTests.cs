@@ -207,5 +207,16 @@ namespace BelteNex.Tests
             Assert.Contains("Mapping icons cleared", phone.Toasts);
             Shows("row \"Supermarket | [img pin_00b.png]\"", phone.Run("tap BtnEdit"));
         }
+
+        [Fact]
+        public void AnIconValueSearchWithASlashFindsThatValue()
+        {
+            var phone = EditIconsOf("Street");
+
+            phone.Run("type mSearchBar 2/1");
+            var found = phone.Run("wait 1500");
+            Shows("row \"Zaunergasse 2/1 | [img pin_00b.png]\"", found);
+            Assert.DoesNotContain("Neubaugasse", found);
+        }
     }
 }

@@ -261,5 +261,17 @@ namespace BelteNex.Tests
                 Assert.Contains("1409", area);
             }
         }
+
+        [Fact]
+        public void StoreCodeSearchSendsTheWholeTextWithAnAmpersand()
+        {
+            var phone = Start();
+            phone.Run("tap DropDownID");
+            phone.Run("tap iconNielson");
+            phone.Run("type entryCaltaviaSearch Billa & Co");
+            var screen = phone.Run("tap iconDoneCaltaviaSearch");
+            Assert.Contains("row \"1000061\"", screen);
+            Assert.DoesNotContain("row \"1000001\"", screen);
+        }
     }
 }

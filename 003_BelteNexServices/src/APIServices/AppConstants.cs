@@ -169,7 +169,7 @@ namespace BelteNex.Services.APIServices
         /// <summary>
         /// The API_REQUEST_SETICONFIELD.
         /// </summary>
-        public const string API_REQUEST_SETICONFIELD = "/tdapiSettings/SetIcon4Criteria/";
+        public const string API_REQUEST_SETICONFIELD = "/tdapi/Settings/SetIcon4Criteria/";
 
         /// <summary>
         /// The API_REQUEST_SAVED_QUERIES.

@@ -18,20 +18,13 @@ namespace BelteNex.Services.Models
         public string TimeZone { get; set; }
         private CultureInfo datelabel;
         /// <summary>
-        /// Reading this property switches the calling thread's culture and UI culture to en-US and
-        /// returns a new en-US culture; the value set is kept apart and never returned.
+        /// The culture set, returned as it is; reading it leaves the thread's cultures alone.
         /// </summary>
         public CultureInfo Culture
         {
             get
             {
-                CultureInfo culture = new CultureInfo("en-US");
-
-                Thread.CurrentThread.CurrentCulture = culture;
-
-                Thread.CurrentThread.CurrentUICulture = culture;
-
-                return culture;
+                return datelabel;
             }
             set
             {
