@@ -220,6 +220,17 @@ namespace BelteNex.Tests
             Assert.DoesNotContain("Restaurant", found);
         }
 
+        [Fact]
+        public void AnIconValueSearchWithASlashFindsThatValue()
+        {
+            var phone = EditIconsOf("Street");
+
+            phone.Run("type mSearchBar 2/1");
+            var found = phone.Run("wait 1500");
+            Shows("row \"Zaunergasse 2/1 | [img pin_00b.png]\"", found);
+            Assert.DoesNotContain("Neubaugasse", found);
+        }
+
         /// <summary>
         /// Saves, clears and continue-with while the backend cannot be reached, then again when it
         /// is back. Each test runs its own backend, as it stops it midway.
