@@ -302,15 +302,20 @@ namespace BelteNex
                 TopBarInfo.SearchlblTextColor = Color.White;
                 search_bar.ApiKey = GooglePlacesApiKey;
                 search_bar.Type = PlaceType.Cities;
+                // Removed before adding, so a page set up online keeps one of each handler.
+                search_bar.PlacesRetrieved -= Search_Bar_PlacesRetrieved;
                 search_bar.PlacesRetrieved += Search_Bar_PlacesRetrieved;
+                search_bar.TextChanged -= Search_Bar_TextChangedAsync;
                 search_bar.TextChanged += Search_Bar_TextChangedAsync;
                 search_bar.MinimumSearchText = 2;
                 search_bar.Keyboard = Keyboard.Text;
                 bindMapEvents();
+                bindMessagingEvnets(false);
                 bindMessagingEvnets();
                 FetchLocation();
                 // The store panel opens details only while online; the offline branch removes the
-                // same recognizer.
+                // same recognizer, and it is removed here too so it is added once.
+                stackStoreInfo.GestureRecognizers.Remove(storeTDLinxTap);
                 stackStoreInfo.GestureRecognizers.Add(storeTDLinxTap);
 
             }
@@ -750,9 +755,9 @@ namespace BelteNex
 
         protected async void OnPrevCheckinClick(object sender, MainEventArgs e)
         {
-            this.MainBottomMenu.IsEnabled = false;
             if (!this.onLineStatus)
                 return;
+            this.MainBottomMenu.IsEnabled = false;
 
             MainBottomMenu.NearMeIconVisibility = false;
             MainBottomMenu.NearMeBackTextColor = Color.White;
@@ -1256,6 +1261,13 @@ namespace BelteNex
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                // A position request that failed or timed out still ends the wait, so the loader
+                // can stop.
+                locationFound = true;
+                if (dataInitialiased || !onLineStatus)
+                {
+                    await NavigationManager.Instance.StopLoader();
+                }
             }
 
         }

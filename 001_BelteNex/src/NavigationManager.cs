@@ -82,7 +82,7 @@ namespace BelteNex
         {
             if (!(AppNavigation.NavigationStack.Count > 0))
             {
-                Task.FromResult<Page>(null);
+                return Task.FromResult<Page>(null);
             }
             Task<Page> result = AppNavigation.PopAsync(animated);
             // After the pop starts, currentModal is set to the first page of the navigation stack.

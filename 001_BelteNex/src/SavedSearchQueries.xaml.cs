@@ -154,6 +154,15 @@ namespace BelteNex
                     savedQueiresVM.PropertyChanged -= SavedQueiresVM_PropertyChanged;
                     savedQueiresVM.PropertyChanged += SavedQueiresVM_PropertyChanged;
                 }
+                else if (e.PropertyName.Equals("Status"))
+                {
+                    // The backend refused the new data area: the loader stops and the picker goes
+                    // back to the current one without asking again.
+                    NavigationManager.Instance.StopLoader();
+                    pickerDataAreasList.SelectedIndexChanged -= PickerDataAreasList_SelectedIndexChanged;
+                    pickerDataAreasList.SelectedItem = dataAreaList.FirstOrDefault(S => S.dataAreaId == MySettings.DataAreaInfo).dataAreaName;
+                    pickerDataAreasList.SelectedIndexChanged += PickerDataAreasList_SelectedIndexChanged;
+                }
 
             }
             catch (Exception ex)

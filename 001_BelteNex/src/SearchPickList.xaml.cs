@@ -234,10 +234,11 @@ namespace BelteNex
         {
             if (vm.PickListCriteriaItem.Data.critType == "datetime")
             {
-                // Only "dd.MM.yyyy HH:mm:ss" is accepted, for example "05.03.2021 14:30:00". Any
-                // other form throws FormatException, and nothing in the done handler catches it.
-                var dateTime = DateTime.ParseExact(v.picklistValue, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                vm.PickListCriteriaItem.Data.ToDate = dateTime;
+                // "dd.MM.yyyy HH:mm:ss" comes first, for example "05.03.2021 14:30:00"; a value in
+                // another form, such as "2007-12-27", is read as the invariant culture reads it.
+                // A value neither reads leaves the date as it was.
+                if (DateTime.TryParseExact(v.picklistValue, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime) || DateTime.TryParse(v.picklistValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime))
+                    vm.PickListCriteriaItem.Data.ToDate = dateTime;
             }
             else
             {
@@ -249,8 +250,8 @@ namespace BelteNex
         {
             if (vm.PickListCriteriaItem.Data.critType == "datetime")
             {
-                var dateTime = DateTime.ParseExact(v.picklistValue, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                vm.PickListCriteriaItem.Data.FromDate = dateTime;
+                if (DateTime.TryParseExact(v.picklistValue, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime) || DateTime.TryParse(v.picklistValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime))
+                    vm.PickListCriteriaItem.Data.FromDate = dateTime;
             }
             else
             {
@@ -348,8 +349,9 @@ namespace BelteNex
         {
             try
             {
-                // The view model outlives the popup, so counts and lists are reset here to make
-                // the next opening start empty.
+                // The view model outlives the popup, so its handler is removed and counts and
+                // lists are reset here to make the next opening start empty.
+                _viewModel.PropertyChanged -= CriteriaViewModel_PropertyChanged;
                 _viewModel.LastMorePickListCount = 0;
                 _viewModel.AutoCompletePickList = new ObservableCollection<SearchFieldPicklist>();
                 _viewModel.SearchPickList = new ObservableCollection<SearchFieldPicklist>();

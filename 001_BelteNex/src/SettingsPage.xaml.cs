@@ -514,10 +514,12 @@ namespace BelteNex
                     // Country and language are handed to the view model before the save command
                     // runs. Success or failure comes back through ViewModel_PropertyChanged.
                     viewModel.SaveSettings(viewModel.SelectedCountry,viewModel.SelectedLanguage);
+                    // Bound once, before the command runs, however often the user saves.
+                    viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                    viewModel.PropertyChanged += ViewModel_PropertyChanged;
                     // The text has already been checked to be a positive whole number, so for
                     // example "150" is sent as 150.
                     viewModel.LoadSaveSettingCommand.Invoke((int)Convert.ToDouble(DistanceText.Text));
-                    viewModel.PropertyChanged += ViewModel_PropertyChanged;
                 }
                 catch(Exception ex)
                 {

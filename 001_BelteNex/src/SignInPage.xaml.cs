@@ -186,9 +186,8 @@ namespace BelteNex
                 await signInbtn.FadeTo(0.3); signInbtn.IsEnabled = false; isValid = true; model.IsBusy = true;
                 try
                 {
-                    // displayAffect takes an Action, so this await ends once the 200 ms delay is
-                    // over and the lambda has started. It does not wait for the null checks to
-                    // finish.
+                    // displayAffect awaits the lambda, so an exception in the null checks, the
+                    // loader calls or the sign-in call reaches the catch below.
                     await displayAffect(200, async () =>
                     {
                         await signInbtn.FadeTo(1);
@@ -353,10 +352,10 @@ namespace BelteNex
         {
             await CrossPermissions.Current.RequestPermissionsAsync(Permission.Location);
         }
-        private async Task displayAffect(int milsec, Action actionToExecute)
+        private async Task displayAffect(int milsec, Func<Task> actionToExecute)
         {
             await Task.Delay(milsec);
-            actionToExecute.Invoke();
+            await actionToExecute.Invoke();
         }
         protected override bool OnBackButtonPressed()
         {

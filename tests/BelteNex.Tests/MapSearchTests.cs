@@ -261,5 +261,22 @@ namespace BelteNex.Tests
                 Assert.Contains("1409", area);
             }
         }
+
+        [Fact]
+        public void AfterTheNetworkReturnsAChosenPlaceShowsItsAddressInTheTopBar()
+        {
+            // The page was set up online; going offline and online again sends it RefreshPage twice.
+            var phone = Start();
+            phone.Run("offline");
+            phone.Run("online");
+            phone.Run("tap DropDownID");
+            phone.Run("type search_bar Wien");
+            phone.Wait(1500);
+            phone.Run("tap Prater, Wien, Österreich");
+            var screen = phone.Wait(1500);
+            // The text the choice writes is handled once, so the suggestions do not open again over the top bar.
+            Assert.Contains("lbladdress1 Label \"Prater, Wien, Österreich\"", screen);
+            Assert.Equal(5, ShopPins(screen));
+        }
     }
 }

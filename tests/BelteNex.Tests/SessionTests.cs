@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using BelteNex.Helpers;
 using BelteNex.Offline;
+using BelteNex.PhoneStandIn;
 using BelteNex.Services;
 using BelteNex.Services.Data;
 using BelteNex.Services.ModelClasses;
@@ -237,6 +238,24 @@ namespace BelteNex.Tests
             Assert.Contains("\"user\":\"anna.berger@beltenex.example\"", log);
             Assert.Contains("\"currentPage\":\"BelteNex.MainPage\"", log);
             Assert.Contains("\"logMessage\":\"DART_ERROR: store list broke\"", log);
+        }
+
+        [Fact]
+        public void ACameraTapMadeOfflineLeavesTheCameraWorkingOnceOnline()
+        {
+            var phone = SignedIn.Start();
+            phone.Run("tap btnMenuMain");
+            phone.Run("tap notificationsID");
+            var pictures = System.Text.RegularExpressions.Regex.Matches(phone.Run("tap Kiosk Schottentor"), @"row ""\[img \(picture\)\]""").Count;
+            phone.Run("offline");
+            phone.Run("tap cameraStack");
+            phone.Run("online");
+
+            var file = Path.Combine(Phone.DataFolder, "offline-shop.png");
+            File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEUlEQVR4nGM4IaeBFTEMLQkAiE5DgcTIHLQAAAAASUVORK5CYII="));
+            phone.Run("photo " + file);
+            var screen = phone.Run("tap cameraStack");
+            Assert.Equal(pictures + 1, System.Text.RegularExpressions.Regex.Matches(screen, @"row ""\[img \(picture\)\]""").Count);
         }
     }
 }

@@ -292,9 +292,10 @@ namespace BelteNex.Controls
         private void SetupMessagingHanlders()
         {
             // Runs for each RefreshPage message sent by App. Online re-enables near-me, check-in,
-            // saved-search and criteria items; offline disables and greys them. Label colours are
-            // white in both branches. Add-fields, camera and page stacks are not touched, so once
-            // a tap has disabled them this handler does not re-enable them.
+            // saved-search and criteria items, and add-fields and camera unless the previous
+            // values are shown; offline disables and greys them. Label colours are white in both
+            // branches. The page stacks are not touched, so once a tap has disabled them this
+            // handler does not re-enable them.
             MessagingCenter.Subscribe<App>(this, "RefreshPage", async (sender) =>
             {
                 hasOnline = App.CheckIfInternet();
@@ -311,6 +312,10 @@ namespace BelteNex.Controls
                     NotificationBottombar.BackgroundColor = Color.Black;
                     NotificationBottombar.IsEnabled = true;
                     criteria.IsEnabled = true;
+                    // A tap made offline disabled these; prePageIonVisibility keeps them off
+                    // while the previous values show.
+                    AddFieldsstack.IsEnabled = !previousPageStack.IsVisible;
+                    cameraStack.IsEnabled = !previousPageStack.IsVisible;
 
                     // Camera visibility follows capturePictures only when settings exist;
                     // otherwise it keeps its previous state.
