@@ -205,8 +205,8 @@ namespace BelteNex.Services
         }
 
         /// <summary>
-        /// StatusCode 0 means no HTTP response arrived. Other non-OK codes except 404 change no
-        /// status flag at all.
+        /// StatusCode 0 means no HTTP response arrived. Any non-OK code other than 404 reports the
+        /// request as failed through Result_Status.
         /// </summary>
         private void HandleGetHierarchiesResult(object response)
         {
@@ -235,6 +235,10 @@ namespace BelteNex.Services
                     CentralDataManager.Instance.ShopsData.SaveRecordNumber(-1);
                     CentralDataManager.Instance.ShopsData.SaveDisplayingCountNumber(-1);
                     updateRequestStatus(false);
+                }
+                else
+                {
+                    Model.Result_Status = false;
                 }
             }
             catch (Exception ex)
@@ -285,6 +289,7 @@ namespace BelteNex.Services
 
                 CentralDataManager.Instance.ShopsData.SaveRecordNumber(dataResponse.Table[2].TotalRecNumber);
                 CentralDataManager.Instance.ShopsData.SaveDisplayingCountNumber(dataResponse.Table[1].Rows.Count);
+                updateRequestStatus(true);
                 Model.Result_Status = true;
             }
             catch (Exception ex)
@@ -319,7 +324,7 @@ namespace BelteNex.Services
 
         /// <summary>
         /// Replaces missing cells in place before the row is read, so parsing and UppercaseWords do
-        /// not receive null. Column 9 is not null-checked, so a null there throws.
+        /// not receive null.
         /// </summary>
         static void ProcessShopData(ModelClasses.ShopsResponse dataResponse, int i)
         {
@@ -332,7 +337,7 @@ namespace BelteNex.Services
             if (dataResponse.Table[1].Rows[i][3] == null) { dataResponse.Table[1].Rows[i][3] = "0"; }
 
             if (dataResponse.Table[1].Rows[i][8] == null) { dataResponse.Table[1].Rows[i][8] = "0"; }
-            if (dataResponse.Table[1].Rows[i][9].ToString() == "") { dataResponse.Table[1].Rows[i][9] = ""; }
+            if (dataResponse.Table[1].Rows[i][9] == null || dataResponse.Table[1].Rows[i][9].ToString() == "") { dataResponse.Table[1].Rows[i][9] = ""; }
             if (dataResponse.Table[1].Rows[i][7] == null) { dataResponse.Table[1].Rows[i][7] = "No sales area"; }
 
             if (dataResponse.Table[1].Rows[i][11] == null || dataResponse.Table[1].Rows[i][11].ToString() == "") { dataResponse.Table[1].Rows[i][11] = "--"; }

@@ -58,21 +58,16 @@ namespace BelteNex.Services
                     Model.NotificationListByUser = new ObservableCollection<NotificationHistoryByUserModel>();
                     Model.Images = new ObservableCollection<NotificationImage>();
 
-                    // A null deserialized list throws here and leaves Status false and IsBusy
-                    // true.
+                    // A null deserialized list throws here and leaves Status false.
                     foreach (var item in val)
                     {
                         var dateVal = string.Empty;
                         DateTime localDate1 = default(DateTime);
+                        // Times are written in en-US, passed to each call, so the calling
+                        // thread's culture stays the phone's.
+                        CultureInfo culture = new CultureInfo("en-US");
                         if (!string.IsNullOrEmpty(item.NotifiedAt))
                         {
-
-                            CultureInfo culture = new CultureInfo("en-US");
-                            // The whole calling thread is switched to en-US, which affects all
-                            // later parsing and formatting on it.
-                            Thread.CurrentThread.CurrentCulture = culture;
-                            Thread.CurrentThread.CurrentUICulture = culture;
-
                             var provider = new System.Globalization.DateTimeFormatInfo();
                             provider.ShortDatePattern = "dd.MM.yyyy HH:MM:SS tt";
                             // The pattern is set on a fresh DateTimeFormatInfo, so the text must
@@ -85,17 +80,13 @@ namespace BelteNex.Services
                             var localDate = dt1.ToLocalTime();
                             localDate1 = localDate;
                       
-                            dateVal = localDate.ToString();
+                            dateVal = localDate.ToString(culture);
 
                         }
 
 
-                        // Entries without NotifiedAt give "", which makes the later DateTime.Parse
-                        // throw and aborts the whole list.
-                        var dateformat = dateVal.Replace("/", "-");
-
-                        //splitt the images accordingly.
-                        var images = item.Picture.Split(new string[] { ":$:" }, StringSplitOptions.RemoveEmptyEntries);
+                        //splitt the images accordingly. A null Picture has no images.
+                        var images = (item.Picture ?? "").Split(new string[] { ":$:" }, StringSplitOptions.RemoveEmptyEntries);
 
                         //Foreach image split it individually.
                         var imgCollection = new ObservableCollection<NotificationImage>();
@@ -127,20 +118,20 @@ namespace BelteNex.Services
                             GeoCode = item.GeoCode,
                             Picture = item.Picture,
                             ReviewComment = item.ReviewComment,
-                            NotificationDateFormat = DateTime.Parse(dateformat),
+                            NotificationDateFormat = localDate1,
                             ShopAddressLabel = Model.AddressLabel,
                             ShopTypeLabel = Model.TypeLabel,
                             ShopCityLabel = Model.CityLabel,
-                            DateConvertFormat = String.Format("{0:dd MMM yyyy,hh:mm tt}", localDate1).Replace(","," at "),
+                            DateConvertFormat = String.Format(culture, "{0:dd MMM yyyy,hh:mm tt}", localDate1).Replace(","," at "),
                             ImageCollection = imgCollection
                         });
 
 
-                        // The list is re-sorted after every add, newest first. NotifiedAt must
-                        // parse again in the current culture.
+                        // The list is re-sorted after every add, newest first. Entries without
+                        // NotifiedAt keep the default date, so they come last.
                         Model.NotificationListByUser = new ObservableCollection<NotificationHistoryByUserModel>(Model.NotificationListByUser
-                        .OrderBy(i => DateTime.Parse(i.NotifiedAt).Date)  // sort by date
-                        .ThenBy(i => DateTime.Parse(i.NotifiedAt).TimeOfDay) // and then by time
+                        .OrderBy(i => i.NotificationDateFormat.Date)  // sort by date
+                        .ThenBy(i => i.NotificationDateFormat.TimeOfDay) // and then by time
                         .Reverse()
                         .ToList());
 
@@ -154,7 +145,7 @@ namespace BelteNex.Services
                 else
                 {
                     Model.Status = false;
-                    Model.IsBusy = true;
+                    Model.IsBusy = false;
 
                     Logger.Log(this.ToString(), " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
                 }
@@ -162,7 +153,7 @@ namespace BelteNex.Services
             catch (Exception)
             {
                 Model.Status = false;
-                Model.IsBusy = true;
+                Model.IsBusy = false;
             }
 
         }

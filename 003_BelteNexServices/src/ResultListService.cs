@@ -267,13 +267,13 @@ namespace BelteNex.Services
         }
 
         /// <summary>
-        /// Fills defaults in place before the row is read. A null sales area becomes "No sales
-        /// area", and an empty or null type becomes "--", so that UppercaseWords and the legend
-        /// never see a null.
+        /// Fills defaults in place before the row is read. A null photo becomes "", a null sales
+        /// area becomes "No sales area", and an empty or null type becomes "--", so that
+        /// UppercaseWords and the legend never see a null.
         /// </summary>
         private static void DataResponseStructure(ShopsResponse dataResponse, int i)
         {
-            if (dataResponse.Table[1].Rows[i][9].ToString() == "")
+            if (dataResponse.Table[1].Rows[i][9] == null || dataResponse.Table[1].Rows[i][9].ToString() == "")
             {
                 dataResponse.Table[1].Rows[i][9] = "";
             }

@@ -56,17 +56,14 @@ namespace BelteNex.Services
                         //===== Convert UTC to Local time =================
 
                         string time = string.Empty;
-                        // When NotifiedAt is empty, time stays empty, and DateTime.Parse of
-                        // newDate below throws. The catch then fails the whole list.
+                        // When NotifiedAt is empty, time stays empty and _dateTime keeps the
+                        // default date, so the item sorts last.
                         DateTime _dateTime = new DateTime();
+                        // Times are written in en-US, passed to each call, so the calling
+                        // thread's culture stays the phone's.
+                        CultureInfo cultureInfo = new CultureInfo("en-US");
                         if (!string.IsNullOrEmpty(item.NotifiedAt))
                         {
-                            CultureInfo cultureInfo = new CultureInfo("en-US");
-                            // This changes the culture of the calling thread for good, not only
-                            // for this parse. Later ToString and Parse calls on this thread use
-                            // en-US formats.
-                            Thread.CurrentThread.CurrentCulture = cultureInfo;
-                            Thread.CurrentThread.CurrentUICulture = cultureInfo;
                             var _dateTimeFormatInfo = new DateTimeFormatInfo
                             {
                                 ShortDatePattern = "dd.MM.yyyy HH:MM:SS tt"
@@ -81,17 +78,13 @@ namespace BelteNex.Services
                                  _utcTime.Hour, _utcTime.Minute, _utcTime.Second,
                                  DateTimeKind.Utc).ToLocalTime();
                             _dateTime = _localTime;
-                            time = _localTime.ToString();
+                            time = _localTime.ToString(cultureInfo);
                         }
-
-                        // With the en-US culture set above, for example "3/5/2024 12:00:00 PM"
-                        // becomes "3-5-2024 12:00:00 PM" before it is parsed again.
-                        string newDate = time.Replace("/", "-");
 
                         // The Picture field holds entries split by ":$:", each in the form
                         // "id|base64". An entry without "|" throws on strBase[1]. A null Picture
-                        // throws.
-                        var splitIdBase = item.Picture.Split(new string[] { ":$:" }, StringSplitOptions.RemoveEmptyEntries);
+                        // has no entries.
+                        var splitIdBase = (item.Picture ?? "").Split(new string[] { ":$:" }, StringSplitOptions.RemoveEmptyEntries);
                         // These images are built but never stored, and Model.Images stays empty.
                         var images = new ObservableCollection<NotificationImage>();
                         for (int i = 0; i < splitIdBase.Length; i++)
@@ -124,17 +117,16 @@ namespace BelteNex.Services
                             GeoCode = item.GeoCode,
                             Picture = item.Picture,
                             ReviewComment = item.ReviewComment,
-                            NotificationDateFormat = DateTime.Parse(newDate),
-                            DateConvertFormat = string.Format("{0:dd MMM yyyy,hh:mm tt}", _dateTime).Replace(",", " at ")
+                            NotificationDateFormat = _dateTime,
+                            DateConvertFormat = string.Format(cultureInfo, "{0:dd MMM yyyy,hh:mm tt}", _dateTime).Replace(",", " at ")
                         });
-                        // The list is re-sorted after every add, newest first, by re-parsing the
-                        // local NotifiedAt strings. Reverse after an ascending sort gives
-                        // descending order, and equal times end up in reverse of their arrival
-                        // order.
+                        // The list is re-sorted after every add, newest first, by the local
+                        // times. Reverse after an ascending sort gives descending order, and
+                        // equal times end up in reverse of their arrival order.
                         Model.NotificationListByStore = new ObservableCollection<NotificationHistoryByUserModel>(
                             Model.NotificationListByStore
-                            .OrderBy(i => DateTime.Parse(i.NotifiedAt).Date)
-                            .ThenBy(i => DateTime.Parse(i.NotifiedAt).TimeOfDay)
+                            .OrderBy(i => i.NotificationDateFormat.Date)
+                            .ThenBy(i => i.NotificationDateFormat.TimeOfDay)
                             .Reverse()
                             .ToList());
                     }

@@ -19,7 +19,7 @@ var D = Data.Load(dataPath);
 var gate = new object();
 var inv = CultureInfo.InvariantCulture;
 var nextNotifId = D.notifications.Select(n => int.Parse(n.Id)).DefaultIfEmpty(500).Max() + 1;
-var nextPicId = D.notifications.SelectMany(n => n.pictures).Select(p => int.Parse(p.id)).DefaultIfEmpty(7000).Max() + 1;
+var nextPicId = D.notifications.SelectMany(n => n.pictures ?? new()).Select(p => int.Parse(p.id)).DefaultIfEmpty(7000).Max() + 1;
 var nextQueryId = D.queries.Select(q => q.Id).DefaultIfEmpty(300).Max() + 1;
 const string NoLicence = "No License for TD Mobile";
 
@@ -62,7 +62,7 @@ IResult ResultTable(List<(Store s, double m)> found, int from, int count, string
     var page = found.Skip(Math.Max(from, 1) - 1).Take(count > 0 ? count : int.MaxValue);
     var rows = page.Select(x => new object[] {
         x.s.TDLinx, Data.Raw(x.s, 2), Data.Raw(x.s, 6), Data.Raw(x.s, 7), x.s.lat, x.s.lon, Math.Round(x.m),
-        Data.Raw(x.s, 10), D.IconType(x.s), x.s.photo == "" ? "" : PicBase(r) + x.s.photo, Data.Raw(x.s, 5), Data.Raw(x.s, 3) }).ToList();
+        Data.Raw(x.s, 10), D.IconType(x.s), string.IsNullOrEmpty(x.s.photo) ? x.s.photo : PicBase(r) + x.s.photo, Data.Raw(x.s, 5), Data.Raw(x.s, 3) }).ToList();
     return Json(new
     {
         Table = new object[] {
@@ -108,7 +108,7 @@ Dictionary<string, object> NotifModel(Notification n)
         ["Street"] = s == null ? "" : Data.Raw(s, 5), ["Id"] = n.Id, ["TDLinx"] = n.TDLinx, ["Status"] = n.Status, ["ChangedBy"] = n.ChangedBy,
         ["changedAt"] = n.changedAt, ["NotifiedAt"] = n.NotifiedAt, ["NotifiedBy"] = D.user.UserName, ["NotifiedByID"] = D.user.UserID,
         ["Comment"] = n.Comment, ["ReviewComment"] = n.ReviewComment, ["GeoCode"] = n.GeoCode, ["CheckGeoCode"] = n.CheckGeoCode,
-        ["Picture"] = string.Join(":$:", n.pictures.Select(p => p.id + "|" + p.b64)), ["fields"] = fields, ["Table"] = fields
+        ["Picture"] = n.pictures == null ? null : string.Join(":$:", n.pictures.Select(p => p.id + "|" + p.b64)), ["fields"] = fields, ["Table"] = fields
     };
 }
 // Writes a notification from an UpdateCustomerNotificationObject body.

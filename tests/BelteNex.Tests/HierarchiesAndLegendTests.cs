@@ -105,6 +105,8 @@ namespace BelteNex.Tests
 
             Shows("== MainPage", map);
             Shows("store \"BP Reumannplatz\"", map);
+            // BP Wiedner has no photo.
+            Shows("store \"BP Wiedner\"", map);
             Assert.DoesNotContain("store \"Billa Stern\"", map);
         }
 

@@ -261,5 +261,22 @@ namespace BelteNex.Tests
                 Assert.Contains("1409", area);
             }
         }
+
+        [Fact]
+        public void ASavedQueryFromTheWebWithAFilledDateOpensAllItsCriteriaAndFindsAShopWithoutPhoto()
+        {
+            var phone = Start();
+            phone.Run("tap savedQueStack");
+            phone.Run("tap Opened BP");
+            var screen = PhoneCollection.Until(phone, "== AdvancedSearchLatest");
+            Assert.Contains("Opening date | is filled", screen);
+            Assert.Contains("Chain | equals", screen);
+            Assert.Contains("myEntry TDBorderedEntry \"BP;\"", screen);
+
+            // BP Wiedner has no photo.
+            screen = phone.Run("tap Apply search criteria");
+            Assert.Contains("store \"BP Wiedner\"", screen);
+            Assert.Contains("store \"BP Am Eck\"", screen);
+        }
     }
 }

@@ -231,5 +231,37 @@ namespace BelteNex.Tests
             Assert.Contains("lbl_comment_review Label \"Owner could not be confirmed\"", popup);
             Assert.DoesNotContain("NotificationHistoryPopup", phone.Tap("iconClose"));
         }
+
+        [Fact]
+        public void HistoriesListANotificationWithoutTimeOrPictureAndKeepThePhonesCulture()
+        {
+            var phone = MyNotifications();
+            var accepted = phone.Pick("StatusPickerID", "Accepted");
+            Assert.Contains("Spar Landstraßer | 18 Sep 2025 at 02:40 PM", accepted);
+            Assert.Contains("row \"Hofer Zentral |", accepted);
+            phone.Tap("NotificationbtnBack");
+            phone.Tap("nearMeStack");
+            phone.Tap("Hofer Zentral");
+            phone.Tap("stackStoreInfo");
+            phone.Tap("StoreMenuList");
+            Assert.Contains("accepted | [img ic_chat_bubble.png] | Opening hours changed\"", phone.Tap("Notifications"));
+
+            // On a phone set to de-AT, what the pages do with a loaded history runs in de-AT.
+            string byUser = null, byStore = null;
+            phone.Do(() =>
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-AT");
+                var userHistory = new BelteNex.Services.ViewModels.NotificationHistoryByUserVM("Anna Berger");
+                userHistory.PropertyChanged += (s, e) => byUser = e.PropertyName == "Status" ? System.Globalization.CultureInfo.CurrentCulture.Name : byUser;
+                userHistory.GetNotificationHistoryCommand(null);
+                var storeHistory = new BelteNex.Services.ViewModels.StoreNotificationHistoryVM("1000005");
+                storeHistory.PropertyChanged += (s, e) => byStore = e.PropertyName == "Status" ? System.Globalization.CultureInfo.CurrentCulture.Name : byStore;
+                storeHistory.GetStoreNotificationHistoryCommand(null);
+            });
+            for (int i = 0; i < 60 && (byUser == null || byStore == null); i++)
+                phone.Wait(250);
+            Assert.Equal("de-AT", byUser);
+            Assert.Equal("de-AT", byStore);
+        }
     }
 }

@@ -116,8 +116,8 @@ namespace BelteNex.Services.ViewModels
                 {
                     
                     var queryDetails = JsonConvert.DeserializeObject<SavedQueries.SavedQueryDetails>(criteriaResponse.Content);
-                    // A non-numeric QueryID throws here. The catch below only writes to the
-                    // console, so neither Failed nor Success is set.
+                    // A non-numeric QueryID throws here. The catch below reports the request as
+                    // failed.
                     queryDetails.QueryId = Int32.Parse(Model.QueryID);
                     // Criteria are converted before storing, so the saved details already hold
                     // split ids, names and dates.
@@ -134,6 +134,7 @@ namespace BelteNex.Services.ViewModels
             }catch(Exception e)
             {
                 System.Console.WriteLine(e.Message);
+                updateRequestStatus(false);
             }
         }
 
@@ -271,6 +272,11 @@ namespace BelteNex.Services.ViewModels
                     }
 
 
+                }
+                else if (criterion.Operator == "isempty" || criterion.Operator == "isfilled")
+                {
+                    // Outside mobile too, these carry no date.
+                    criterion.FromDate = DateTime.Now;
                 }
                 else
                 {
