@@ -290,5 +290,22 @@ namespace BelteNex.Tests
             Assert.Contains("lbladdress1 Label \"Prater, Wien, Österreich\"", screen);
             Assert.Equal(5, ShopPins(screen));
         }
+
+        [Fact]
+        public void ASavedQueryFromTheWebWithAFilledDateOpensAllItsCriteriaAndFindsAShopWithoutPhoto()
+        {
+            var phone = Start();
+            phone.Run("tap savedQueStack");
+            phone.Run("tap Opened BP");
+            var screen = PhoneCollection.Until(phone, "== AdvancedSearchLatest");
+            Assert.Contains("Opening date | is filled", screen);
+            Assert.Contains("Chain | equals", screen);
+            Assert.Contains("myEntry TDBorderedEntry \"BP;\"", screen);
+
+            // BP Wiedner has no photo.
+            screen = phone.Run("tap Apply search criteria");
+            Assert.Contains("store \"BP Wiedner\"", screen);
+            Assert.Contains("store \"BP Am Eck\"", screen);
+        }
     }
 }
