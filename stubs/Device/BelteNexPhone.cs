@@ -68,6 +68,12 @@ namespace BelteNex.PhoneStandIn
             typeof(NavigationManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             // So does its data cache (the last location, searches and settings read), as in a new process.
             typeof(BelteNex.Services.Data.CentralDataManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // The old app's message subscribers go too (its pages would answer the new app's messages); the phone's stay.
+            var subscriptions = (System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance);
+            foreach (System.Collections.IList list in subscriptions.Values)
+                for (int i = list.Count - 1; i >= 0; i--)
+                    if (!(((WeakReference)list[i].GetType().GetProperty("Subscriber").GetValue(list[i])).Target is Phone))
+                        list.RemoveAt(i);
             // The old app's network handler goes with it, and the phone is online again for the new one.
             typeof(Connectivity).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
