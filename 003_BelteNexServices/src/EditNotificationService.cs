@@ -210,8 +210,8 @@ namespace BelteNex.Services
 
                     // Pictures come as "id|base64" pairs joined by ":$:". For example
                     // "1|AAA:$:2|BBB" gives two images. A pair without "|" makes imgElements[1]
-                    // throw, and a null Picture also throws.
-                    string[] imgArray = item.Picture.Split(new string[] { ":$:" }, StringSplitOptions.RemoveEmptyEntries);
+                    // throw. A null Picture has no images.
+                    string[] imgArray = (item.Picture ?? "").Split(new string[] { ":$:" }, StringSplitOptions.RemoveEmptyEntries);
                     ObservableCollection<NotificationImage> imgCollection = new ObservableCollection<NotificationImage>();
                     for (int i = 0; i < imgArray.Length; i++)
                     {

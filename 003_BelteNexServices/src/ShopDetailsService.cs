@@ -200,7 +200,7 @@ namespace BelteNex.Services
                         ID = 0,
                         CategoryHeader = item.fld_categ,
                         FieldName = item.fld_desc,
-                        Value = item.fld_value.Replace("<br />", Environment.NewLine)
+                        Value = (item.fld_value ?? "").Replace("<br />", Environment.NewLine)
                         .Replace("</br>", Environment.NewLine)
                         .Replace("<br/>", Environment.NewLine),
                     });
@@ -482,7 +482,7 @@ namespace BelteNex.Services
                     ID = 0,
                     CategoryHeader = item.fld_categ,
                     FieldName = item.fld_desc,
-                    Value = item.fld_value.Replace("<br />", Environment.NewLine)
+                    Value = (item.fld_value ?? "").Replace("<br />", Environment.NewLine)
                         .Replace("</br>", Environment.NewLine)
                         .Replace("<br/>", Environment.NewLine),
                 });
@@ -505,9 +505,9 @@ namespace BelteNex.Services
             bData.Name = storeDetails.Name;
             bData.HasCheckIns = storeDetails.HasCheckIns;
             bData.HasNotifications = storeDetails.HasNotifications;
-            // The photo URL is relative to PicturesPath. An empty value stays empty, so no
-            // download is tried. A null value is joined to PicturesPath like any other.
-            if (storeDetails.PhotoURL == "")
+            // The photo URL is relative to PicturesPath. An empty or null value (a shop without
+            // photo) becomes empty, so no download is tried.
+            if (string.IsNullOrEmpty(storeDetails.PhotoURL))
             {
                 bData.PhotoURL = "";
             }

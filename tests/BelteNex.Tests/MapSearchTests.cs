@@ -308,4 +308,32 @@ namespace BelteNex.Tests
             Assert.Contains("store \"BP Am Eck\"", screen);
         }
     }
+
+    /// <summary>Saved queries of a user who has none: the backend answers the list with 404.</summary>
+    [Collection("Phone")]
+    public class NoSavedQueriesTests : IClassFixture<Backend>
+    {
+        readonly Backend _backend;
+
+        public NoSavedQueriesTests(Backend backend)
+        {
+            _backend = backend;
+        }
+
+        [Fact]
+        public void TheSavedQueriesOfAUserWithoutAnySayThereAreNone()
+        {
+            using (var http = new HttpClient())
+                foreach (var id in new[] { 301, 302, 303 })
+                    http.GetAsync(_backend.Url + "/tdapi/Queries/DeleteQuery/" + id).Result.EnsureSuccessStatusCode();
+            var phone = SignedIn.Start();
+            phone.Wait(5500);
+
+            var screen = phone.Run("tap savedQueStack");
+            Assert.Contains("== popup SavedSearchQueries", screen);
+            Assert.Contains("lb_noSavedQuery Label", screen);
+            Assert.DoesNotContain("activityIndicator", screen);
+            Assert.DoesNotContain("TOAST:", screen);
+        }
+    }
 }

@@ -357,5 +357,18 @@ namespace BelteNex.Tests
             Assert.Equal("de-AT", byUser);
             Assert.Equal("de-AT", byStore);
         }
+
+        /// <summary>Notification 505 (Hofer Zentral) has no picture (null).</summary>
+        [Fact]
+        public void ANotificationWithoutPictureOpensReadOnly()
+        {
+            var phone = MyNotifications();
+            phone.Pick("StatusPickerID", "Accepted");
+
+            var read = phone.Tap("Hofer Zentral");
+            Assert.Contains("== ReadableNotificationByUser", read);
+            Assert.Contains("lbl_NotifierComment Label \"Opening hours changed\"", read);
+            Assert.DoesNotContain("TOAST:", read);
+        }
     }
 }

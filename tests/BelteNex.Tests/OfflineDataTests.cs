@@ -225,5 +225,19 @@ namespace BelteNex.Tests
             var set = Assert.Single(Read(phone, OfflineFunctions.GetFullOfflineData));
             Assert.Contains(set.OfflineResultList, r => r.TDLInx == "1000036" && r.base64String == null);
         }
+
+        /// <summary>BP Wiedner (1000030) has no photo (null).</summary>
+        [Fact]
+        public void ASetWithAShopWithoutPhotoIsSaved()
+        {
+            var phone = Start();
+            phone.Run("longpress 48.1550 16.4225");
+
+            var screen = SaveNearMeAs(phone, "Wiedner");
+
+            Assert.Contains("TOAST: Saved successfully", screen);
+            var set = Assert.Single(Read(phone, OfflineFunctions.GetFullOfflineData));
+            Assert.Contains(set.OfflineStoreDetailsList, d => d.TDLinx == "1000030" && d.PhotoURL == "" && d.ImagesLatest.Count == 0);
+        }
     }
 }

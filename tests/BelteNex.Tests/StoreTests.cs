@@ -162,6 +162,26 @@ namespace BelteNex.Tests
 
             Assert.Contains(_backend.Log, l => l.StartsWith("OWN FIELDS: ") && l.Contains("\"value\":\"2026-03-15\""));
         }
+
+        /// <summary>BP Wiedner has no photo (null).</summary>
+        [Fact]
+        public void AShopWithoutPhotoShowsItsDetailsWithoutAnImage()
+        {
+            var phone = SignedIn.Start();
+            Until(phone, "nearMeStack");
+            phone.Run("longpress 48.1550 16.4225");
+            phone.Run("tap nearMeStack");
+            phone.Run("tap 1000030");
+            phone.Run("tap stackStoreInfo");
+
+            var screen = Until(phone, "lblName Label \"BP Wiedner GmbH\"");
+            Assert.Contains("Label \"Manager: Michael Leitner\"", screen);
+            Assert.DoesNotContain("imgStore Image", screen);
+            Assert.DoesNotContain("Photo URL", screen);
+            Assert.DoesNotContain("TOAST:", screen);
+            // No photo is asked for at the pictures folder itself.
+            Assert.DoesNotContain(_backend.Log, l => l.EndsWith("GET /pictures/"));
+        }
     }
 
     /// <summary>

@@ -95,9 +95,15 @@ namespace BelteNex.Services.ViewModels
                     Model.SavedQueriesList.Add(savedQueryItem);
                 }
 
-                // IsBusy is cleared only on success; a failed response sets only the status flags.
+                // IsBusy is cleared on success and on 404 (no saved queries); another failed
+                // response sets only the status flags.
                 Model.IsBusy = false;
 
+            }
+            else if (queryResponse.StatusCode == HttpStatusCode.NotFound)
+            {
+                Model.SavedQueriesList = new ObservableCollection<SavedQueries.SavedItems>();
+                Model.IsBusy = false;
             }
             else
             {
