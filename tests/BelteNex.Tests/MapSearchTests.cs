@@ -34,6 +34,15 @@ namespace BelteNex.Tests
             return phone;
         }
 
+        /// <summary>Searches stores by code or name from the top bar; returns the screen with the matches.</summary>
+        internal static string StoreCodeSearch(Phone phone, string text)
+        {
+            phone.Run("tap DropDownID");
+            phone.Run("tap iconNielson");
+            phone.Run("type entryCaltaviaSearch " + text);
+            return phone.Run("tap iconDoneCaltaviaSearch");
+        }
+
         /// <summary>Signed in, on the advanced search with these fields added.</summary>
         static Phone AdvancedSearchWith(params string[] fields)
         {
@@ -100,10 +109,7 @@ namespace BelteNex.Tests
         public void StoreCodeSearchShowsTheChosenStoreWithItsPanelAndSaysWhenNothingMatches()
         {
             var phone = Start();
-            phone.Run("tap DropDownID");
-            phone.Run("tap iconNielson");
-            phone.Run("type entryCaltaviaSearch Thalia");
-            var screen = phone.Run("tap iconDoneCaltaviaSearch");
+            var screen = StoreCodeSearch(phone, "Thalia");
             Assert.Contains("row \"1000016\"", screen);
 
             screen = phone.Run("tap 1000016");
@@ -266,10 +272,7 @@ namespace BelteNex.Tests
         public void StoreCodeSearchSendsTheWholeTextWithAnAmpersand()
         {
             var phone = Start();
-            phone.Run("tap DropDownID");
-            phone.Run("tap iconNielson");
-            phone.Run("type entryCaltaviaSearch Billa & Co");
-            var screen = phone.Run("tap iconDoneCaltaviaSearch");
+            var screen = StoreCodeSearch(phone, "Billa & Co");
             Assert.Contains("row \"1000061\"", screen);
             Assert.DoesNotContain("row \"1000001\"", screen);
         }

@@ -269,10 +269,7 @@ namespace BelteNex.Tests
         static Phone ShellPostNotifications()
         {
             var phone = SignedIn.Start();
-            phone.Tap("DropDownID");
-            phone.Tap("iconNielson");
-            phone.Type("entryCaltaviaSearch", "Shell Post");
-            phone.Tap("iconDoneCaltaviaSearch");
+            MapSearchTests.StoreCodeSearch(phone, "Shell Post");
             phone.Tap("1000003");
             phone.Tap("stackStoreInfo");
             phone.Tap("StoreMenuList");
