@@ -47,18 +47,18 @@ namespace BelteNex.Droid.Renderers
             // clear.
             borderColor = borderColor != Color.Default ? borderColor : Color.Transparent;
             backgroundColor = backgroundColor != Color.Default ? backgroundColor : Color.Transparent;
-            var borderWidth1 = this.context.ToPixels((double)borderWidth);
-            var borderRadius1 = this.context.ToPixels((double)borderRadius);
+            var borderWidthPixels = this.context.ToPixels(borderWidth);
+            var borderRadiusPixels = this.context.ToPixels(borderRadius);
             _background = new GradientDrawable();
             _background.SetColor(backgroundColor.ToAndroid());
-            if (borderRadius1 > 0)
+            if (borderRadiusPixels > 0)
             {
-                _background.SetCornerRadius(borderRadius1);
+                _background.SetCornerRadius(borderRadiusPixels);
             }
-            if (borderColor != Color.Transparent && borderWidth1 > 0)
+            if (borderColor != Color.Transparent && borderWidthPixels > 0)
             {
                 // The cast truncates, so 2.75 px gives a 2 px stroke.
-                _background.SetStroke((int)borderWidth1, borderColor.ToAndroid());
+                _background.SetStroke((int)borderWidthPixels, borderColor.ToAndroid());
             }
             return _background;
         }
