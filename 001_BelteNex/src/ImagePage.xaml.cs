@@ -16,7 +16,6 @@ namespace BelteNex
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class NotificationImagePagePopUp : PopupPage
 	{
-		string sampleString;
 		NotificationHistoryByUserModel _notificationHistoryByUserModel;
 		StoreDetailsViewModel _storeDetailsViewModel;
 		DeletePictureViewModel deleteViewModel;
@@ -70,11 +69,9 @@ namespace BelteNex
 
 		private void Rotator_PositionChanged(object sender, PositionChangedEventArgs e)
 		{
-			int imageIndex = e.CurrentPosition;
-			sampleString = imageIndex.ToString();
 			// indexPicture tracks the carousel position and picks the photo that delete and
 			// removal act on.
-			indexPicture = Convert.ToInt32(sampleString);
+			indexPicture = e.CurrentPosition;
 		}
 		async void DeleteImage(object sender, EventArgs e)
 		{
