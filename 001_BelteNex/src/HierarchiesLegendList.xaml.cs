@@ -37,7 +37,7 @@ namespace BelteNex
             activityIndicator.IsRunning = true;
             model.HierarchiesCompanyLevelCommand(accountTypeID);
             model.PropertyChanged += Model_PropertyChanged;
-            HierarchyList.ItemTapped += CheckInUserSelection;
+            HierarchyList.ItemTapped += HierarchyList_ItemTapped;
 
         }
 
@@ -84,7 +84,7 @@ namespace BelteNex
             }
         }
 
-        void CheckInUserSelection(object sender, ItemTappedEventArgs e)
+        void HierarchyList_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             // Clearing the selection stops a tapped row from staying highlighted.
             HierarchyList.SelectedItem = null;
