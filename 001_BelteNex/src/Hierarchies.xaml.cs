@@ -58,7 +58,7 @@ namespace BelteNex
             CompanyAccountPicker.SelectedItem = viewmodel.CompanyName;
 
             currentCompanyName = viewmodel.CompanyName;
-            CompanyAccountPicker.SelectedIndexChanged += AcountTypeChangedAsync;
+            CompanyAccountPicker.SelectedIndexChanged += AccountTypeChanged;
             CallingApi();
 
             // Unsubscribed in OnDisappearing. Connectivity disables the whole tree and turns the
@@ -318,7 +318,7 @@ namespace BelteNex
         }
 
         [Obsolete("Ignore this message!")]
-        private void AcountTypeChangedAsync(object sender, EventArgs e)
+        private void AccountTypeChanged(object sender, EventArgs e)
         {
             // Requires a valid SelectedIndex; an index of -1 would throw here.
             CompanyAccountPicker.SelectedItem = CompanyAccountPicker.Items[CompanyAccountPicker.SelectedIndex];
@@ -392,13 +392,13 @@ namespace BelteNex
                     return;
                 }
 
-                var ContinueWithType = viewmodel.ContinueWithType.ToArray();
-                var ContinueWithActions = await DisplayActionSheet(AppResources.continue_with, AppResources.cancel, null, ContinueWithType.ToArray());
+                var continueWithTypes = viewmodel.ContinueWithType.ToArray();
+                var continueWithAction = await DisplayActionSheet(AppResources.continue_with, AppResources.cancel, null, continueWithTypes);
                  // The chosen text is matched against group names. Every group with that name
                  // starts its own result request.
                  foreach (ContinueWithItem model in viewmodel.HierachiesGroup)
                  {
-                     if (ContinueWithActions == model.groupName)
+                     if (continueWithAction == model.groupName)
                      {
                         NavigationManager.Instance.ShowLoader();
 
@@ -412,7 +412,7 @@ namespace BelteNex
                      }
                  }
 
-                if (ContinueWithActions == AppResources.cancel || ContinueWithActions == null)
+                if (continueWithAction == AppResources.cancel || continueWithAction == null)
                 {
                     await NavigationManager.Instance.StopLoader();
                     return;
