@@ -44,7 +44,7 @@ namespace BelteNex
             offlineCheckin = new OfflineOwnAndCheckinData();
             offlineCheckin.checkinList= new ObservableCollection<CheckinModel>();
             checkinModel = new AddCheckinViewmodel(null);
-            checkinModel.PropertyChanged += new PropertyChangedEventHandler(this.Model_PropertyChanged);
+            checkinModel.PropertyChanged += Model_PropertyChanged;
            
             tdLinx = TDLinx;
             // The visit time is taken when the page opens, not when Save is pressed.
@@ -190,9 +190,9 @@ namespace BelteNex
             {
                 locator.DesiredAccuracy = 100;
                 // The request waits at most 10 seconds for a fix. DesiredAccuracy is in metres.
-                var positionformap = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
-                longitude = positionformap.Longitude;
-                latitude = positionformap.Latitude;
+                var position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
+                longitude = position.Longitude;
+                latitude = position.Latitude;
                 LatitudeBox.Text = Convert.ToString(latitude);
                 LongitudeBox.Text = Convert.ToString(longitude);
             }
