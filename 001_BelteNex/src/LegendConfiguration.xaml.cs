@@ -56,17 +56,17 @@ namespace BelteNex
             {
                 try
                 {
-                    var list = e.Item as CriteriaTree;
+                    var item = e.Item as CriteriaTree;
                     // Entries with an empty parentCritId are not selectable, and the previous
-                    // selection is kept. A tapped item that is not a CriteriaTree makes list null,
+                    // selection is kept. A tapped item that is not a CriteriaTree makes item null,
                     // and the exception is caught and logged.
-                    if (list.parentCritId == "")
+                    if (item.parentCritId == "")
                     {
                         return;
                     }
-                    cId = list.critId;
-                    cName = list.critName;
-                    cType = list.groupTitle;
+                    cId = item.critId;
+                    cName = item.critName;
+                    cType = item.groupTitle;
                 }
                 catch (Exception ex)
                 {
