@@ -115,14 +115,14 @@ namespace BelteNex
                             // throws, and the catch below logs it.
                             // An earlier pick for the same row is dropped, so one icon is sent.
                             viewModel.sendMappingIconList.Remove(viewModel.sendMappingIconList.FirstOrDefault(F => F.CritValue.Equals("1")));
-                            SetIconModel unspecified = new SetIconModel("1", dataItem.MappingIcon.Substring(4, 2));
-                            viewModel.sendMappingIconList.Add(unspecified);
+                            SetIconModel iconModel = new SetIconModel("1", dataItem.MappingIcon.Substring(4, 2));
+                            viewModel.sendMappingIconList.Add(iconModel);
                         }
                         else if (dataItem.picklistValue == "No")
                         {
                             viewModel.sendMappingIconList.Remove(viewModel.sendMappingIconList.FirstOrDefault(F => F.CritValue.Equals("0")));
-                            SetIconModel unspecified = new SetIconModel("0", dataItem.MappingIcon.Substring(4, 2));
-                            viewModel.sendMappingIconList.Add(unspecified);
+                            SetIconModel iconModel = new SetIconModel("0", dataItem.MappingIcon.Substring(4, 2));
+                            viewModel.sendMappingIconList.Add(iconModel);
                         }
                         else
                         {
@@ -134,8 +134,8 @@ namespace BelteNex
                                 var model = viewModel.sendMappingIconList.FirstOrDefault(F => F.CritValue.Equals(dataItem.picklistValue));
                                 viewModel.sendMappingIconList.Remove(model);
                             }
-                            SetIconModel unspecified = new SetIconModel(dataItem.picklistValue, dataItem.MappingIcon.Substring(4, 2));
-                            viewModel.sendMappingIconList.Add(unspecified);
+                            SetIconModel iconModel = new SetIconModel(dataItem.picklistValue, dataItem.MappingIcon.Substring(4, 2));
+                            viewModel.sendMappingIconList.Add(iconModel);
                         }
 
                         new Action(async () =>
@@ -198,7 +198,7 @@ namespace BelteNex
             // search bar is enabled.
             if (e.PropertyName.Equals("StatusVal") && viewModel.StatusVal)
             {
-                await PlatformSpecificAndLegendFieldsData();
+                await ShowLegendFieldsData();
                 await NavigationManager.Instance.StopLoader();
                 mSearchBar.IsEnabled = true;
             }
@@ -274,7 +274,7 @@ namespace BelteNex
              }
         }
 
-        private async Task PlatformSpecificAndLegendFieldsData()
+        private async Task ShowLegendFieldsData()
         {
             await NavigationManager.Instance.StopLoader();
             if (viewModel.LegendFieldsData.Count != 0)
@@ -342,16 +342,16 @@ namespace BelteNex
                 {
                     // DisplayActionSheet returns the text of the tapped button. The clear runs
                     // only when that text equals the "yes" resource.
-                    string answere = await DisplayActionSheet(AppResources.alert_msg, AppResources.yes, AppResources.no, AppResources.alert_lbl4clear);
+                    string answer = await DisplayActionSheet(AppResources.alert_msg, AppResources.yes, AppResources.no, AppResources.alert_lbl4clear);
 
-                    if (answere == AppResources.yes)
+                    if (answer == AppResources.yes)
                     {
                         await NavigationManager.Instance.ShowLoader();
                         viewModel.CearLegendFieldOfIconCommand.Invoke(criterId);
                         viewModel.PropertyChanged -= ClearAPI_PropertyChanged;
                         viewModel.PropertyChanged += ClearAPI_PropertyChanged;
                     }
-                    else if (answere == AppResources.no)
+                    else if (answer == AppResources.no)
                     {
                         return;
                     }
@@ -404,7 +404,7 @@ namespace BelteNex
                     await ShowMessage(AppResources.please_select);
                     return;
                 }
-                await UnsubscribeMessagingHandlers();
+                await SaveIconsAndLeave();
             }
             catch (Exception ex)
             {
@@ -419,7 +419,7 @@ namespace BelteNex
         /// has its own branch, any other page (SettingsPage) the first. Only the first branch
         /// listens for the save status.
         /// </summary>
-        private async Task UnsubscribeMessagingHandlers()
+        private async Task SaveIconsAndLeave()
         {
             if (CentralDataManager.Instance.ShopsData.GetPageName() != "LegendConfiguration")
             {
@@ -575,7 +575,7 @@ namespace BelteNex
                             {
                                 listValueMappings.ItemsSource = viewModel.AutoCompletePickList.Where(x => x.picklistValue.ToLower().Contains(e.NewTextValue.ToLower())).ToList();
 
-                                if (viewModel.AutoCompletePickList.Where(x => x.picklistValue.ToLower().Contains(e.NewTextValue.ToLower())).ToList().Where(x => x.picklistValue.ToLower().Contains(e.NewTextValue.ToLower())).ToList().Count() == 0)
+                                if (viewModel.AutoCompletePickList.Where(x => x.picklistValue.ToLower().Contains(e.NewTextValue.ToLower())).ToList().Count == 0)
                                 {
                                     mSearchBar.Unfocus();
                                     ShowMessage(AppResources.no_search_field_alert);
