@@ -217,11 +217,9 @@ namespace BelteNex
             if (e.PropertyName.Equals("Status")
                             && model.Status)
             {
-                List<BelteNex.Services.ModelClasses.Category> categoriesList = null;
-
                 // With no configured categories the page stops here and never requests the
                 // notification values.
-                categoriesList = CentralDataManager.Instance.SettingsData.GetSettings().Categories;
+                List<BelteNex.Services.ModelClasses.Category> categoriesList = CentralDataManager.Instance.SettingsData.GetSettings().Categories;
                 if (categoriesList == null)
                     return;
 
@@ -346,9 +344,9 @@ namespace BelteNex
                             CritID = item.critId
                         });
                     }
-                    foreach (var itemss in tempstoreNotificationlist)
+                    foreach (var item in tempstoreNotificationlist)
                     {
-                        copyofstoreNotificationFields.Add(itemss);
+                        copyofstoreNotificationFields.Add(item);
                     }
 
                     // GroupBy keeps categories in the order they first appear in the list.
@@ -428,37 +426,37 @@ namespace BelteNex
             #region SubtractRemovingFields
             // Notification fields that match a store field and carry a non-blank apinote_Value are
             // dropped from NotificationFields before the merge below.
-            foreach (var AddedFields in model.NotificationstoreCategories)
+            foreach (var storeField in model.NotificationstoreCategories)
             {
-                BelteNex.Services.Models.DetailsCategory detailsCategory1 = NotificationFields.FirstOrDefault(O => O.CritID.Equals(AddedFields.CritID));
-                if ((detailsCategory1 != null) && (!string.IsNullOrWhiteSpace(detailsCategory1.apinote_Value)))
+                BelteNex.Services.Models.DetailsCategory notificationField = NotificationFields.FirstOrDefault(O => O.CritID.Equals(storeField.CritID));
+                if ((notificationField != null) && (!string.IsNullOrWhiteSpace(notificationField.apinote_Value)))
                 {
-                    NotificationFields.Remove(detailsCategory1);
+                    NotificationFields.Remove(notificationField);
                 }
             }
 
             #endregion
             #region Addings
-            foreach (var access in NotificationFields)
+            foreach (var notificationField in NotificationFields)
             {
-                BelteNex.Services.Models.DetailsCategory detailsCategory = model.CloneNotificationstoreCategoriesList.FirstOrDefault(O => O.CritID.Equals(access.CritID));
+                BelteNex.Services.Models.DetailsCategory cloneField = model.CloneNotificationstoreCategoriesList.FirstOrDefault(O => O.CritID.Equals(notificationField.CritID));
 
-                if ((detailsCategory != null) && (string.IsNullOrWhiteSpace(access.apinote_Value)))
+                if ((cloneField != null) && (string.IsNullOrWhiteSpace(notificationField.apinote_Value)))
                 {
-                    model.CloneNotificationstoreCategoriesList.Remove(detailsCategory);
+                    model.CloneNotificationstoreCategoriesList.Remove(cloneField);
                 }
 
-                if (!string.IsNullOrWhiteSpace(access.apinote_Value))
+                if (!string.IsNullOrWhiteSpace(notificationField.apinote_Value))
                 {
                     model.CloneNotificationstoreCategoriesList.Add(new BelteNex.Services.Models.DetailsCategory()
                     {
-                        Id = access.Id,
-                        CategoryName = UppercaseWords(access.CategoryName),
-                        FieldName = access.FieldName,
-                        Value = access.Value,
+                        Id = notificationField.Id,
+                        CategoryName = UppercaseWords(notificationField.CategoryName),
+                        FieldName = notificationField.FieldName,
+                        Value = notificationField.Value,
                         EntryEnabling = false,
                         ImageVisbility = false,
-                        CritID = access.CritID,
+                        CritID = notificationField.CritID,
                         entryTextChangeFlag = false
 
                     });
