@@ -110,12 +110,12 @@ namespace BelteNex
             // Values are taken only from "Own Data" categories, matched by field name. Fields
             // without a match keep an empty value.
             IEnumerable<DetailsStoreCategory> ownFieldsStore = detailsViewModel.StoreCategoriesLatest.Where(M => M.CategoryHeader.Equals("Own Data"));
-            foreach (OwnFieldItem soField in editModel.Items)
+            foreach (OwnFieldItem ownField in editModel.Items)
             {
-                DetailsStoreCategory categories = ownFieldsStore.FirstOrDefault(F => F.FieldName.Equals(soField.name));
-                if (categories != null)
+                DetailsStoreCategory storeValue = ownFieldsStore.FirstOrDefault(F => F.FieldName.Equals(ownField.name));
+                if (storeValue != null)
                 {
-                    soField.value = categories.Value;
+                    ownField.value = storeValue.Value;
                 }
             }
 
