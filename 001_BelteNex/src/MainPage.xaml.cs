@@ -599,7 +599,7 @@ namespace BelteNex
             searchCriteria.longitude = location.Longitude;
             // The value passes through Int16, so the stored maximum must lie between -32768 and
             // 32767. A larger value throws OverflowException.
-            searchCriteria.recordNumber = (int)Convert.ToInt16(CentralDataManager.Instance.SettingsData.GetMaxRecordCount().ToString());
+            searchCriteria.recordNumber = Convert.ToInt16(CentralDataManager.Instance.SettingsData.GetMaxRecordCount().ToString());
             CentralDataManager.Instance.ShopsData.SaveDisplayingCountNumber(searchCriteria.recordNumber);
 
             this.viewModel?.ResultListCommand(searchCriteria);
@@ -723,7 +723,7 @@ namespace BelteNex
             }
 
             MainBottomMenu.NearMeIconVisibility = true;
-            MainBottomMenu.NearMeBackTextColor = (Color)Color.FromHex("#62F662");
+            MainBottomMenu.NearMeBackTextColor = Color.FromHex("#62F662");
 
             MainBottomMenu.SavedQueriesIconVisibility = false;
             MainBottomMenu.SavedQueriesTextColor = Color.White;
@@ -1831,7 +1831,7 @@ namespace BelteNex
 
             await NavigationManager.Instance.ShowLoader();            
             caltaviaSearchPicklistViewModel =  
-                new CaltaviaSearchPicklistViewModel(RootSettings.countryVal, entryCaltaviaSearch.Text?.ToString(), "10");
+                new CaltaviaSearchPicklistViewModel(RootSettings.countryVal, entryCaltaviaSearch.Text, "10");
             caltaviaSearchPicklistViewModel.PropertyChanged += CaltaviaSearchPicklistViewModel_PropertyChanged;
             caltaviaSearchPicklistViewModel.GetCaltaviaSearchPicklistCommand();
         }
