@@ -1019,13 +1019,13 @@ namespace BelteNex
                 // FromKilometers below. A location pin has no TDLinx and keeps 2, a 2 km radius.
                 // Otherwise the radius reaches from the current location to the last shop: a shop
                 // 3.4 km away gives a 3.4 km radius.
-                double defaultDistanceInMeters = 2;
+                double defaultDistanceInKilometers = 2;
                 if (nPin.TDLinx != null)
                 {
-                    defaultDistanceInMeters = DistanceBetween2Locations(nPin.Position.Latitude, nPin.Position.Longitude, position.Latitude, position.Longitude);
+                    defaultDistanceInKilometers = DistanceBetween2Locations(nPin.Position.Latitude, nPin.Position.Longitude, position.Latitude, position.Longitude);
                 }
                 
-                tdMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(position.Latitude, position.Longitude), Distance.FromKilometers(defaultDistanceInMeters)));
+                tdMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(position.Latitude, position.Longitude), Distance.FromKilometers(defaultDistanceInKilometers)));
                 DispplayLocationiOSButton(true);
 
                 // After a store-code search the result's detail panel opens by itself. Every pass
@@ -1096,9 +1096,9 @@ namespace BelteNex
             }
         }
 
-        void PopulatePins(List<BelteNexMapPin> cusLocPins)
+        void PopulatePins(List<BelteNexMapPin> pins)
         {
-            foreach (var pin in cusLocPins)
+            foreach (var pin in pins)
             {
                 tdMap.Pins.Add(pin);
                 tdMap.ShopPins.Add(pin);
@@ -1710,7 +1710,7 @@ namespace BelteNex
                     if (blankItem != null && blankItem.Any())
                     {
                         var blankSum = blankItem.Sum(L => L.ItemsCount);
-                        ItemsCount(groupTypeResult, blankItem, othersItem, blankSum);
+                        AddBlankItemsToOthers(groupTypeResult, blankItem, othersItem, blankSum);
                         groupTypeResult.RemoveAll(L => string.IsNullOrWhiteSpace(L.Value) || string.IsNullOrEmpty(L.Value));
                     }
 
@@ -1729,7 +1729,7 @@ namespace BelteNex
 
         }
 
-        private static void ItemsCount(List<LegendItem> list, IEnumerable<LegendItem> blankItem, LegendItem othersItem, int blankSum)
+        private static void AddBlankItemsToOthers(List<LegendItem> list, IEnumerable<LegendItem> blankItem, LegendItem othersItem, int blankSum)
         {
             // Blank types fold into an existing Others entry: blank groups of 3 and 2 with Others
             // at 4 give Others 9.
@@ -1968,10 +1968,10 @@ namespace BelteNex
 
                 // DefaultCriteria must hold an entry named "TDLinx". Without it this line throws,
                 // and the catch stops the loader.
-                string tdIinxId = CentralDataManager.Instance.ShopsData.DefaultCriteria.Find(x => x.critName == "TDLinx").critId;
+                string tdLinxId = CentralDataManager.Instance.ShopsData.DefaultCriteria.Find(x => x.critName == "TDLinx").critId;
                 RootSettings = CentralDataManager.Instance.SettingsData.GetSettings();
                 var criteria = new List<Services.ModelClasses.Criterion>();
-                criteria.Add(new Services.ModelClasses.Criterion { id = tdIinxId, Operator = "=", valFrom = tdLinx, valTo = "" });
+                criteria.Add(new Services.ModelClasses.Criterion { id = tdLinxId, Operator = "=", valFrom = tdLinx, valTo = "" });
                 queryForResult.latitude = nilsenSearchPosition.Latitude;
                 queryForResult.longitude = nilsenSearchPosition.Longitude;
                 queryForResult.distance = 0;
