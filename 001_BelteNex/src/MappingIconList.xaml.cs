@@ -37,12 +37,12 @@ namespace BelteNex
             {
                 if (i == 10 || i == 11)
                 {
-                    IValueIs11and12(i);
+                    AddUnpaddedCircleIcon(i);
                 }
 
                 else
                 {
-                    IValueIs11andNot12(i);
+                    AddPaddedCircleIcon(i);
                 }
             }
             CircleIconList.ItemsSource = CircleIconList1;
@@ -57,7 +57,7 @@ namespace BelteNex
                 }
                 else
                 {
-                    Rowis10andNot11(row);
+                    SendPaddedIconName(row);
                 }
                 // MessagingCenter.Send runs subscribers before it returns, so PopUpData handlers
                 // already hold the chosen name when the refresh request goes out.
@@ -66,10 +66,10 @@ namespace BelteNex
             };
 
             SquareIconList1 = new List<IconList>();
-            // INotEqual21 skips 21, so this column gets twelve markers like the others.
+            // AddSquareIconUnless21 skips 21, so this column gets twelve markers like the others.
             for (var i = 12; i <= 24; i++)
             {
-                INotEqual21(i);
+                AddSquareIconUnless21(i);
             }
 
             SquareIconList.ItemsSource = SquareIconList1;
@@ -156,7 +156,7 @@ namespace BelteNex
         /// <summary>
         /// Builds the unpadded name from a marker id, for example 30 gives "pin_30b.png" on
         /// Android. Any platform other than iOS gets the lower-case prefix here. Circle ids 0–9 go
-        /// through Rowis10andNot11 instead, because they need the zero.
+        /// through SendPaddedIconName instead, because they need the zero.
         /// </summary>
         static void IconListTap(int row)
         {
@@ -260,7 +260,7 @@ namespace BelteNex
             }
         }
 
-        void INotEqual21(int i)
+        void AddSquareIconUnless21(int i)
         {
             if (i != 21)
             {
@@ -289,7 +289,7 @@ namespace BelteNex
         /// Sends the zero-padded name for circle ids 0–9, for example 4 gives "Pin_04b.png" on iOS.
         /// On a platform other than iOS or Android nothing is sent.
         /// </summary>
-        static void Rowis10andNot11(int row)
+        static void SendPaddedIconName(int row)
         {
             if (Device.RuntimePlatform == "iOS")
             {
@@ -303,7 +303,7 @@ namespace BelteNex
         /// <summary>
         /// Zero-padded circle entries, for ids 0–9.
         /// </summary>
-        void IValueIs11andNot12(int i)
+        void AddPaddedCircleIcon(int i)
         {
             if (Device.RuntimePlatform == "iOS")
             {
@@ -326,7 +326,7 @@ namespace BelteNex
         /// <summary>
         /// Unpadded circle entries, for ids 10 and 11.
         /// </summary>
-        void IValueIs11and12(int i)
+        void AddUnpaddedCircleIcon(int i)
         {
             if (Device.RuntimePlatform == "iOS")
             {
