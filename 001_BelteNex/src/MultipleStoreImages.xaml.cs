@@ -23,11 +23,11 @@ namespace BelteNex
             _images = images;
             rotator.ItemsSource = _images;
 
-            var gestureListener1 = new TapGestureRecognizer();
-            gestureListener1.Tapped += async (s, e) => {
+            var closeTap = new TapGestureRecognizer();
+            closeTap.Tapped += async (s, e) => {
                 ClosePupup();
             };
-            iconClose.GestureRecognizers.Add(gestureListener1);
+            iconClose.GestureRecognizers.Add(closeTap);
 
             // Taps outside the frame leave the pop-up open too.
             CloseWhenBackgroundIsClicked = false;
