@@ -112,7 +112,7 @@ namespace BelteNex
             // changed.
             if (activeSelectedSearchItems.Count > 0)
             {
-                ActiveSelectedSearchItemsCount(vm, activeSelectedSearchItems);
+                ApplySelectedItems(vm, activeSelectedSearchItems);
             }
             else
             {
@@ -122,19 +122,19 @@ namespace BelteNex
         /// <summary>
         /// applies the selected search items to the picklist criterion of the view model and closes the popup
         /// </summary>
-        private async void ActiveSelectedSearchItemsCount(CriteriaViewModel vm,
+        private async void ApplySelectedItems(CriteriaViewModel vm,
             ObservableCollection<SearchFieldPicklist> activeSelectedSearchItems)
         {
-            var pop = vm.PickListCriteriaItem;
-            if (pop != null)
+            var criteriaItem = vm.PickListCriteriaItem;
+            if (criteriaItem != null)
             {
                 if (vm.PickListCriteriaItem.Data.IsFromActive)
                 {
-                    PickListItemIsActive(vm, activeSelectedSearchItems, pop);
+                    PickListItemIsActive(vm, activeSelectedSearchItems, criteriaItem);
                 }
                 else
                 {
-                    PickListItemIsNotActive(vm, activeSelectedSearchItems, pop);
+                    PickListItemIsNotActive(vm, activeSelectedSearchItems, criteriaItem);
                 }
             }
 
@@ -171,27 +171,27 @@ namespace BelteNex
         /// </summary>
         private static void PickListItemIsNotActive(CriteriaViewModel vm,
             ObservableCollection<SearchFieldPicklist> activeSelectedSearchItems,
-            SelectableItemWrapper<Services.ModelClasses.CriteriaTree> pop)
+            SelectableItemWrapper<Services.ModelClasses.CriteriaTree> criteriaItem)
         {
-            pop.Data.ToValue = "";
-            pop.Data.ToValue = Convert.ToString(activeSelectedSearchItems.ToArray());
-            var myString = new StringBuilder();
+            criteriaItem.Data.ToValue = "";
+            criteriaItem.Data.ToValue = Convert.ToString(activeSelectedSearchItems.ToArray());
+            var valueString = new StringBuilder();
             var picklistIDString = new StringBuilder();
             // One selected item is written bare. Several items each get a trailing ';', so values
             // "A" and "B" with ids 3 and 7 give "A;B;" and "3;7;".
             foreach (var V in activeSelectedSearchItems.ToArray())
                 if (activeSelectedSearchItems.Count <= 1)
                 {
-                    myString.Append(V.picklistValue.ToString());
+                    valueString.Append(V.picklistValue.ToString());
                     picklistIDString.Append(V.picklistId.ToString());
                 }
                 else
                 {
-                    myString = myString.Append(V.picklistValue.ToString() + ";");
+                    valueString = valueString.Append(V.picklistValue.ToString() + ";");
                     picklistIDString = picklistIDString.Append(V.picklistId.ToString() + ";");
                 }
 
-            pop.Data.ToValue = myString.ToString();
+            criteriaItem.Data.ToValue = valueString.ToString();
             vm.PickListCriteriaItem.Data.ToPicklistID = picklistIDString.ToString();
         }
 
@@ -201,31 +201,31 @@ namespace BelteNex
         /// </summary>
         private static void PickListItemIsActive(CriteriaViewModel vm,
             ObservableCollection<SearchFieldPicklist> activeSelectedSearchItems,
-            SelectableItemWrapper<Services.ModelClasses.CriteriaTree> pop)
+            SelectableItemWrapper<Services.ModelClasses.CriteriaTree> criteriaItem)
         {
-            pop.Data.Value = "";
-            pop.Data.Value = Convert.ToString(activeSelectedSearchItems.ToArray());
-            var myString = new StringBuilder();
+            criteriaItem.Data.Value = "";
+            criteriaItem.Data.Value = Convert.ToString(activeSelectedSearchItems.ToArray());
+            var valueString = new StringBuilder();
             var picklistIDString = new StringBuilder();
             foreach (var V in activeSelectedSearchItems.ToArray())
-                ActiveSelectedSearchItems(activeSelectedSearchItems, ref myString, ref picklistIDString, V);
-            pop.Data.Value = myString.ToString();
+                AppendSelectedItem(activeSelectedSearchItems, ref valueString, ref picklistIDString, V);
+            criteriaItem.Data.Value = valueString.ToString();
             vm.PickListCriteriaItem.Data.PicklistID = picklistIDString.ToString();
         }
 
-        private static void ActiveSelectedSearchItems(ObservableCollection<SearchFieldPicklist> activeSelectedSearchItems,
-            ref StringBuilder myString, ref StringBuilder picklistIDString, SearchFieldPicklist V)
+        private static void AppendSelectedItem(ObservableCollection<SearchFieldPicklist> activeSelectedSearchItems,
+            ref StringBuilder valueString, ref StringBuilder picklistIDString, SearchFieldPicklist V)
         {
             // Same joining rule as the "to" side: a single item has no separator, and several
             // items each end in ';'.
             if (activeSelectedSearchItems.Count <= 1)
             {
-                myString.Append(V.picklistValue.ToString());
+                valueString.Append(V.picklistValue.ToString());
                 picklistIDString.Append(V.picklistId.ToString());
             }
             else
             {
-                myString = myString.Append(V.picklistValue.ToString() + ";");
+                valueString = valueString.Append(V.picklistValue.ToString() + ";");
                 picklistIDString = picklistIDString.Append(V.picklistId.ToString() + ";");
             }
         }
@@ -396,7 +396,7 @@ namespace BelteNex
                         {
                             if (_viewModel.SearchPickList == null)
                             {
-                                await StatusIsBusy();
+                                await NoDynamicPicklistValuesAlert();
                                 return;
                             }
                         }
@@ -497,7 +497,7 @@ namespace BelteNex
         }
 
         [Obsolete("Ignore this message!", false)]
-        async Task StatusIsBusy()
+        async Task NoDynamicPicklistValuesAlert()
         {
             mSearchBar.IsVisible = false;
             await ShowAlert(AppResources.NA_DynamicPicklist);
