@@ -20,7 +20,7 @@ namespace BelteNex {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationHistoryByUser : ContentPage {
 
-        string usernme;
+        string userName;
 
         NotificationHistoryByUserVM model;
         
@@ -50,8 +50,8 @@ namespace BelteNex {
             // The top bar stays disabled until the first history load reports its Status.
             TopBarInfo.IsEnabled = false;
 
-            usernme = _userName;
-            model = new NotificationHistoryByUserVM(usernme);
+            userName = _userName;
+            model = new NotificationHistoryByUserVM(userName);
             model.AddressLabel = AppResources.Street;
             model.CityLabel = AppResources.City;
             model.TypeLabel = AppResources.Type;
@@ -162,16 +162,16 @@ namespace BelteNex {
                 NotificationHistoryByUserVM notificationHistorybyuser = centralDataManager.ShopsData.GetNotificationViewModel();
                 // Filters the list held by CentralDataManager rather than this page's model, using
                 // an exact, case-sensitive match against the Status strings set above.
-                var teststatusID = notificationHistorybyuser.NotificationListByUser.Where(x => x.Status == statusVerification.ToString()).ToList();
+                var filteredNotifications = notificationHistorybyuser.NotificationListByUser.Where(x => x.Status == statusVerification.ToString()).ToList();
 
 
                 // An empty result shows the no-notification label, and the picker stays visible so
                 // another status can be chosen.
-                if (teststatusID.Count > 0)
+                if (filteredNotifications.Count > 0)
                 {
                     listViewnotifybyuser.IsVisible = true;
                     StackPickerID.IsVisible = true;
-                    listViewnotifybyuser.ItemsSource = teststatusID;
+                    listViewnotifybyuser.ItemsSource = filteredNotifications;
                     lb_noNotification.IsVisible = false;
                 }
                 else

@@ -273,8 +273,8 @@ namespace BelteNex
         }
         private async void DeleteTapped(object sender, System.EventArgs e)
         {
-            var LabelTapped = (Image)sender;
-            var selectedRow = (SavedItems)LabelTapped.BindingContext;
+            var imageTapped = (Image)sender;
+            var selectedRow = (SavedItems)imageTapped.BindingContext;
             var vm = (SavedQueriesViewModel)BindingContext;
             savedList = vm.SavedQueriesList;
             if (await DisplayAlert(AppResources.delete_query_header_msg, AppResources.delete_query_msg + ": " + selectedRow.Name, AppResources.yes, AppResources.no))
