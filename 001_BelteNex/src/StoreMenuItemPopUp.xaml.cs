@@ -287,16 +287,16 @@ namespace BelteNex
                 if (e.PropertyName.Equals("Status") && StoreVM.Status)
                 {
                    
-                    ObservableCollection<NotificationHistoryByUserModel> _item = CentralDataManager.Instance.SettingsData.GetStoreNotificationHistoryApiCall();
+                    ObservableCollection<NotificationHistoryByUserModel> storeNotifications = CentralDataManager.Instance.SettingsData.GetStoreNotificationHistoryApiCall();
                    
-                    if (_item.Count > 0)
+                    if (storeNotifications.Count > 0)
                     {
                         // NotifiedByID is compared as a string with the user ID's string form. If
                         // several notifications are open, the first match wins.
-                        NotificationHistoryByUserModel name = _item.FirstOrDefault<NotificationHistoryByUserModel>(N => N.NotifiedByID.Equals(MySettings.UserID.ToString()) && N.Status == "open");
-                        if (name != null)
+                        NotificationHistoryByUserModel openNotification = storeNotifications.FirstOrDefault<NotificationHistoryByUserModel>(N => N.NotifiedByID.Equals(MySettings.UserID.ToString()) && N.Status == "open");
+                        if (openNotification != null)
                         {
-                            await NavigationManager.Instance.PushAsync(new EditNotificationLatestPage(name, null, false, true));
+                            await NavigationManager.Instance.PushAsync(new EditNotificationLatestPage(openNotification, null, false, true));
 
                         }
                         else
