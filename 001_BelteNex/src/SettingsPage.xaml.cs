@@ -59,7 +59,7 @@ namespace BelteNex
 
                 //get route shop data
                 RootSettings = CentralDataManager.Instance.SettingsData.GetSettings();
-                // The view model must exist before iOSPicker, which reads its Countries and
+                // The view model must exist before SetUpPickers, which reads its Countries and
                 // Languages.
                 viewModel = new SettingsViewModel();
 
@@ -69,14 +69,14 @@ namespace BelteNex
                 countryBtn.Text = RootSettings.country;
                 viewModel.SelectedLanguage = Editorlanguage.Text;
                 viewModel.SelectedCountry = countryBtn.Text;
-                // Fills viewModel.Languages for the saved country. iOSPicker binds that list, so
+                // Fills viewModel.Languages for the saved country. SetUpPickers binds that list, so
                 // this call must come first.
                 viewModel.GetLanugae(countryBtn.Text);
 
                 DistanceText.Text = RootSettings.distance4ShopsNearMe.ToString();
 
                 //to print iOS picker and disabled editor
-                iOSPicker();
+                SetUpPickers();
 
                 var tapGestureRecognizer = new TapGestureRecognizer();
                 tapGestureRecognizer.Tapped += async (s, e) =>
@@ -97,7 +97,7 @@ namespace BelteNex
                 //to enable edit button
                 EditButtonEnablingBasedOnCriteriaValue();
 
-                // Subscribed after iOSPicker has set the saved language, so the initial selection
+                // Subscribed after SetUpPickers has set the saved language, so the initial selection
                 // does not go through this handler.
                 LanguagePicker.SelectedIndexChanged += LanguagePicker_SelectedIndexChanged;
             }
@@ -256,7 +256,7 @@ namespace BelteNex
             });
         }
 
-        private void iOSPicker()
+        private void SetUpPickers()
         {
             //to print picker items in iOS
             CountryPicker.IsVisible = true;
