@@ -443,7 +443,7 @@ namespace BelteNex
                 // Asks whether to reuse a saved search only when one exists.
                 if (CentralDataManager.Instance.ShopsData.GetCurrentSearchContext() != null)
                 {
-                    isSearch = await iOSSearchMethod(isSearch);
+                    isSearch = await AskToRerunSavedSearch(isSearch);
                 }
 
                 await NavigationManager.Instance.ShowLoader();
@@ -492,13 +492,13 @@ namespace BelteNex
             TopBarInfo.IsVisible = true;
         }
 
-        private async Task<bool> iOSSearchMethod(bool isSearch)
+        private async Task<bool> AskToRerunSavedSearch(bool isSearch)
         {
             // On iOS, Yes drops the saved search context and fields so the near-me query runs, and
             // No reruns the saved search.
             if (Device.RuntimePlatform == Device.iOS)
             {
-                isSearch = await SearchMethod(isSearch);
+                isSearch = await AskToRerunSavedSearchByAlert(isSearch);
             }
 
             if (Device.RuntimePlatform == Device.Android)
@@ -525,7 +525,7 @@ namespace BelteNex
             return isSearch;
         }
 
-        private async Task<bool> SearchMethod(bool isSearch)
+        private async Task<bool> AskToRerunSavedSearchByAlert(bool isSearch)
         {
             bool answer = await DisplayAlert(AppResources.search, AppResources.search_with_query, AppResources.yes, AppResources.no);
 
