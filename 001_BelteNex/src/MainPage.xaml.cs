@@ -443,7 +443,7 @@ namespace BelteNex
                 // Asks whether to reuse a saved search only when one exists.
                 if (CentralDataManager.Instance.ShopsData.GetCurrentSearchContext() != null)
                 {
-                    isSearch = await iOSSearchMethod(isSearch);
+                    isSearch = await AskToRerunSavedSearch(isSearch);
                 }
 
                 await NavigationManager.Instance.ShowLoader();
@@ -492,13 +492,13 @@ namespace BelteNex
             TopBarInfo.IsVisible = true;
         }
 
-        private async Task<bool> iOSSearchMethod(bool isSearch)
+        private async Task<bool> AskToRerunSavedSearch(bool isSearch)
         {
             // On iOS, Yes drops the saved search context and fields so the near-me query runs, and
             // No reruns the saved search.
             if (Device.RuntimePlatform == Device.iOS)
             {
-                isSearch = await SearchMethod(isSearch);
+                isSearch = await AskToRerunSavedSearchByAlert(isSearch);
             }
 
             if (Device.RuntimePlatform == Device.Android)
@@ -525,7 +525,7 @@ namespace BelteNex
             return isSearch;
         }
 
-        private async Task<bool> SearchMethod(bool isSearch)
+        private async Task<bool> AskToRerunSavedSearchByAlert(bool isSearch)
         {
             bool answer = await DisplayAlert(AppResources.search, AppResources.search_with_query, AppResources.yes, AppResources.no);
 
@@ -599,7 +599,7 @@ namespace BelteNex
             searchCriteria.longitude = location.Longitude;
             // The value passes through Int16, so the stored maximum must lie between -32768 and
             // 32767. A larger value throws OverflowException.
-            searchCriteria.recordNumber = (int)Convert.ToInt16(CentralDataManager.Instance.SettingsData.GetMaxRecordCount().ToString());
+            searchCriteria.recordNumber = Convert.ToInt16(CentralDataManager.Instance.SettingsData.GetMaxRecordCount().ToString());
             CentralDataManager.Instance.ShopsData.SaveDisplayingCountNumber(searchCriteria.recordNumber);
 
             this.viewModel?.ResultListCommand(searchCriteria);
@@ -723,7 +723,7 @@ namespace BelteNex
             }
 
             MainBottomMenu.NearMeIconVisibility = true;
-            MainBottomMenu.NearMeBackTextColor = (Color)Color.FromHex("#62F662");
+            MainBottomMenu.NearMeBackTextColor = Color.FromHex("#62F662");
 
             MainBottomMenu.SavedQueriesIconVisibility = false;
             MainBottomMenu.SavedQueriesTextColor = Color.White;
@@ -1019,13 +1019,13 @@ namespace BelteNex
                 // FromKilometers below. A location pin has no TDLinx and keeps 2, a 2 km radius.
                 // Otherwise the radius reaches from the current location to the last shop: a shop
                 // 3.4 km away gives a 3.4 km radius.
-                double defaultDistanceInMeters = 2;
+                double defaultDistanceInKilometers = 2;
                 if (nPin.TDLinx != null)
                 {
-                    defaultDistanceInMeters = DistanceBetween2Locations(nPin.Position.Latitude, nPin.Position.Longitude, position.Latitude, position.Longitude);
+                    defaultDistanceInKilometers = DistanceBetween2Locations(nPin.Position.Latitude, nPin.Position.Longitude, position.Latitude, position.Longitude);
                 }
                 
-                tdMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(position.Latitude, position.Longitude), Distance.FromKilometers(defaultDistanceInMeters)));
+                tdMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(position.Latitude, position.Longitude), Distance.FromKilometers(defaultDistanceInKilometers)));
                 DispplayLocationiOSButton(true);
 
                 // After a store-code search the result's detail panel opens by itself. Every pass
@@ -1096,9 +1096,9 @@ namespace BelteNex
             }
         }
 
-        void PopulatePins(List<BelteNexMapPin> cusLocPins)
+        void PopulatePins(List<BelteNexMapPin> pins)
         {
-            foreach (var pin in cusLocPins)
+            foreach (var pin in pins)
             {
                 tdMap.Pins.Add(pin);
                 tdMap.ShopPins.Add(pin);
@@ -1710,7 +1710,7 @@ namespace BelteNex
                     if (blankItem != null && blankItem.Any())
                     {
                         var blankSum = blankItem.Sum(L => L.ItemsCount);
-                        ItemsCount(groupTypeResult, blankItem, othersItem, blankSum);
+                        AddBlankItemsToOthers(groupTypeResult, blankItem, othersItem, blankSum);
                         groupTypeResult.RemoveAll(L => string.IsNullOrWhiteSpace(L.Value) || string.IsNullOrEmpty(L.Value));
                     }
 
@@ -1729,7 +1729,7 @@ namespace BelteNex
 
         }
 
-        private static void ItemsCount(List<LegendItem> list, IEnumerable<LegendItem> blankItem, LegendItem othersItem, int blankSum)
+        private static void AddBlankItemsToOthers(List<LegendItem> list, IEnumerable<LegendItem> blankItem, LegendItem othersItem, int blankSum)
         {
             // Blank types fold into an existing Others entry: blank groups of 3 and 2 with Others
             // at 4 give Others 9.
@@ -1831,7 +1831,7 @@ namespace BelteNex
 
             await NavigationManager.Instance.ShowLoader();            
             caltaviaSearchPicklistViewModel =  
-                new CaltaviaSearchPicklistViewModel(RootSettings.countryVal, entryCaltaviaSearch.Text?.ToString(), "10");
+                new CaltaviaSearchPicklistViewModel(RootSettings.countryVal, entryCaltaviaSearch.Text, "10");
             caltaviaSearchPicklistViewModel.PropertyChanged += CaltaviaSearchPicklistViewModel_PropertyChanged;
             caltaviaSearchPicklistViewModel.GetCaltaviaSearchPicklistCommand();
         }
@@ -1968,10 +1968,10 @@ namespace BelteNex
 
                 // DefaultCriteria must hold an entry named "TDLinx". Without it this line throws,
                 // and the catch stops the loader.
-                string tdIinxId = CentralDataManager.Instance.ShopsData.DefaultCriteria.Find(x => x.critName == "TDLinx").critId;
+                string tdLinxId = CentralDataManager.Instance.ShopsData.DefaultCriteria.Find(x => x.critName == "TDLinx").critId;
                 RootSettings = CentralDataManager.Instance.SettingsData.GetSettings();
                 var criteria = new List<Services.ModelClasses.Criterion>();
-                criteria.Add(new Services.ModelClasses.Criterion { id = tdIinxId, Operator = "=", valFrom = tdLinx, valTo = "" });
+                criteria.Add(new Services.ModelClasses.Criterion { id = tdLinxId, Operator = "=", valFrom = tdLinx, valTo = "" });
                 queryForResult.latitude = nilsenSearchPosition.Latitude;
                 queryForResult.longitude = nilsenSearchPosition.Longitude;
                 queryForResult.distance = 0;
