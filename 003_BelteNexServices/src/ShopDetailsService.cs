@@ -113,13 +113,13 @@ namespace BelteNex.Services
                 }
                 ObservableCollection<DetailsModelNew> DetailsCollection;
                 BasicData bData;
-                List<DetailsStoreCategory> dev;
+                List<DetailsStoreCategory> categories;
                 List<OthersPictureStoreDetails> Multipleimages;
-                PopulateShopDetails(restResponse, out DetailsCollection, out bData, out dev, out Multipleimages);
+                PopulateShopDetails(restResponse, out DetailsCollection, out bData, out categories, out Multipleimages);
                 // The photo URL is shown as an image, not as a text field, so it is taken out of
                 // the category list.
-                dev.RemoveAll(x => x.FieldName == "Photo URL");
-                Model.StoreCategoriesLatest = dev;
+                categories.RemoveAll(x => x.FieldName == "Photo URL");
+                Model.StoreCategoriesLatest = categories;
                 Model.Name = bData.Name;
                 Model.LegalName = bData.LegalName;
                 Model.FormattedAddress = bData.FormattedAddress;
@@ -143,22 +143,22 @@ namespace BelteNex.Services
                 Model.HasNotifications = bData.HasNotifications;
 
                 Model.StoreDetailsLatest = new ObservableCollection<DetailsModelNew>();
-                foreach (var item2 in DetailsCollection)
+                foreach (var storeDetails in DetailsCollection)
                 {
                     Model.StoreDetailsLatest.Add(new DetailsModelNew
                     {
-                        Name = item2.Name,
-                        LegalName = item2.LegalName,
-                        FormattedAddress = item2.FormattedAddress,
-                        PhotoURL = item2.PhotoURL,
-                        PicturePath = item2.PicturePath,
-                        CheckInData = item2.CheckInData,
-                        BasicData = item2.BasicData,
-                        CategoriesData = item2.CategoriesData,
-                        HasCheckIns = item2.HasCheckIns,
-                        HasNotifications = item2.HasNotifications,
-                        OthersPictures = item2.OthersPictures,
-                        OwnData = item2.OwnData
+                        Name = storeDetails.Name,
+                        LegalName = storeDetails.LegalName,
+                        FormattedAddress = storeDetails.FormattedAddress,
+                        PhotoURL = storeDetails.PhotoURL,
+                        PicturePath = storeDetails.PicturePath,
+                        CheckInData = storeDetails.CheckInData,
+                        BasicData = storeDetails.BasicData,
+                        CategoriesData = storeDetails.CategoriesData,
+                        HasCheckIns = storeDetails.HasCheckIns,
+                        HasNotifications = storeDetails.HasNotifications,
+                        OthersPictures = storeDetails.OthersPictures,
+                        OwnData = storeDetails.OwnData
                     });
                 }
                 // The result is never used. Grouping by header is left to the view.
@@ -179,22 +179,22 @@ namespace BelteNex.Services
         /// Uses only the first store in the response. An empty array throws here, and the caller
         /// catches it as a failure.
         /// </summary>
-        void PopulateShopDetails(RestResponse restResponse, out ObservableCollection<DetailsModelNew> DetailsCollection, out BasicData bData, out List<DetailsStoreCategory> dev, out List<OthersPictureStoreDetails> Multipleimages)
+        void PopulateShopDetails(RestResponse restResponse, out ObservableCollection<DetailsModelNew> DetailsCollection, out BasicData bData, out List<DetailsStoreCategory> categories, out List<OthersPictureStoreDetails> Multipleimages)
         {
             DetailsCollection = JsonConvert.DeserializeObject<ObservableCollection<DetailsModelNew>>(restResponse.Content);
-            // Gets overwritten by the caller with dev. Resetting it here only clears old data if
+            // Gets overwritten by the caller with categories. Resetting it here only clears old data if
             // deserialization succeeds.
             Model.StoreCategoriesLatest = new List<DetailsStoreCategory>();
             // Rows are merged in a fixed order: basic data (kept in its fld_order), then
             // categories, then own data. Each of these lists must be non-null, or the foreach
             // throws.
             bData = ExtractNewBaseData(DetailsCollection[0]);
-            dev = new List<DetailsStoreCategory>();
+            categories = new List<DetailsStoreCategory>();
             foreach (var item in DetailsCollection[0].BasicData)
             {
                 if (item != null)
                 {
-                    dev.Add(new DetailsStoreCategory
+                    categories.Add(new DetailsStoreCategory
                     {
                         sort = item.fld_order,
                         ID = 0,
@@ -211,7 +211,7 @@ namespace BelteNex.Services
             {
                 if (item != null)
                 {
-                    dev.Add(new DetailsStoreCategory
+                    categories.Add(new DetailsStoreCategory
                     {
                         ID = item.categ_id,
                         sort = 0,
@@ -228,7 +228,7 @@ namespace BelteNex.Services
             {
                 if (item != null && !string.IsNullOrEmpty(item.ColValue))
                 {
-                    dev.Add(new DetailsStoreCategory
+                    categories.Add(new DetailsStoreCategory
                     {
                         ID = 23,
                         sort = 0,
@@ -334,15 +334,15 @@ namespace BelteNex.Services
                     StoreDetailsViewModel vmStoreDetails = new StoreDetailsViewModel(string.Empty);
                     vmStoreDetails.StoreCategoriesLatest = new List<DetailsStoreCategory>();
 
-                    var dev = new List<DetailsStoreCategory>();
-                    PopulateShopsPrimaryDetails(data, vmStoreDetails, dev);
+                    var categories = new List<DetailsStoreCategory>();
+                    PopulateShopsPrimaryDetails(data, vmStoreDetails, categories);
 
                     //other pictures
                     var Multipleimages = new List<OthersPictureStoreDetails>();
                     // Must run after PopulateShopsPrimaryDetails, because it removes the "Photo
                     // URL" row that the basic data added.
-                    PopulateShopsImages(data, bData, dev, Multipleimages);
-                    vmStoreDetails.StoreCategoriesLatest = dev;
+                    PopulateShopsImages(data, bData, categories, Multipleimages);
+                    vmStoreDetails.StoreCategoriesLatest = categories;
                     vmStoreDetails.Name = bData.Name;
                     vmStoreDetails.LegalName = bData.LegalName;
                     vmStoreDetails.FormattedAddress = bData.FormattedAddress;
@@ -379,7 +379,7 @@ namespace BelteNex.Services
                         OwnData = data.OwnData
                     });
                     // The result is never used.
-                    var ddd = vmStoreDetails.StoreCategoriesLatest.GroupBy(x => x.CategoryHeader);
+                    var groupedCategories = vmStoreDetails.StoreCategoriesLatest.GroupBy(x => x.CategoryHeader);
                     storesForOffline.Add(vmStoreDetails);
                 }
 
@@ -400,7 +400,7 @@ namespace BelteNex.Services
             }
         }
 
-        private void PopulateShopsImages(DetailsModelNew data, BasicData bData, List<DetailsStoreCategory> dev, List<OthersPictureStoreDetails> Multipleimages)
+        private void PopulateShopsImages(DetailsModelNew data, BasicData bData, List<DetailsStoreCategory> categories, List<OthersPictureStoreDetails> Multipleimages)
         {
             foreach (var item in data.OthersPictures)
             {
@@ -412,24 +412,24 @@ namespace BelteNex.Services
                 ConvertImageURLToBase64(item.PicPath);
                 item.PicPath = _sb.ToString();
             }
-            dev.RemoveAll(x => x.FieldName == "Photo URL");
+            categories.RemoveAll(x => x.FieldName == "Photo URL");
         }
 
-        private static void PopulateShopsPrimaryDetails(DetailsModelNew data, StoreDetailsViewModel vmStoreDetails, List<DetailsStoreCategory> dev)
+        private static void PopulateShopsPrimaryDetails(DetailsModelNew data, StoreDetailsViewModel vmStoreDetails, List<DetailsStoreCategory> categories)
         {
             foreach (var item in data.BasicData)
             {
-                BasicDataCall(vmStoreDetails, dev, item);
+                BasicDataCall(vmStoreDetails, categories, item);
             }
 
             foreach (var item in data.CategoriesData)
             {
-                CategoriesDataCall(dev, item);
+                CategoriesDataCall(categories, item);
             }
 
             foreach (var item in data.OwnData)
             {
-                OwnDataCall(dev, item);
+                OwnDataCall(categories, item);
             }
         }
 
@@ -440,11 +440,11 @@ namespace BelteNex.Services
                 PicPath = bData.PicturesPath + item.PicPath,
             });
         }
-        private static void OwnDataCall(List<DetailsStoreCategory> dev, OwnData item)
+        private static void OwnDataCall(List<DetailsStoreCategory> categories, OwnData item)
         {
             if (item != null && !string.IsNullOrEmpty(item.ColValue))
             {
-                dev.Add(new DetailsStoreCategory
+                categories.Add(new DetailsStoreCategory
                 {
                     ID = 23,
                     sort = 0,
@@ -455,11 +455,11 @@ namespace BelteNex.Services
             }
         }
 
-        private static void CategoriesDataCall(List<DetailsStoreCategory> dev, CategoriesData item)
+        private static void CategoriesDataCall(List<DetailsStoreCategory> categories, CategoriesData item)
         {
             if (item != null)
             {
-                dev.Add(new DetailsStoreCategory
+                categories.Add(new DetailsStoreCategory
                 {
                     ID = item.categ_id,
                     sort = 0,
@@ -472,11 +472,11 @@ namespace BelteNex.Services
             }
         }
 
-        private static void BasicDataCall(StoreDetailsViewModel vmStoreDetails, List<DetailsStoreCategory> dev, Models.BasicData item)
+        private static void BasicDataCall(StoreDetailsViewModel vmStoreDetails, List<DetailsStoreCategory> categories, Models.BasicData item)
         {
             if (item != null)
             {
-                dev.Add(new DetailsStoreCategory
+                categories.Add(new DetailsStoreCategory
                 {
                     sort = item.fld_order,
                     ID = 0,
@@ -488,7 +488,7 @@ namespace BelteNex.Services
                 });
                 // Re-reads the TDLinx value after each basic row is added. Once the "TDLinx" row
                 // is present, the value stays put. Rows with a null FieldName throw here.
-                vmStoreDetails.TDLinx = dev.FirstOrDefault(c => c.FieldName.Equals("TDLinx"))?.Value;
+                vmStoreDetails.TDLinx = categories.FirstOrDefault(c => c.FieldName.Equals("TDLinx"))?.Value;
             }
         }
 
