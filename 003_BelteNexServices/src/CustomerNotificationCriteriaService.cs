@@ -47,21 +47,21 @@ namespace BelteNex.Services
             {
                 // The handler receives an object and casts it to RestResponse; a different
                 // response type throws here and is only written to the console.
-                var desirializeresponse = (RestResponse)response;
-                if (desirializeresponse.StatusCode == System.Net.HttpStatusCode.OK)
+                var restResponse = (RestResponse)response;
+                if (restResponse.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    MissingStoreField Items = JsonConvert.DeserializeObject<MissingStoreField>(desirializeresponse.Content);
+                    MissingStoreField fieldList = JsonConvert.DeserializeObject<MissingStoreField>(restResponse.Content);
                     // Without a bound view model the fields are still cached as mandatory fields,
                     // but no grouped list is built.
                     if (Model == null)
                     {
-                        CentralDataManager.Instance.SettingsData.SaveMandatoryFields(Items.Items);
+                        CentralDataManager.Instance.SettingsData.SaveMandatoryFields(fieldList.Items);
                         return;
                     }
                     Model.StoreFields = new ObservableCollection<StoreFields>();
-                    Model.OriginalList = Items.Items;
+                    Model.OriginalList = fieldList.Items;
                     CentralDataManager.Instance.SettingsData.SaveMandatoryFields(Model.OriginalList);
-                    ObservableCollection<StoreFields> lstMandatoryField = Items.Items;
+                    ObservableCollection<StoreFields> lstMandatoryField = fieldList.Items;
                     // Self-join: each non-selectable item acts as a group header, and every item
                     // whose parentCritId equals its critId becomes a row under it. Items whose
                     // parent is not such a header are dropped. Rows are ordered by sort, and Value
@@ -209,8 +209,8 @@ namespace BelteNex.Services
         {
             try
             {
-                var desirializeresponse = (RestResponse)response;
-                if (desirializeresponse.StatusCode == System.Net.HttpStatusCode.OK)
+                var restResponse = (RestResponse)response;
+                if (restResponse.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     Model.Status = true;
                 }
