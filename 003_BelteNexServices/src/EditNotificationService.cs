@@ -54,14 +54,14 @@ namespace BelteNex.Services
                     // caught below, so FinalStatus keeps its earlier value.
                     var item = JsonConvert.DeserializeObject<Models.CustomerNotificationCriteria.MissingStoreField>(restResponse.Content);
                     Model.StoreFields = item.Items;
-                    var ad_hoc = item.Items;
+                    var storeFields = item.Items;
                     // Each non-selectable field heads a group, and every field whose parentCritId
                     // matches its critId becomes one row under that group. A field without a
                     // parent in the list never appears; rows are sorted by the child's sort value
                     // across all groups, not per group.
                     Model.EditNotificationCriterias = new ObservableCollection<Models.CustomerNotificationCriteria.StoreFields>(
-                        (from G in ad_hoc
-                         join C in ad_hoc on G.critId equals C.parentCritId
+                        (from G in storeFields
+                         join C in storeFields on G.critId equals C.parentCritId
                          where G.isSelectable == false
                          orderby C.sort
                          select new { G, C }).Select(c => new Models.CustomerNotificationCriteria.StoreFields()
@@ -137,27 +137,27 @@ namespace BelteNex.Services
             // TDLinx and fileds. Otherwise a POST with no body goes to the values route.
             string param = string.IsNullOrEmpty(notifId) ? TDLinx : notifId;
             string Url = string.IsNullOrEmpty(notifId) ? "tdapi/CustomerNotifications/CustomerNotificationFieldValues/" + param + PATH_DELIMETER + fileds : "tdapi/CustomerNotifications/CustomerNotificationsById/" + param;
-            Action<object> actionTodo;
+            Action<object> responseHandler;
 
             // forValues only chooses the handler; the URL is chosen by notifId alone.
             if (forValues)
-                actionTodo = HandleResponseOnlyForValues;
+                responseHandler = HandleResponseOnlyForValues;
             else
-                actionTodo = HandlePostNotificationFieldValues;
+                responseHandler = HandlePostNotificationFieldValues;
 
             if (!string.IsNullOrEmpty(notifId))
             {
                 apiService.ExecuteGet(request =>
                 {
                     request.Resource = Url;
-                }, actionTodo);
+                }, responseHandler);
             }
             else
             {
                 apiService.ExecutePost(null, request =>
                 {
                     request.Resource = Url;
-                }, actionTodo);
+                }, responseHandler);
             }
         }
 
@@ -176,11 +176,11 @@ namespace BelteNex.Services
                     // with their new values.
                     foreach (var custNotifField in item.Table)
                     {
-                        var selcritria = Model.SelectedEditNotificationCriterias.FirstOrDefault(A => A.critId == custNotifField.critid);
+                        var selectedCriteria = Model.SelectedEditNotificationCriterias.FirstOrDefault(A => A.critId == custNotifField.critid);
                         // All three line-break tag spellings become the platform newline, for
                         // example "a<br/>b" becomes "a" + NewLine + "b". A null value throws here.
-                        selcritria.Value = custNotifField.value.Replace("<br />", Environment.NewLine).Replace("</br>", Environment.NewLine).Replace("<br/>", Environment.NewLine);
-                        selcritria.Apinote_Value = custNotifField.apinote_value.Replace("<br />", Environment.NewLine).Replace("</br>", Environment.NewLine).Replace("<br/>", Environment.NewLine);
+                        selectedCriteria.Value = custNotifField.value.Replace("<br />", Environment.NewLine).Replace("</br>", Environment.NewLine).Replace("<br/>", Environment.NewLine);
+                        selectedCriteria.Apinote_Value = custNotifField.apinote_value.Replace("<br />", Environment.NewLine).Replace("</br>", Environment.NewLine).Replace("<br/>", Environment.NewLine);
                     }
                     Model.ValuesStatus = true;
                 }
