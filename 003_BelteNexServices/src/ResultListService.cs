@@ -98,22 +98,22 @@ namespace BelteNex.Services
                 // One legend entry per distinct type and icon pair, with its shop count. For
                 // example, three shops of type "bar" with icon 2 give Value "Bar", Icon
                 // "Pin_2.png" and ItemsCount 3.
-                var db = from p in Model.Shops
+                var legendItems = from p in Model.Shops
                          group p by new { p.type, p.iconType } into L
                          select new LegendItem { Value = UppercaseWords(L.Key.type.Trim()), Icon = string.Format(iconName, L.Key.iconType), ItemsCount = L.ToList().Count };
-                var bk = new StringBuilder();
-                foreach (var b in db)
+                var legendText = new StringBuilder();
+                foreach (var legendItem in legendItems)
                 {
-                    bk.Append(b.Icon);
-                    bk.Append('/');
-                    bk.Append(b.ItemsCount);
-                    bk.Append('/');
-                    bk.Append(b.Value);
-                    bk.Append('/');
+                    legendText.Append(legendItem.Icon);
+                    legendText.Append('/');
+                    legendText.Append(legendItem.ItemsCount);
+                    legendText.Append('/');
+                    legendText.Append(legendItem.Value);
+                    legendText.Append('/');
                 }
                 // Each entry is written as icon/count/value/ and sent to the log under the
                 // EXCEPTION type.
-                Logger.Log("ResultListService", "ResultListService", bk.ToString(), "", LogType.EXCEPTION);
+                Logger.Log("ResultListService", "ResultListService", legendText.ToString(), "", LogType.EXCEPTION);
 
             }
             else
