@@ -225,11 +225,11 @@ namespace BelteNex.Services
             }
         }
 
-        void ApiCallbackHandler(object param)
+        void HandleCriteriaTreeResponse(object response)
         {
             try
             {
-                RestResponse restResponse = (RestResponse)param;
+                RestResponse restResponse = (RestResponse)response;
                 ObservableCollection<CriteriaTree> criteriaTreeData = JsonConvert.DeserializeObject<ObservableCollection<CriteriaTree>>(restResponse.Content);
 
                 // Self-join of the flat tree: each non-selectable node G becomes a group header
@@ -268,12 +268,12 @@ namespace BelteNex.Services
 
                 // Criteria already held as defaults are taken out of the list before it is saved
                 // and shown.
-                var IDsToBeRemoved = CentralDataManager.Instance.ShopsData.DefaultCriteria;
-                foreach (var item in IDsToBeRemoved)
+                var defaultCriteria = CentralDataManager.Instance.ShopsData.DefaultCriteria;
+                foreach (var item in defaultCriteria)
                 {
-                    var tomoveitem = list.FirstOrDefault(x => x.Data.critId == item.critId);
-                    if (tomoveitem != null)
-                        list.Remove(tomoveitem);
+                    var itemToRemove = list.FirstOrDefault(x => x.Data.critId == item.critId);
+                    if (itemToRemove != null)
+                        list.Remove(itemToRemove);
                 }
 
                 // This runs before the view model is updated, so the saved criteria match what is
@@ -331,7 +331,7 @@ namespace BelteNex.Services
                     request.Resource = "/tdapi/Search/CriteriaTree/" + MySettings.DataAreaInfo;
                 }, (param) =>
                 {
-                    ApiCallbackHandler(param);
+                    HandleCriteriaTreeResponse(param);
                 });
 
 
