@@ -38,7 +38,7 @@ namespace BelteNex.Services
         #region Impl
         public void PostOwnDataByTDLinx(object obj)
         {
-            apiService.ExecutePost(obj, ConfigurePostResponse, HandleSaveResponse);
+            apiService.ExecutePost(obj, ConfigurePostRequest, HandleSaveResponse);
         }
 
 
@@ -83,10 +83,10 @@ namespace BelteNex.Services
 
         #region Service Calls 
 
-        private void ConfigurePostResponse(RestSharp.RestRequest response)
+        private void ConfigurePostRequest(RestSharp.RestRequest request)
         {
             // Model.TDLinx is read when the request is built, not when the post is started.
-            response.Resource = string.Format("{0}?TDLinx={1}",
+            request.Resource = string.Format("{0}?TDLinx={1}",
                 "/tdapi/OwnFields/UpdateOwnFields",
                 Model.TDLinx);
         }
