@@ -14,7 +14,7 @@ namespace BelteNex.Services.APIServices
     public class ApiRequests : IApiRequests
     {
         #region Shared Instance
-        private static ApiRequests _theI;
+        private static ApiRequests _instance;
         /// <summary>
         /// Created lazily with no lock, so two threads calling at once for the first time could
         /// each get a separate instance.
@@ -23,10 +23,10 @@ namespace BelteNex.Services.APIServices
         {
             get
             {
-                if (_theI == null)
-                    _theI = new ApiRequests();
+                if (_instance == null)
+                    _instance = new ApiRequests();
 
-                return _theI;
+                return _instance;
             }
         }
         #endregion
@@ -123,12 +123,10 @@ namespace BelteNex.Services.APIServices
         {
             try
             {
-                object output = null;
-                output = restresp;
                 if (restresp.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                     Logger.Log(restresp.ResponseUri.ToString(), string.Empty, restresp.ErrorException?.StackTrace?.ToString(), restresp.ErrorException?.InnerException?.ToString(), LogType.EXCEPTION);
                 Console.WriteLine("Output Time: " + restresp.Request.Resource + DateTime.Now.ToString());
-                return output;
+                return restresp;
             }
             catch (Exception)
             {
