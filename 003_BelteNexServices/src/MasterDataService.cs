@@ -19,8 +19,7 @@ namespace BelteNex.Services
             // settings service.
             this.onLoaded = onLoaded;
 
-            Action fetchSettings = InitSettingsFetch;
-            fetchSettings();
+            InitSettingsFetch();
         }
 
         async void InitSettingsFetch()
