@@ -47,9 +47,7 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmp = JsonConvert.DeserializeObject<ObservableCollection<CriteriaTree>>(restResponse.Content);
-
-                    var criteriaTree = tmp;
+                    var criteriaTree = JsonConvert.DeserializeObject<ObservableCollection<CriteriaTree>>(restResponse.Content);
                     // Joins the flat tree to itself: non-selectable entries act as group headers
                     // and every child whose parent id matches one becomes a row titled with that
                     // group's name, ordered by the child's sort value.
@@ -95,9 +93,9 @@ namespace BelteNex.Services
                 Logger.Log(ToString(), " ", restResponse.ErrorException?.ToString(), restResponse.ResponseUri.ToString(), LogType.EXCEPTION);
 
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
         /// <summary>
@@ -171,9 +169,9 @@ namespace BelteNex.Services
                 }
             }
 
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
         //Api call for get picklist value in profile settings.
@@ -192,10 +190,10 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmp = JsonConvert.DeserializeObject<ObservableCollection<PickListRecord>>(restResponse.Content);
+                    var pickList = JsonConvert.DeserializeObject<ObservableCollection<PickListRecord>>(restResponse.Content);
                     // The pick-list reply replaces the whole list, dropping any values fetched
                     // before.
-                    Model.MappingIconList = tmp;
+                    Model.MappingIconList = pickList;
                     Model.GetApiStatus = true;
                 }
                 else if (restResponse.StatusCode == HttpStatusCode.NotFound)
@@ -209,9 +207,9 @@ namespace BelteNex.Services
                     Model.GetApiStatus = false;
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
                 // Any error in reading the reply counts as a failed fetch.
                 Model.GetApiStatus = false;
             }
@@ -243,9 +241,9 @@ namespace BelteNex.Services
 
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -270,14 +268,14 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmp = JsonConvert.DeserializeObject<SettingsResponse>(restResponse.Content);
-                    CentralDataManager.Instance.SettingsData.SaveSettings(tmp);
+                    var settings = JsonConvert.DeserializeObject<SettingsResponse>(restResponse.Content);
+                    CentralDataManager.Instance.SettingsData.SaveSettings(settings);
                     // The short language code is copied to the stored app properties so it
                     // survives restarts.
-                    Globals.ApplicationProperties["CurrentLanguageShort"] = tmp.languageVal;
+                    Globals.ApplicationProperties["CurrentLanguageShort"] = settings.languageVal;
                     Globals.SavePropertiesAsync();
                     CentralDataManager.Instance.SettingsData.SaveSettingsSuccessFul(true);
-                    MySettings.TDUserSettingsData = tmp;
+                    MySettings.TDUserSettingsData = settings;
                     Console.WriteLine("API Output Time: /tdapi/Settings/V1/Settings" + DateTime.Now.ToString());
                     AppConstants.SettingsResponse = true;
                     CentralDataManager.Instance.SettingsData.SaveIsDataLoaded(true);
@@ -300,12 +298,12 @@ namespace BelteNex.Services
                         Model.Status = false;
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
                 if (Model != null)
                     Model.Status = false;
 
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -356,15 +354,15 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmps = JsonConvert.DeserializeObject<ObservableCollection<GetlegendlistModel>>(restResponse.Content);
+                    var legendList = JsonConvert.DeserializeObject<ObservableCollection<GetlegendlistModel>>(restResponse.Content);
                     // An empty reply sets the empty flag and returns early, leaving the previous
                     // icon lists and status untouched.
-                    if (tmps.Count == 0)
+                    if (legendList.Count == 0)
                     {
                         Model.EmptyData = true;
                         return;
                     }
-                    Model.GetMappingIconList = tmps;
+                    Model.GetMappingIconList = legendList;
                     Model.LegendFieldsData = new ObservableCollection<PickListOfRecord>();
                     if (Model.GetMappingIconList != null)
                     {
@@ -389,9 +387,9 @@ namespace BelteNex.Services
                     Model.ServerError = true;
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -436,8 +434,8 @@ namespace BelteNex.Services
             {
                 // If no row matches, Remove gets null and simply returns false, and the pending
                 // row is still added.
-                var deletecontact = Model.LegendFieldsData.FirstOrDefault(F => F.picklistValue.Equals(item.picklistValue));
-                Model.LegendFieldsData.Remove(deletecontact);
+                var existingRow = Model.LegendFieldsData.FirstOrDefault(F => F.picklistValue.Equals(item.picklistValue));
+                Model.LegendFieldsData.Remove(existingRow);
                 Model.LegendFieldsData.Add(new PickListOfRecord
                 {
                     picklistValue = item.picklistValue,
@@ -564,9 +562,9 @@ namespace BelteNex.Services
                     Logger.Log(ToString(), " ", restResponse.ErrorException?.ToString(), restResponse.ResponseUri.ToString(), LogType.EXCEPTION);
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -664,14 +662,14 @@ namespace BelteNex.Services
             var restResponse = (IRestResponse)response;
             if (restResponse.StatusCode == HttpStatusCode.OK)
             {
-                var tmp = JsonConvert.DeserializeObject<List<DataAreas>>(restResponse.Content);
-                if (tmp != null && tmp.Count > 0)
+                var dataAreas = JsonConvert.DeserializeObject<List<DataAreas>>(restResponse.Content);
+                if (dataAreas != null && dataAreas.Count > 0)
                 {
-                    CentralDataManager.Instance.SettingsData.SaveDataAreasList(tmp);
+                    CentralDataManager.Instance.SettingsData.SaveDataAreasList(dataAreas);
                     var RootSettings = CentralDataManager.Instance.SettingsData.GetSettings();
                     // Picks the first data area whose id contains the stored settings value; with
                     // no match, the first data area of the list.
-                    var data = tmp.Where(x => x.dataAreaId.Contains(RootSettings.dataAreaVal)).DefaultIfEmpty(tmp[0]).ToList();
+                    var data = dataAreas.Where(x => x.dataAreaId.Contains(RootSettings.dataAreaVal)).DefaultIfEmpty(dataAreas[0]).ToList();
                     MySettings.DataAreaInfo = data[0].dataAreaId;
                     Globals.ApplicationProperties["dataAreaId"] = MySettings.DataAreaInfo;
                     Console.WriteLine("API Output Time: /tdapi/PickLists/DataAreas" + DateTime.Now.ToString());
@@ -688,15 +686,13 @@ namespace BelteNex.Services
             if (restResponse.StatusCode == HttpStatusCode.OK)
             {
                 Console.WriteLine("API Output Time: /tdapi/Search/DefaultCriteria/" + DateTime.Now.ToString());
-                var tmp = JsonConvert.DeserializeObject<List<DefaultCriteria>>(restResponse.Content);
-                var temp = CentralDataManager.Instance.SettingsData.GetSettings().Operators;
-                var g = tmp;
-                var c = temp;
+                var criteria = JsonConvert.DeserializeObject<List<DefaultCriteria>>(restResponse.Content);
+                var operators = CentralDataManager.Instance.SettingsData.GetSettings().Operators;
                 // Each criterion is paired with every operator group of the same data type and
                 // ordered by criterion id; criteria without a matching type are dropped. The
                 // default operator is the first in the list, so an empty operator list throws.
-                var DefaultCriteriaFormat = new List<DefaultCriteria>((from G in g
-                                                                      join OP in c on G.critType equals OP.DataType
+                var DefaultCriteriaFormat = new List<DefaultCriteria>((from G in criteria
+                                                                      join OP in operators on G.critType equals OP.DataType
                                                                       orderby G.critId
                                                                       select new { G, OP })
                         .Select(x => new DefaultCriteria
