@@ -36,7 +36,7 @@ namespace BelteNex.Services
         #region Service Call
         public void GetNotificationHistory()
         {
-            apiService.ExecuteGet(ConfigureRequest, HandleRequest);
+            apiService.ExecuteGet(ConfigureRequest, HandleResponse);
         }
         #endregion
 
@@ -47,22 +47,22 @@ namespace BelteNex.Services
             request.AddHeader("ContentType", "application/json");
         }
 
-        private void HandleRequest(object response)
+        private void HandleResponse(object response)
         {
             try
             {
                 var restResponse = (RestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var val = JsonConvert.DeserializeObject<ObservableCollection<NotificationHistoryByUserModel>>(restResponse.Content);
+                    var notifications = JsonConvert.DeserializeObject<ObservableCollection<NotificationHistoryByUserModel>>(restResponse.Content);
                     Model.NotificationListByUser = new ObservableCollection<NotificationHistoryByUserModel>();
                     Model.Images = new ObservableCollection<NotificationImage>();
 
                     // A null deserialized list throws here and leaves Status false.
-                    foreach (var item in val)
+                    foreach (var item in notifications)
                     {
                         var dateVal = string.Empty;
-                        DateTime localDate1 = default(DateTime);
+                        DateTime notificationDate = default(DateTime);
                         // Times are written in en-US, passed to each call, so the calling
                         // thread's culture stays the phone's.
                         CultureInfo culture = new CultureInfo("en-US");
@@ -75,10 +75,10 @@ namespace BelteNex.Services
                             var dt = DateTime.Parse(item.NotifiedAt, provider);
                             
                             // The server time is treated as UTC before converting to local time.
-                            var dt1 = new DateTime(dt.Year, dt.Month, dt.Day,
+                            var utcTime = new DateTime(dt.Year, dt.Month, dt.Day,
                                                 dt.Hour, dt.Minute, dt.Second, DateTimeKind.Utc);
-                            var localDate = dt1.ToLocalTime();
-                            localDate1 = localDate;
+                            var localDate = utcTime.ToLocalTime();
+                            notificationDate = localDate;
                       
                             dateVal = localDate.ToString(culture);
 
@@ -118,11 +118,11 @@ namespace BelteNex.Services
                             GeoCode = item.GeoCode,
                             Picture = item.Picture,
                             ReviewComment = item.ReviewComment,
-                            NotificationDateFormat = localDate1,
+                            NotificationDateFormat = notificationDate,
                             ShopAddressLabel = Model.AddressLabel,
                             ShopTypeLabel = Model.TypeLabel,
                             ShopCityLabel = Model.CityLabel,
-                            DateConvertFormat = String.Format(culture, "{0:dd MMM yyyy,hh:mm tt}", localDate1).Replace(","," at "),
+                            DateConvertFormat = String.Format(culture, "{0:dd MMM yyyy,hh:mm tt}", notificationDate).Replace(","," at "),
                             ImageCollection = imgCollection
                         });
 
