@@ -27,7 +27,7 @@ namespace BelteNex.Services
 
         public void GetStoreNotificationHistory()
         {
-            apiService.ExecuteGet(ConfigureRequest, HandleRequest);
+            apiService.ExecuteGet(ConfigureRequest, HandleResponse);
         }
 
         void ConfigureRequest(RestRequest request)
@@ -38,11 +38,11 @@ namespace BelteNex.Services
             request.AddHeader("ContentType", "application/json");
         }
 
-        void HandleRequest(object request)
+        void HandleResponse(object response)
         {
             try
             {
-                var restResponse = request as RestResponse;
+                var restResponse = response as RestResponse;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
                     var data = JsonConvert.DeserializeObject<ObservableCollection<NotificationHistoryByUserModel>>(restResponse.Content);
@@ -138,10 +138,10 @@ namespace BelteNex.Services
                     Logger.Log(ToString(), " ", restResponse.Content?.ToString(), restResponse.ResponseUri?.ToString(), LogType.EXCEPTION);
                 }
             }
-            catch (Exception Ex)
+            catch (Exception ex)
             {
                 Model.Status = false;
-                Console.WriteLine(Ex.Message);
+                Console.WriteLine(ex.Message);
             }
         }
     }
