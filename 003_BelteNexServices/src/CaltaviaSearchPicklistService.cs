@@ -68,11 +68,11 @@ namespace BelteNex.Services
             {
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var val = JsonConvert.DeserializeObject<ObservableCollection<CaltaviaSearchPicklist>>(restResponse.Content);
+                    var searchResults = JsonConvert.DeserializeObject<ObservableCollection<CaltaviaSearchPicklist>>(restResponse.Content);
                     // Content that deserializes to null leaves CaltaviaSearchPicklist null,
                     // because this empty collection is replaced on the next line.
                     Model.CaltaviaSearchPicklist = new ObservableCollection<CaltaviaSearchPicklist>();
-                    Model.CaltaviaSearchPicklist = val;
+                    Model.CaltaviaSearchPicklist = searchResults;
 
                    
                     Model.IsBusy = false;
