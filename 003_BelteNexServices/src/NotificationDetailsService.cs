@@ -84,17 +84,17 @@ namespace BelteNex.Services
         {
             List<DetailsCategory> categories = new List<DetailsCategory>();
             // Create the Categories.
-            foreach (var temp_cat in storeDetails.Categories)
+            foreach (var categoryRow in storeDetails.Categories)
             {
                 // An empty criterion id hides the image; any other value shows it.
-                if (temp_cat[3] == "")
+                if (categoryRow[3] == "")
                 {
                     categories.Add(new DetailsCategory()
                     {
-                        Id = temp_cat[0],
-                        FieldName = temp_cat[1],
-                        Value = temp_cat[2].Replace("<br />", Environment.NewLine).Replace("</br>",Environment.NewLine).Replace("<br/>", Environment.NewLine),
-                        CritID = temp_cat[3],
+                        Id = categoryRow[0],
+                        FieldName = categoryRow[1],
+                        Value = categoryRow[2].Replace("<br />", Environment.NewLine).Replace("</br>",Environment.NewLine).Replace("<br/>", Environment.NewLine),
+                        CritID = categoryRow[3],
                         ImageVisbility= false,
                         entryTextChangeFlag = false
                     });
@@ -103,10 +103,10 @@ namespace BelteNex.Services
                 {
                     categories.Add(new DetailsCategory()
                     {
-                        Id = temp_cat[0],
-                        FieldName = temp_cat[1],
-                        Value = temp_cat[2].Replace("<br />", Environment.NewLine).Replace("</br>", Environment.NewLine).Replace("<br/>", Environment.NewLine),
-                        CritID = temp_cat[3],
+                        Id = categoryRow[0],
+                        FieldName = categoryRow[1],
+                        Value = categoryRow[2].Replace("<br />", Environment.NewLine).Replace("</br>", Environment.NewLine).Replace("<br/>", Environment.NewLine),
+                        CritID = categoryRow[3],
                         ImageVisbility= true,
                         entryTextChangeFlag = false
                     });
@@ -122,10 +122,10 @@ namespace BelteNex.Services
             {
                 foreach (var i in ParentResult)
                 {
-                    var grp = ChildResult.FirstOrDefault(y => y.CritID == i.CritID);
-                    if (grp != null)
+                    var duplicate = ChildResult.FirstOrDefault(y => y.CritID == i.CritID);
+                    if (duplicate != null)
                     {
-                        categories.Remove(grp);
+                        categories.Remove(duplicate);
                     }
                 }
             }
