@@ -268,7 +268,7 @@ namespace BelteNex.Services
                 {
                     ProcessShopData(dataResponse, i);
 
-                    ExtractLatLang(dataResponse, neutralCult, i, out string lat, out string lng);
+                    ExtractLatLng(dataResponse, neutralCult, i, out string lat, out string lng);
 
                     viewModel.Shops.Add(new ModelClasses.ShopInfo
                     {
@@ -343,7 +343,7 @@ namespace BelteNex.Services
             if (dataResponse.Table[1].Rows[i][11] == null || dataResponse.Table[1].Rows[i][11].ToString() == "") { dataResponse.Table[1].Rows[i][11] = "--"; }
         }
 
-        static void ExtractLatLang(ModelClasses.ShopsResponse dataResponse, CultureInfo neutralCult, int i, out string lat, out string lng)
+        static void ExtractLatLng(ModelClasses.ShopsResponse dataResponse, CultureInfo neutralCult, int i, out string lat, out string lng)
         {
             lat = "";
             lng = "";
