@@ -15,14 +15,14 @@ namespace BelteNex.Services.Data
     /// </summary>
     public class SettingsDataManager
     {
-        private SettingsResponse _settingsDummy;
+        private SettingsResponse _settings;
         private DateTime _lastAPICallExecutedTime;
         /// <summary>
         /// Holds the result passed to SaveSettingsSuccessFul; it is false until that is called.
         /// </summary>
-        private bool _ifTrue;
+        private bool _settingsSuccessful;
         private ObservableCollection<StoreFields> storeFields;
-        private ObservableCollection<NotificationHistoryByUserModel> StoreNotifiationobj;
+        private ObservableCollection<NotificationHistoryByUserModel> storeNotificationHistory;
         private List<SelectableItemWrapper<CriteriaTree>> _criterias;
         private string _legendLabel;
         private bool isSavedQueriesCliked;
@@ -47,24 +47,24 @@ namespace BelteNex.Services.Data
         }
         #endregion
 
-        public void SaveSettings(SettingsResponse settingsDummy)
+        public void SaveSettings(SettingsResponse settings)
         {
-            _settingsDummy = settingsDummy;
+            _settings = settings;
         }
 
         public SettingsResponse GetSettings()
         {
-            return _settingsDummy;
+            return _settings;
         }
 
-        public void SaveSettingsSuccessFul(bool IfSuccess)
+        public void SaveSettingsSuccessFul(bool isSuccess)
         {
-            _ifTrue = IfSuccess;
+            _settingsSuccessful = isSuccess;
         }
 
         public bool GetSettingsSuccessFul()
         {
-            return _ifTrue;
+            return _settingsSuccessful;
         }
 
         /// <summary>
@@ -96,12 +96,12 @@ namespace BelteNex.Services.Data
 
         public void SaveNotificationHistoryAPICall(ObservableCollection<NotificationHistoryByUserModel> notificationHistoryStore)
         {
-            StoreNotifiationobj = notificationHistoryStore;
+            storeNotificationHistory = notificationHistoryStore;
         }
 
         public ObservableCollection<NotificationHistoryByUserModel> GetStoreNotificationHistoryApiCall()
         {
-            return StoreNotifiationobj;
+            return storeNotificationHistory;
         }
 
         public void SaveDataAreasList(List<DataAreas> dataAreas)
@@ -142,9 +142,9 @@ namespace BelteNex.Services.Data
             return _maxRecordCount;
         }
 
-        public void SaveClickedSavedQueries(bool v)
+        public void SaveClickedSavedQueries(bool isClicked)
         {
-            isSavedQueriesCliked = v;
+            isSavedQueriesCliked = isClicked;
         }
 
         public bool getSavedQueriesClicked()
@@ -152,9 +152,9 @@ namespace BelteNex.Services.Data
             return isSavedQueriesCliked;
         }
 
-        public void SaveIsDataLoaded(bool v)
+        public void SaveIsDataLoaded(bool isLoaded)
         {
-            _dataloaded = v;
+            _dataloaded = isLoaded;
         }
         public bool GetIsDataLoaded()
         {
