@@ -102,7 +102,7 @@ namespace BelteNex.Services.Data
         private List<SelectableItemWrapper<CriteriaTree>> _criteriaTreeSearch;
         private SavedQueryDetails _savedQueryDetails;
         private SavedItems _selectedQueryItem;
-        private NotificationHistoryByUserVM _viewModel;
+        private NotificationHistoryByUserVM _notificationViewModel;
         private List<DefaultCriteria> _defaultCriteria = new List<DefaultCriteria>();
         /// <summary>
         /// -1 means no total has been stored yet, which tells it apart from a real total of 0.
@@ -207,9 +207,9 @@ namespace BelteNex.Services.Data
 
         #endregion
         #region Criteria Tree
-        public void SaveCurrentSearchFields(List<SelectableItemWrapper<CriteriaTree>> observableCollection)
+        public void SaveCurrentSearchFields(List<SelectableItemWrapper<CriteriaTree>> searchFields)
         {
-            _criteriaTreeSearch = observableCollection;
+            _criteriaTreeSearch = searchFields;
         }
 
         public List<SelectableItemWrapper<CriteriaTree>> GetCurrentSearchFields()
@@ -219,9 +219,9 @@ namespace BelteNex.Services.Data
 
         //Saved queries
 
-        public void SaveSavedQueryDetails(SavedQueryDetails savedQueriesList)
+        public void SaveSavedQueryDetails(SavedQueryDetails savedQueryDetails)
         {
-            _savedQueryDetails = savedQueriesList;
+            _savedQueryDetails = savedQueryDetails;
         }
         /// <summary>
         /// Returns a deep copy made by a JSON round-trip, so an edit screen can change it and the
@@ -261,12 +261,12 @@ namespace BelteNex.Services.Data
         }
         public void SaveNotificationViewModel(NotificationHistoryByUserVM viewModel)
         {
-            _viewModel = viewModel;
+            _notificationViewModel = viewModel;
         }
 
         public NotificationHistoryByUserVM GetNotificationViewModel()
         {
-            return _viewModel;
+            return _notificationViewModel;
         }
 
         #endregion
