@@ -36,7 +36,7 @@ namespace BelteNex.Services
             return new AddCheckinService();
         }
 
-        internal static IShowStoreHierarchies CreateshowStoreHierarchiesService()
+        internal static IShowStoreHierarchies CreateShowStoreHierarchiesService()
         {
             return new ShowStoreHierarchiesService();
         }
@@ -111,7 +111,7 @@ namespace BelteNex.Services
             return new StoreNotificationHistoryService(model);
         }
 
-        public static INotificationDeletePictureService DeleteStoreNotificationHistoryByUserService()
+        public static INotificationDeletePictureService CreateNotificationDeletePictureService()
         {
             return new NotificationImageDeletionService();
         }

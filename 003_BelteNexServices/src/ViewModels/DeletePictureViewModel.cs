@@ -19,7 +19,7 @@ namespace BelteNex.Services.ViewModels
             if (_service == null)
             {
                 // Only the factory-made service gets Model set to this instance.
-                _service = ServiceFactory.DeleteStoreNotificationHistoryByUserService();
+                _service = ServiceFactory.CreateNotificationDeletePictureService();
                 _service.Model = this;
             }
         }

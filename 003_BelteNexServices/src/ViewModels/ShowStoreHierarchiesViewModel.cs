@@ -36,7 +36,7 @@ namespace BelteNex.Services.ViewModels
 
             if (_service == null)
             {
-                _service = ServiceFactory.CreateshowStoreHierarchiesService();
+                _service = ServiceFactory.CreateShowStoreHierarchiesService();
                 _service.Model = this;
             }
         }
