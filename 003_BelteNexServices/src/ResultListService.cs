@@ -120,7 +120,7 @@ namespace BelteNex.Services
             {
                 // ErrorMessage is read only when the status is 0. Any other unlisted status leaves
                 // ExceptionStatus empty and only clears the flags.
-                if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
+                if (restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                 {
                     Model.StatusFlg = false;
                     Model.ExceptionStatus = "Server is taking more time, please retry!";

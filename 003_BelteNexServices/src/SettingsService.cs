@@ -78,7 +78,7 @@ namespace BelteNex.Services
                 {
                     // A status of 0 with this exact message is the only case given a timeout text;
                     // other transport failures leave the previous message in place.
-                    if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
+                    if (restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                     {
                         Model.ExceptionStatus = "Server is taking more time, please retry!";
                     }
@@ -155,7 +155,7 @@ namespace BelteNex.Services
                     // A failed save clears the legend post flag left by an earlier success, then the
                     // general status flag.
                     Model.PostLegendStatus = false;
-                    if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
+                    if (restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                     {
                         Model.ExceptionStatus = "Server is taking more time, please retry!";
 
