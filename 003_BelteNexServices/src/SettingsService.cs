@@ -366,12 +366,12 @@ namespace BelteNex.Services
                     Model.LegendFieldsData = new ObservableCollection<PickListOfRecord>();
                     if (Model.GetMappingIconList != null)
                     {
-                        var val = 0;
+                        var index = 0;
                         foreach (var item in Model.GetMappingIconList)
                         {
                             // The id is the item's position in the reply, starting at 0.
-                            ItemValMethod(val, item);
-                            val++;
+                            ItemValMethod(index, item);
+                            index++;
                         }
                         OutputItems();
                     }
@@ -393,13 +393,13 @@ namespace BelteNex.Services
             }
         }
 
-        private void ItemValMethod(int val, GetlegendlistModel item)
+        private void ItemValMethod(int index, GetlegendlistModel item)
         {
             if (item.Image == "")
             {
                 Model.LegendFieldsData.Add(new PickListOfRecord
                 {
-                    id = val,
+                    id = index,
                     picklistValue = item.CritValue,
                     MappingIcon = MappingIconWithoutImageName()
                 });
@@ -408,7 +408,7 @@ namespace BelteNex.Services
             {
                 Model.LegendFieldsData.Add(new PickListOfRecord
                 {
-                    id = val,
+                    id = index,
                     picklistValue = item.CritValue,
                     MappingIcon = MappingIconWithImageName(item.Image)
                 });
@@ -570,10 +570,10 @@ namespace BelteNex.Services
 
         private void ModelPickList()
         {
-            var val = 0;
+            var index = 0;
             foreach (var item in Model.MappingIconList)
             {
-                val = ModelPicklistValues(val);
+                index = ModelPicklistValues(index);
             }
         }
 
@@ -591,19 +591,19 @@ namespace BelteNex.Services
         /// The index advances past every value, so an empty value is left out and the later ones
         /// still follow; ids match list positions.
         /// </summary>
-        private int ModelPicklistValues(int val)
+        private int ModelPicklistValues(int index)
         {
-            if (Model.MappingIconList[val].picklistValue != "")
+            if (Model.MappingIconList[index].picklistValue != "")
             {
                 Model.AutoCompletePickList.Add(new PickListOfRecord
                 {
-                    id = val,
-                    picklistValue = Model.MappingIconList[val].picklistValue,
+                    id = index,
+                    picklistValue = Model.MappingIconList[index].picklistValue,
                     MappingIcon = MappingIconWithoutImageName()
                 });
             }
-            val++;
-            return val;
+            index++;
+            return index;
         }
 
         private void ModelToastMessage()
