@@ -229,9 +229,9 @@ namespace BelteNex.Services
 
             if (!String.IsNullOrEmpty(url))
             {
-                Byte[] _byte = this.GetImage(url);
-                if (_byte != null)
-                    _sb.Append(Convert.ToBase64String(_byte, 0, _byte.Length));
+                Byte[] imageBytes = this.GetImage(url);
+                if (imageBytes != null)
+                    _sb.Append(Convert.ToBase64String(imageBytes, 0, imageBytes.Length));
             }
             return _sb.ToString();
         }

@@ -268,9 +268,9 @@ namespace BelteNex.Services
         public string ConvertImageURLToBase64(string url)
         {
             _sb = new StringBuilder();
-            byte[] _byte = GetImage(url);
+            byte[] imageBytes = GetImage(url);
 
-            _sb.Append(Convert.ToBase64String(_byte, 0, _byte.Length));
+            _sb.Append(Convert.ToBase64String(imageBytes, 0, imageBytes.Length));
             return _sb.ToString();
         }
 
