@@ -229,18 +229,18 @@ namespace BelteNex.Services.Data
         /// </summary>
         public SavedQueryDetails GetSaveSavedQueryDetailsForEdit()
         {
-            SavedQueryDetails onlineData = null;
+            SavedQueryDetails copy = null;
             try
             {
                 var json = JsonConvert.SerializeObject(_savedQueryDetails);
-                onlineData = JsonConvert.DeserializeObject<SavedQueryDetails>(json);
+                copy = JsonConvert.DeserializeObject<SavedQueryDetails>(json);
 
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
-            return onlineData;
+            return copy;
         }
         /// <summary>
         /// Returns the stored instance itself; use the ForEdit variant when changes must not affect
