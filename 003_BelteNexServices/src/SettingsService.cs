@@ -370,7 +370,7 @@ namespace BelteNex.Services
                         foreach (var item in Model.GetMappingIconList)
                         {
                             // The id is the item's position in the reply, starting at 0.
-                            ItemValMethod(index, item);
+                            AddLegendField(index, item);
                             index++;
                         }
                         OutputItems();
@@ -393,7 +393,7 @@ namespace BelteNex.Services
             }
         }
 
-        private void ItemValMethod(int index, GetlegendlistModel item)
+        private void AddLegendField(int index, GetlegendlistModel item)
         {
             if (item.Image == "")
             {
@@ -519,7 +519,7 @@ namespace BelteNex.Services
                     // empty list skips the merge.
                     if (Model.MappingIconList.Count > 0 || getPickList.Count != 0)
                     {
-                        ModelResponseMethod(getPickList);
+                        MergePickListPage(getPickList);
                     }
                     if (Model.AutoCompletePickList == null)
                     {
@@ -573,7 +573,7 @@ namespace BelteNex.Services
             var index = 0;
             foreach (var item in Model.MappingIconList)
             {
-                index = ModelPicklistValues(index);
+                index = AddAutoCompleteItem(index);
             }
         }
 
@@ -591,7 +591,7 @@ namespace BelteNex.Services
         /// The index advances past every value, so an empty value is left out and the later ones
         /// still follow; ids match list positions.
         /// </summary>
-        private int ModelPicklistValues(int index)
+        private int AddAutoCompleteItem(int index)
         {
             if (Model.MappingIconList[index].picklistValue != "")
             {
@@ -614,7 +614,7 @@ namespace BelteNex.Services
             }
         }
 
-        private void ModelResponseMethod(ObservableCollection<PickListRecord> getPickList)
+        private void MergePickListPage(ObservableCollection<PickListRecord> getPickList)
         {
             // A full first page of 49 replaces the list outright; anything else is appended record
             // by record, copying only id and value.
@@ -624,11 +624,11 @@ namespace BelteNex.Services
             }
             else
             {
-                ModelPickListValues(getPickList);
+                AppendPickListRecords(getPickList);
             }
         }
 
-        private void ModelPickListValues(ObservableCollection<PickListRecord> getPickList)
+        private void AppendPickListRecords(ObservableCollection<PickListRecord> getPickList)
         {
             foreach (var item in getPickList)
             {
