@@ -98,29 +98,29 @@ namespace BelteNex.Services
                 // One legend entry per distinct type and icon pair, with its shop count. For
                 // example, three shops of type "bar" with icon 2 give Value "Bar", Icon
                 // "Pin_2.png" and ItemsCount 3.
-                var db = from p in Model.Shops
+                var legendItems = from p in Model.Shops
                          group p by new { p.type, p.iconType } into L
                          select new LegendItem { Value = UppercaseWords(L.Key.type.Trim()), Icon = string.Format(iconName, L.Key.iconType), ItemsCount = L.ToList().Count };
-                var bk = new StringBuilder();
-                foreach (var b in db)
+                var legendText = new StringBuilder();
+                foreach (var legendItem in legendItems)
                 {
-                    bk.Append(b.Icon);
-                    bk.Append('/');
-                    bk.Append(b.ItemsCount);
-                    bk.Append('/');
-                    bk.Append(b.Value);
-                    bk.Append('/');
+                    legendText.Append(legendItem.Icon);
+                    legendText.Append('/');
+                    legendText.Append(legendItem.ItemsCount);
+                    legendText.Append('/');
+                    legendText.Append(legendItem.Value);
+                    legendText.Append('/');
                 }
                 // Each entry is written as icon/count/value/ and sent to the log under the
                 // EXCEPTION type.
-                Logger.Log("ResultListService", "ResultListService", bk.ToString(), "", LogType.EXCEPTION);
+                Logger.Log("ResultListService", "ResultListService", legendText.ToString(), "", LogType.EXCEPTION);
 
             }
             else
             {
                 // ErrorMessage is read only when the status is 0. Any other unlisted status leaves
                 // ExceptionStatus empty and only clears the flags.
-                if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
+                if (restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                 {
                     Model.StatusFlg = false;
                     Model.ExceptionStatus = "Server is taking more time, please retry!";
@@ -229,9 +229,9 @@ namespace BelteNex.Services
 
             if (!String.IsNullOrEmpty(url))
             {
-                Byte[] _byte = this.GetImage(url);
-                if (_byte != null)
-                    _sb.Append(Convert.ToBase64String(_byte, 0, _byte.Length));
+                Byte[] imageBytes = this.GetImage(url);
+                if (imageBytes != null)
+                    _sb.Append(Convert.ToBase64String(imageBytes, 0, imageBytes.Length));
             }
             return _sb.ToString();
         }

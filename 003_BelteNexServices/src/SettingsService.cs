@@ -47,9 +47,7 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmp = JsonConvert.DeserializeObject<ObservableCollection<CriteriaTree>>(restResponse.Content);
-
-                    var criteriaTree = tmp;
+                    var criteriaTree = JsonConvert.DeserializeObject<ObservableCollection<CriteriaTree>>(restResponse.Content);
                     // Joins the flat tree to itself: non-selectable entries act as group headers
                     // and every child whose parent id matches one becomes a row titled with that
                     // group's name, ordered by the child's sort value.
@@ -80,7 +78,7 @@ namespace BelteNex.Services
                 {
                     // A status of 0 with this exact message is the only case given a timeout text;
                     // other transport failures leave the previous message in place.
-                    if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
+                    if (restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                     {
                         Model.ExceptionStatus = "Server is taking more time, please retry!";
                     }
@@ -95,9 +93,9 @@ namespace BelteNex.Services
                 Logger.Log(ToString(), " ", restResponse.ErrorException?.ToString(), restResponse.ResponseUri.ToString(), LogType.EXCEPTION);
 
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
         /// <summary>
@@ -157,7 +155,7 @@ namespace BelteNex.Services
                     // A failed save clears the legend post flag left by an earlier success, then the
                     // general status flag.
                     Model.PostLegendStatus = false;
-                    if ((int)restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
+                    if (restResponse.StatusCode == 0 && restResponse.ErrorMessage.Equals("The request timed-out."))
                     {
                         Model.ExceptionStatus = "Server is taking more time, please retry!";
 
@@ -171,9 +169,9 @@ namespace BelteNex.Services
                 }
             }
 
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
         //Api call for get picklist value in profile settings.
@@ -192,10 +190,10 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmp = JsonConvert.DeserializeObject<ObservableCollection<PickListRecord>>(restResponse.Content);
+                    var pickList = JsonConvert.DeserializeObject<ObservableCollection<PickListRecord>>(restResponse.Content);
                     // The pick-list reply replaces the whole list, dropping any values fetched
                     // before.
-                    Model.MappingIconList = tmp;
+                    Model.MappingIconList = pickList;
                     Model.GetApiStatus = true;
                 }
                 else if (restResponse.StatusCode == HttpStatusCode.NotFound)
@@ -209,9 +207,9 @@ namespace BelteNex.Services
                     Model.GetApiStatus = false;
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
                 // Any error in reading the reply counts as a failed fetch.
                 Model.GetApiStatus = false;
             }
@@ -243,9 +241,9 @@ namespace BelteNex.Services
 
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -270,14 +268,14 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmp = JsonConvert.DeserializeObject<SettingsResponse>(restResponse.Content);
-                    CentralDataManager.Instance.SettingsData.SaveSettings(tmp);
+                    var settings = JsonConvert.DeserializeObject<SettingsResponse>(restResponse.Content);
+                    CentralDataManager.Instance.SettingsData.SaveSettings(settings);
                     // The short language code is copied to the stored app properties so it
                     // survives restarts.
-                    Globals.ApplicationProperties["CurrentLanguageShort"] = tmp.languageVal;
+                    Globals.ApplicationProperties["CurrentLanguageShort"] = settings.languageVal;
                     Globals.SavePropertiesAsync();
                     CentralDataManager.Instance.SettingsData.SaveSettingsSuccessFul(true);
-                    MySettings.TDUserSettingsData = tmp;
+                    MySettings.TDUserSettingsData = settings;
                     Console.WriteLine("API Output Time: /tdapi/Settings/V1/Settings" + DateTime.Now.ToString());
                     AppConstants.SettingsResponse = true;
                     CentralDataManager.Instance.SettingsData.SaveIsDataLoaded(true);
@@ -300,12 +298,12 @@ namespace BelteNex.Services
                         Model.Status = false;
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
                 if (Model != null)
                     Model.Status = false;
 
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -356,24 +354,24 @@ namespace BelteNex.Services
                 var restResponse = (IRestResponse)response;
                 if (restResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    var tmps = JsonConvert.DeserializeObject<ObservableCollection<GetlegendlistModel>>(restResponse.Content);
+                    var legendList = JsonConvert.DeserializeObject<ObservableCollection<GetlegendlistModel>>(restResponse.Content);
                     // An empty reply sets the empty flag and returns early, leaving the previous
                     // icon lists and status untouched.
-                    if (tmps.Count == 0)
+                    if (legendList.Count == 0)
                     {
                         Model.EmptyData = true;
                         return;
                     }
-                    Model.GetMappingIconList = tmps;
+                    Model.GetMappingIconList = legendList;
                     Model.LegendFieldsData = new ObservableCollection<PickListOfRecord>();
                     if (Model.GetMappingIconList != null)
                     {
-                        var val = 0;
+                        var index = 0;
                         foreach (var item in Model.GetMappingIconList)
                         {
                             // The id is the item's position in the reply, starting at 0.
-                            ItemValMethod(val, item);
-                            val++;
+                            AddLegendField(index, item);
+                            index++;
                         }
                         OutputItems();
                     }
@@ -389,19 +387,19 @@ namespace BelteNex.Services
                     Model.ServerError = true;
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
-        private void ItemValMethod(int val, GetlegendlistModel item)
+        private void AddLegendField(int index, GetlegendlistModel item)
         {
             if (item.Image == "")
             {
                 Model.LegendFieldsData.Add(new PickListOfRecord
                 {
-                    id = val,
+                    id = index,
                     picklistValue = item.CritValue,
                     MappingIcon = MappingIconWithoutImageName()
                 });
@@ -410,7 +408,7 @@ namespace BelteNex.Services
             {
                 Model.LegendFieldsData.Add(new PickListOfRecord
                 {
-                    id = val,
+                    id = index,
                     picklistValue = item.CritValue,
                     MappingIcon = MappingIconWithImageName(item.Image)
                 });
@@ -436,8 +434,8 @@ namespace BelteNex.Services
             {
                 // If no row matches, Remove gets null and simply returns false, and the pending
                 // row is still added.
-                var deletecontact = Model.LegendFieldsData.FirstOrDefault(F => F.picklistValue.Equals(item.picklistValue));
-                Model.LegendFieldsData.Remove(deletecontact);
+                var existingRow = Model.LegendFieldsData.FirstOrDefault(F => F.picklistValue.Equals(item.picklistValue));
+                Model.LegendFieldsData.Remove(existingRow);
                 Model.LegendFieldsData.Add(new PickListOfRecord
                 {
                     picklistValue = item.picklistValue,
@@ -521,7 +519,7 @@ namespace BelteNex.Services
                     // empty list skips the merge.
                     if (Model.MappingIconList.Count > 0 || getPickList.Count != 0)
                     {
-                        ModelResponseMethod(getPickList);
+                        MergePickListPage(getPickList);
                     }
                     if (Model.AutoCompletePickList == null)
                     {
@@ -564,18 +562,18 @@ namespace BelteNex.Services
                     Logger.Log(ToString(), " ", restResponse.ErrorException?.ToString(), restResponse.ResponseUri.ToString(), LogType.EXCEPTION);
                 }
             }
-            catch (Exception R)
+            catch (Exception ex)
             {
-                Console.WriteLine(R.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
         private void ModelPickList()
         {
-            var val = 0;
+            var index = 0;
             foreach (var item in Model.MappingIconList)
             {
-                val = ModelPicklistValues(val);
+                index = AddAutoCompleteItem(index);
             }
         }
 
@@ -593,19 +591,19 @@ namespace BelteNex.Services
         /// The index advances past every value, so an empty value is left out and the later ones
         /// still follow; ids match list positions.
         /// </summary>
-        private int ModelPicklistValues(int val)
+        private int AddAutoCompleteItem(int index)
         {
-            if (Model.MappingIconList[val].picklistValue != "")
+            if (Model.MappingIconList[index].picklistValue != "")
             {
                 Model.AutoCompletePickList.Add(new PickListOfRecord
                 {
-                    id = val,
-                    picklistValue = Model.MappingIconList[val].picklistValue,
+                    id = index,
+                    picklistValue = Model.MappingIconList[index].picklistValue,
                     MappingIcon = MappingIconWithoutImageName()
                 });
             }
-            val++;
-            return val;
+            index++;
+            return index;
         }
 
         private void ModelToastMessage()
@@ -616,7 +614,7 @@ namespace BelteNex.Services
             }
         }
 
-        private void ModelResponseMethod(ObservableCollection<PickListRecord> getPickList)
+        private void MergePickListPage(ObservableCollection<PickListRecord> getPickList)
         {
             // A full first page of 49 replaces the list outright; anything else is appended record
             // by record, copying only id and value.
@@ -626,11 +624,11 @@ namespace BelteNex.Services
             }
             else
             {
-                ModelPickListValues(getPickList);
+                AppendPickListRecords(getPickList);
             }
         }
 
-        private void ModelPickListValues(ObservableCollection<PickListRecord> getPickList)
+        private void AppendPickListRecords(ObservableCollection<PickListRecord> getPickList)
         {
             foreach (var item in getPickList)
             {
@@ -664,14 +662,14 @@ namespace BelteNex.Services
             var restResponse = (IRestResponse)response;
             if (restResponse.StatusCode == HttpStatusCode.OK)
             {
-                var tmp = JsonConvert.DeserializeObject<List<DataAreas>>(restResponse.Content);
-                if (tmp != null && tmp.Count > 0)
+                var dataAreas = JsonConvert.DeserializeObject<List<DataAreas>>(restResponse.Content);
+                if (dataAreas != null && dataAreas.Count > 0)
                 {
-                    CentralDataManager.Instance.SettingsData.SaveDataAreasList(tmp);
+                    CentralDataManager.Instance.SettingsData.SaveDataAreasList(dataAreas);
                     var RootSettings = CentralDataManager.Instance.SettingsData.GetSettings();
                     // Picks the first data area whose id contains the stored settings value; with
                     // no match, the first data area of the list.
-                    var data = tmp.Where(x => x.dataAreaId.Contains(RootSettings.dataAreaVal)).DefaultIfEmpty(tmp[0]).ToList();
+                    var data = dataAreas.Where(x => x.dataAreaId.Contains(RootSettings.dataAreaVal)).DefaultIfEmpty(dataAreas[0]).ToList();
                     MySettings.DataAreaInfo = data[0].dataAreaId;
                     Globals.ApplicationProperties["dataAreaId"] = MySettings.DataAreaInfo;
                     Console.WriteLine("API Output Time: /tdapi/PickLists/DataAreas" + DateTime.Now.ToString());
@@ -688,15 +686,13 @@ namespace BelteNex.Services
             if (restResponse.StatusCode == HttpStatusCode.OK)
             {
                 Console.WriteLine("API Output Time: /tdapi/Search/DefaultCriteria/" + DateTime.Now.ToString());
-                var tmp = JsonConvert.DeserializeObject<List<DefaultCriteria>>(restResponse.Content);
-                var temp = CentralDataManager.Instance.SettingsData.GetSettings().Operators;
-                var g = tmp;
-                var c = temp;
+                var criteria = JsonConvert.DeserializeObject<List<DefaultCriteria>>(restResponse.Content);
+                var operators = CentralDataManager.Instance.SettingsData.GetSettings().Operators;
                 // Each criterion is paired with every operator group of the same data type and
                 // ordered by criterion id; criteria without a matching type are dropped. The
                 // default operator is the first in the list, so an empty operator list throws.
-                var DefaultCriteriaFormat = new List<DefaultCriteria>((from G in g
-                                                                      join OP in c on G.critType equals OP.DataType
+                var DefaultCriteriaFormat = new List<DefaultCriteria>((from G in criteria
+                                                                      join OP in operators on G.critType equals OP.DataType
                                                                       orderby G.critId
                                                                       select new { G, OP })
                         .Select(x => new DefaultCriteria
