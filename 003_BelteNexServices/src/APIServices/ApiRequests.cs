@@ -213,7 +213,7 @@ namespace BelteNex.Services.APIServices
         }
         #endregion
 
-        #region Missing POST Sync
+        #region POST Sync
         /// <summary>
         /// ExecutePostSync used for firstcall i.e login by email  
         /// then only it can go for next call
