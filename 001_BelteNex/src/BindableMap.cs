@@ -38,15 +38,15 @@ namespace BelteNex
             // Clearing first leaves the map showing exactly the new collection's pins, with none
             // left from the old one.
             bindable.Pins.Clear();
-            var g = (ObservableCollection<Pin>)newValue;
-            foreach (var pin in g)
+            var newPins = (ObservableCollection<Pin>)newValue;
+            foreach (var pin in newPins)
             {
                 bindable.Pins.Add(pin);
             }
             
             // Changes are marshalled to the main thread because the source collection may change
             // off it. Only Add, Remove and Reset are mirrored.
-            g.CollectionChanged += (sender, e) => {
+            newPins.CollectionChanged += (sender, e) => {
                 Device.BeginInvokeOnMainThread(() => {
                     if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null)
                     {
