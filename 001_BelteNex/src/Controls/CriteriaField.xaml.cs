@@ -19,7 +19,7 @@ namespace BelteNex.Controls
 
             // Tapping the panel background removes focus from all three entries.
             TapGestureRecognizer tapper = new TapGestureRecognizer();
-            tapper.Tapped += async (s, dx) => {
+            tapper.Tapped += async (s, e) => {
 
                 myEntry.Unfocus();
                 entryFrom.Unfocus();
@@ -92,14 +92,14 @@ namespace BelteNex.Controls
             // The ClassId values "from" and "to" set in the XAML decide which bound is being
             // edited, so renaming them changes IsFromActive; any other ClassId counts as the "to"
             // bound.
-            context.Data.IsFromActive = ((Entry)sender).ClassId.Equals("from");
+            context.Data.IsFromActive = entry.ClassId.Equals("from");
         }
 
         void DatePicker_Focused(object sender, FocusEventArgs e)
         {
-            DatePicker entry = (DatePicker)sender;
+            DatePicker datePicker = (DatePicker)sender;
             // Date pickers share the same ClassId rule as the entries.
-            context.Data.IsFromActive = entry.ClassId.Equals("from");
+            context.Data.IsFromActive = datePicker.ClassId.Equals("from");
         }
     }
 }

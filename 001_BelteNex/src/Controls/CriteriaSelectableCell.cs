@@ -23,12 +23,12 @@ namespace BelteNex.Controls
         {
             lbName = new Label() { HorizontalOptions = LayoutOptions.StartAndExpand };
 
-            Grid gtemp = new Grid() { ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) } }, HorizontalOptions = LayoutOptions.FillAndExpand };
+            Grid nameGrid = new Grid() { ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) } }, HorizontalOptions = LayoutOptions.FillAndExpand };
 
-            gtemp.Children.Add(lbName, 0, 0);
+            nameGrid.Children.Add(lbName, 0, 0);
 
             // Combine the Grid and its Children into a ViewCell
-            Grid gdata = new Grid()
+            Grid rowGrid = new Grid()
             {
                 Padding = 10,
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) } }
@@ -36,10 +36,10 @@ namespace BelteNex.Controls
             var switchdata = new Switch();
             switchdata.SetBinding(Switch.IsToggledProperty, "Selected");            
             switchdata.SetBinding(Switch.IsEnabledProperty, "IsEnabled");
-            gdata.Children.Add(switchdata, 0, 0);
-            gdata.Children.Add(gtemp, 1, 0);
+            rowGrid.Children.Add(switchdata, 0, 0);
+            rowGrid.Children.Add(nameGrid, 1, 0);
 
-            View = gdata;
+            View = rowGrid;
         }
 
         protected override void OnBindingContextChanged()
