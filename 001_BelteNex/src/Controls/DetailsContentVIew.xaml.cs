@@ -67,41 +67,41 @@ namespace BelteNex.Controls
             var vm = this.BindingContext as DetailsCategory;
             // An editor whose text was never set reports a null old text; it counts as empty.
             e = new TextChangedEventArgs(e.OldTextValue ?? string.Empty, e.NewTextValue);
-            var current = e.NewTextValue.Count();
-            var old = e.OldTextValue.Count();
+            var newLength = e.NewTextValue.Count();
+            var oldLength = e.OldTextValue.Count();
            
             // When the lengths are equal, both this block and the next one run.
-            if (old <= current)
+            if (oldLength <= newLength)
             {
                 // Comparing the old text with the first and with the last old-length chars of the
                 // new text catches appends and prepends. E.g. "abc" to "abcd" gives "abc" and
                 // "bcd", and the first matches.
-                var singleval = e.NewTextValue.ToString().Substring(0, old);//oldvalue
-                var substringval = e.NewTextValue.ToString().Substring(current - old, old);//newvalue
+                var newPrefix = e.NewTextValue.ToString().Substring(0, oldLength);//oldvalue
+                var newSuffix = e.NewTextValue.ToString().Substring(newLength - oldLength, oldLength);//newvalue
                 // Half the old length, rounded down: 5 gives 2. The checks below compare text
                 // halves around this point.
-                var count = old % 2 == 0 ? old / 2 : (old - 1) / 2;
-                SetChangeFlag(e, vm, old, singleval, substringval, count);
+                var halfLength = oldLength % 2 == 0 ? oldLength / 2 : (oldLength - 1) / 2;
+                SetChangeFlag(e, vm, oldLength, newPrefix, newSuffix, halfLength);
 
             }
-            if (old >= current)
+            if (oldLength >= newLength)
             {
                 // A deletion at the end leaves the new text equal to this prefix. E.g. "abcd" to
                 // "abc" gives "abc".
-                var subval = e.OldTextValue.ToString().Substring(0, current);
-                var count = current % 2 == 0 ? current / 2 : (current - 1) / 2;
+                var oldPrefix = e.OldTextValue.ToString().Substring(0, newLength);
+                var halfLength = newLength % 2 == 0 ? newLength / 2 : (newLength - 1) / 2;
                 // The change flag is set only while the item's EntryEnabling is true.
-                if (vm.EntryEnabling && e.NewTextValue.ToString() == subval)
+                if (vm.EntryEnabling && e.NewTextValue.ToString() == oldPrefix)
                 {
                     vm.entryTextChangeFlag = true;
                     return;
                 }
-                if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(0, count) == e.NewTextValue.ToString().Substring(0, count))
+                if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(0, halfLength) == e.NewTextValue.ToString().Substring(0, halfLength))
                 {
                     vm.entryTextChangeFlag = true;
                     return;
                 }
-                if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(count, current - count) == e.NewTextValue.ToString().Substring(count - 1, current - count))
+                if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(halfLength, newLength - halfLength) == e.NewTextValue.ToString().Substring(halfLength - 1, newLength - halfLength))
                 {
                     vm.entryTextChangeFlag = true;
 
@@ -109,19 +109,19 @@ namespace BelteNex.Controls
             }
         }
 
-        private static void SetChangeFlag(TextChangedEventArgs e, DetailsCategory vm, int OldVal, string subval, string substringval, int substringcount)
+        private static void SetChangeFlag(TextChangedEventArgs e, DetailsCategory vm, int oldLength, string newPrefix, string newSuffix, int halfLength)
         {
-            if ((vm.EntryEnabling && e.OldTextValue.ToString() == subval) || (vm.EntryEnabling && e.OldTextValue.ToString() == substringval))
+            if ((vm.EntryEnabling && e.OldTextValue.ToString() == newPrefix) || (vm.EntryEnabling && e.OldTextValue.ToString() == newSuffix))
             {
                 vm.entryTextChangeFlag = true;
                 return;
             }
-            if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(0, substringcount) == e.NewTextValue.ToString().Substring(0, substringcount))
+            if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(0, halfLength) == e.NewTextValue.ToString().Substring(0, halfLength))
             {
                 vm.entryTextChangeFlag = true;
                 return;
             }
-            if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(substringcount - 1, OldVal - substringcount) == e.NewTextValue.ToString().Substring(substringcount, OldVal - substringcount))
+            if (vm.EntryEnabling && e.OldTextValue.ToString().Substring(halfLength - 1, oldLength - halfLength) == e.NewTextValue.ToString().Substring(halfLength, oldLength - halfLength))
             {
                 vm.entryTextChangeFlag = true;
 
