@@ -84,10 +84,10 @@ namespace BelteNex.Controls
                         // Setting a new node's BindingContext fires that node's
                         // OnBindingContextChanged, so children expand recursively and the whole
                         // Hierarchy tree is built at once.
-                        var fillStore = new StoreHierarchiesNode();
-                        fillStore.BindingContext = value;
+                        var childNode = new StoreHierarchiesNode();
+                        childNode.BindingContext = value;
 
-                        ItemsContainer.Children.Add(fillStore);
+                        ItemsContainer.Children.Add(childNode);
                     }
 
                     fullStore.itemsPopulated = true;

@@ -49,8 +49,8 @@ namespace BelteNex.Models
         {
             foreach (var criteria in crGroup)
             {
-                var Titles = new ObservableCollection<SelectableItemWrapper<CriteriaTree>>(criteria);
-                Criterias.Add(new CriteriasGroup(criteria.Key, Titles));
+                var groupItems = new ObservableCollection<SelectableItemWrapper<CriteriaTree>>(criteria);
+                Criterias.Add(new CriteriasGroup(criteria.Key, groupItems));
 			}
             listView.ItemsSource = Criterias;
 		}

@@ -162,10 +162,10 @@ namespace BelteNex.ObteLix
             // a bubbled event leave their models alone.
             if (!onBubbleEvent)
             {
-                var _node = this.BindingContext as HierarchiesViewModel;
+                var node = this.BindingContext as HierarchiesViewModel;
 
-                _node.ShowExpand = true;
-                _node.Isvisible = false;
+                node.ShowExpand = true;
+                node.Isvisible = false;
             }
         }
 
