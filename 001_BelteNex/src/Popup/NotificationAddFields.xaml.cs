@@ -103,8 +103,8 @@ namespace BelteNex.Popup
                 // "temperature".
                 GroupingNotificationsAndBinding(_editNotificationViewModel.EditNotificationCriterias.Where(x => x.critName.ToLower().Contains(e.NewTextValue.ToLower())).GroupBy(x => x.groupTitle));
 
-                var temp = _editNotificationViewModel.EditNotificationCriterias.Where(x => x.critName.ToLower().Contains(e.NewTextValue.ToLower())).ToList();
-                if(temp.Count == 0)
+                var matches = _editNotificationViewModel.EditNotificationCriterias.Where(x => x.critName.ToLower().Contains(e.NewTextValue.ToLower())).ToList();
+                if(matches.Count == 0)
                 {
                     mSearchBar.Unfocus();
                     if (Device.RuntimePlatform == Device.iOS)

@@ -44,7 +44,7 @@ namespace BelteNex.Popup
             activityIndicator.IsRunning = true;
             ajaxValue = AjaxValue;
             // Subscribe before starting the load so the resulting Status change is not missed.
-            viewModel.PropertyChanged += criteriaViewModel_PropertyChanged;
+            viewModel.PropertyChanged += ViewModel_PropertyChanged;
             viewModel.GetPickListValueCommand(criteriaID);
             isOnline = App.CheckIfInternet();
         }
@@ -174,11 +174,11 @@ namespace BelteNex.Popup
         {
             try
             {
-                var selectedCriteria = e.Item as SearchFieldPicklist;
+                var appearingItem = e.Item as SearchFieldPicklist;
 
                 // IndexOf gives -1 for items that are not in the autocomplete list. The Count >=
                 // 50 condition then keeps those items from triggering paging.
-                var currentItemIndex = viewModel.SearchPickListAutoCompleteVal.IndexOf(selectedCriteria);
+                var currentItemIndex = viewModel.SearchPickListAutoCompleteVal.IndexOf(appearingItem);
 
                 // Request the next page when one of the last two autocomplete rows appears. The
                 // list must also hold at least 50 rows, and no request may be pending. For
@@ -215,7 +215,7 @@ namespace BelteNex.Popup
         /// list, LoadMore covers an autocomplete page, and NoDataAvailable shows a message
         /// whichever value it takes.
         /// </summary>
-        private async void criteriaViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private async void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName.Equals("Status") && viewModel.Status)
             {
