@@ -219,8 +219,7 @@ namespace BelteNex.Offline
         public static async void InitSync()
         {
             offlineVM = new OfflineViewModel();
-            Action trackduration = SyncCheckInData;
-            System.Threading.Tasks.Task.Run(trackduration);
+            System.Threading.Tasks.Task.Run(SyncCheckInData);
         }
 
         public static async void SyncCheckInData()
@@ -255,8 +254,7 @@ namespace BelteNex.Offline
             }
             // Own data is sent only after all check-ins. This step must come after because it
             // relies on getDatainOffline loaded above.
-            Action trackduration1 = SyncOwnData;
-            System.Threading.Tasks.Task.Run(trackduration1);
+            System.Threading.Tasks.Task.Run(SyncOwnData);
         }
 
         public static async void SyncOwnData()
@@ -269,10 +267,10 @@ namespace BelteNex.Offline
                     foreach (var item in list)
                     {
                         // A new service is built per item, each sharing the same offlineVM.
-                        var result = ServiceFactory.CreateOwnDataService(item, offlineVM);
+                        var ownDataService = ServiceFactory.CreateOwnDataService(item, offlineVM);
                         // Only the Items list is posted, wrapped so the body carries a single
                         // Items property.
-                        result.PostOwnDataByTDLinx(new { Items = item.Items });
+                        ownDataService.PostOwnDataByTDLinx(new { Items = item.Items });
                     }
                 }
                 //removing single offline owndata after offline sync
@@ -283,8 +281,8 @@ namespace BelteNex.Offline
             {
                 foreach (var item in readedOfflineObject)
                 {
-                    var result = ServiceFactory.CreateOwnDataService(item, offlineVM);
-                    result.PostOwnDataByTDLinx(new { Items = item.Items });
+                    var ownDataService = ServiceFactory.CreateOwnDataService(item, offlineVM);
+                    ownDataService.PostOwnDataByTDLinx(new { Items = item.Items });
                 }
                 //removing single offline owndata after offline sync
                 AddOfflineEditOwnDataData(null);
