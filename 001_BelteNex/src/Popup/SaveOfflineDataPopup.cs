@@ -38,10 +38,10 @@ namespace BelteNex.Popup
         private bool isOnline;
         private StringBuilder _sb;
 
-        public SaveOfflineDataPopup(ObservableCollection<ShopInfo> OfflineResultList, List<string> tdlinxVa)
+        public SaveOfflineDataPopup(ObservableCollection<ShopInfo> OfflineResultList, List<string> tdlinxList)
         {
             InitializeComponent();
-            tdlinxValues = tdlinxVa;
+            tdlinxValues = tdlinxList;
             loader = new TDLoader();
             ShopsDetailsService = ServiceFactory.CreateShopDetailService((StoreDetailsViewModel)null);
             _ResultListViewModel = new ResultListViewModel();
@@ -58,9 +58,9 @@ namespace BelteNex.Popup
         public string ConvertImageURLToBase64(string url)
         {
             _sb = new StringBuilder();
-            byte[] _byte = this.GetImage(url);
-            if (_byte != null)
-                _sb.Append(Convert.ToBase64String(_byte, 0, _byte.Length));
+            byte[] imageBytes = this.GetImage(url);
+            if (imageBytes != null)
+                _sb.Append(Convert.ToBase64String(imageBytes, 0, imageBytes.Length));
             return _sb.ToString();
         }
 
