@@ -12,6 +12,6 @@ namespace BelteNex
         public string TDLinx { get; set; }
         public string Url { get; set; }
         public string Info { get; set; }
-        public ShopInfo ShopInfo1 { get; set; }
+        public ShopInfo ShopInfo { get; set; }
     }
 }

@@ -1029,15 +1029,15 @@ namespace BelteNex
                 DispplayLocationiOSButton(true);
 
                 // After a store-code search the result's detail panel opens by itself. Every pass
-                // uses the first pin that carries ShopInfo1, so with the single record that search
+                // uses the first pin that carries ShopInfo, so with the single record that search
                 // asks for, the panel shows that store.
                 if (isCaltaviaSearchDone)
                 {
                     foreach (var item in tdMap.ShopPins)
                     {
-                        if(item.ShopInfo1 != null)
+                        if(item.ShopInfo != null)
                         {
-                            var shopInfo = tdMap.ShopPins.FirstOrDefault(x => x.ShopInfo1 != null).ShopInfo1;
+                            var shopInfo = tdMap.ShopPins.FirstOrDefault(x => x.ShopInfo != null).ShopInfo;
                             tdMap.OnMarkerPinClick(shopInfo);
                         }
                     }                   
@@ -1509,7 +1509,7 @@ namespace BelteNex
                 Label = (Device.RuntimePlatform == Device.iOS) ? "Pin_" + shop.iconType : "drawable/pin_" + shop.iconType,
                 Url = shop.PhotoURL,
                 Info = shop.TDLInx,
-                ShopInfo1 = shop,
+                ShopInfo = shop,
                 TDLinx = shop.TDLInx
             });
         }

@@ -64,7 +64,7 @@ namespace BelteNex
                         Address = string.Format("{0}\n{1}\n{2}\n{3}", "TDLinx:" + shop.TDLInx, shop.storeName, shop.postcode, shop.street),
                         Label = (Device.RuntimePlatform == Device.iOS) ? "Pin_" + shop.iconType : "drawable/pin_" + shop.iconType,
                         TDLinx = shop.TDLInx,
-                        ShopInfo1 = shop
+                        ShopInfo = shop
                     });
                 }
                 mapStores.MoveToRegion(MapSpan.FromCenterAndRadius(mapStores.Pins[0].Position, Distance.FromKilometers(2)));

@@ -208,14 +208,14 @@ namespace BelteNex.PhoneStandIn
                 text.Add(string.Format(CultureInfo.InvariantCulture, "at {0:0.#####},{1:0.#####}", pin.Position.Latitude, pin.Position.Longitude));
                 if (!string.IsNullOrEmpty(shopPin?.TDLinx))
                     text.Add("TDLinx " + shopPin.TDLinx);
-                if (shopPin?.ShopInfo1 != null)
-                    text.Add("store " + Quote(shopPin.ShopInfo1.storeName));
+                if (shopPin?.ShopInfo != null)
+                    text.Add("store " + Quote(shopPin.ShopInfo.storeName));
                 if (bnx != null && _highlighted.TryGetValue(bnx, out var lit) && lit == pin)
                     text.Add("(highlighted)");
                 var item = new ScreenItem
                 {
                     Kind = "Pin",
-                    Text = shopPin?.ShopInfo1?.storeName ?? pin.Label,
+                    Text = shopPin?.ShopInfo?.storeName ?? pin.Label,
                     Element = pin,
                     Line = string.Join(" ", text),
                     OnTap = () =>
@@ -224,9 +224,9 @@ namespace BelteNex.PhoneStandIn
                             return;
                         bnx.ClearMarkerHightlight?.Invoke();
                         _highlighted[bnx] = p;
-                        if (shopPin?.ShopInfo1 != null)
+                        if (shopPin?.ShopInfo != null)
                             bnx.StorePinSelected?.Invoke(true);
-                        bnx.OnMarkerPinClick?.Invoke(shopPin?.ShopInfo1);
+                        bnx.OnMarkerPinClick?.Invoke(shopPin?.ShopInfo);
                     },
                 };
                 if (pin.Label != null)
