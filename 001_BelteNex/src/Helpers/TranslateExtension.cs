@@ -16,7 +16,7 @@ namespace BelteNex.Helpers
         /// Built once on first use. It reads BelteNex.AppResources from this assembly.
         /// </summary>
         static readonly Lazy<ResourceManager> resmgr = new Lazy<ResourceManager>(() =>
-                                                        new ResourceManager("BelteNex.AppResources",
+                                                        new ResourceManager(ResourceId,
                                                         typeof(TranslateExtension).GetTypeInfo().Assembly));
         const string ResourceId = "BelteNex.AppResources";
 
