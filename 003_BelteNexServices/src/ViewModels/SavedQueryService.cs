@@ -84,14 +84,14 @@ namespace BelteNex.Services.ViewModels
 
             if (queryResponse.StatusCode == HttpStatusCode.OK)
             {
-                var SavedQueries = JsonConvert.DeserializeObject<SavedQueries>(queryResponse.Content);
+                var savedQueries = JsonConvert.DeserializeObject<SavedQueries>(queryResponse.Content);
                 // Each successful load replaces the previous list instead of appending to it.
                 Model.SavedQueriesList = new ObservableCollection<SavedQueries.SavedItems>();
                 List<SavedQueries> savedQueriesList = new List<SavedQueries>();
 
-                foreach (SavedQueries.SavedItems savedQueryItem in SavedQueries.Items)
+                foreach (SavedQueries.SavedItems savedQueryItem in savedQueries.Items)
                 {
-                    savedQueriesList.Add(SavedQueries);
+                    savedQueriesList.Add(savedQueries);
                     Model.SavedQueriesList.Add(savedQueryItem);
                 }
 
