@@ -87,11 +87,9 @@ namespace BelteNex.Services.ViewModels
                 var savedQueries = JsonConvert.DeserializeObject<SavedQueries>(queryResponse.Content);
                 // Each successful load replaces the previous list instead of appending to it.
                 Model.SavedQueriesList = new ObservableCollection<SavedQueries.SavedItems>();
-                List<SavedQueries> savedQueriesList = new List<SavedQueries>();
 
                 foreach (SavedQueries.SavedItems savedQueryItem in savedQueries.Items)
                 {
-                    savedQueriesList.Add(savedQueries);
                     Model.SavedQueriesList.Add(savedQueryItem);
                 }
 
