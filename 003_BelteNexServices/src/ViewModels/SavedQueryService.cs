@@ -178,12 +178,12 @@ namespace BelteNex.Services.ViewModels
                         // A range value holds "from||to". With fewer than two parts, the index
                         // below throws. The catch then logs it, and the remaining criteria are
                         // left unprocessed.
-                        string[] singleCritValue = criterion.critValue.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] rangeCritValues = criterion.critValue.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
                         
-                        string fromCritValue = singleCritValue[0];
+                        string fromCritValue = rangeCritValues[0];
                         string fromCritValueforName = string.Empty;
 
-                        string toCritValue = singleCritValue[1];
+                        string toCritValue = rangeCritValues[1];
                         string toCritValueforName = string.Empty;
 
                         processIdValues(ref fromCritValue, ref fromCritValueforName);
@@ -194,7 +194,7 @@ namespace BelteNex.Services.ViewModels
                         criterion.ToValue = toCritValue;
                         criterion.ToCritValue = toCritValueforName;
                         criterion.ToPicklistID = toCritValue;
-                        DateTimeDataTypeSingleValue(criterion, fromCritValue, toCritValue);
+                        DateTimeDataTypeRange(criterion, fromCritValue, toCritValue);
 
                     }
                 }
@@ -210,7 +210,7 @@ namespace BelteNex.Services.ViewModels
         /// <summary>
         /// Same rules as DateTimeDataType, applied to both ends of a range.
         /// </summary>
-        private void DateTimeDataTypeSingleValue(CriteriaTree criterion,string  fromCritValue,string toCritValue)
+        private void DateTimeDataTypeRange(CriteriaTree criterion,string  fromCritValue,string toCritValue)
         {
             if (criterion.critType.Equals("datetime"))
             {
@@ -307,11 +307,11 @@ namespace BelteNex.Services.ViewModels
             {
                 if (critIdAndValue != "|")
                 {
-                    string[] CriteriaIDandValue = critIdAndValue.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] idAndName = critIdAndValue.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    id.Append(CriteriaIDandValue[0].ToString() + ";");
-                    if (CriteriaIDandValue.Length > 1)
-                        values.Append(CriteriaIDandValue[1] + ";");
+                    id.Append(idAndName[0].ToString() + ";");
+                    if (idAndName.Length > 1)
+                        values.Append(idAndName[1] + ";");
                 }
 
             }
