@@ -25,17 +25,17 @@ namespace BelteNex.Services.ModelClasses
         private bool _isFromActive = true;
         private bool _isDatePickerEnabled = true;
         private string _keyBoardType;
-        private string ConvertingHtmlTag;
+        private string _critName;
 
         public string critId { get; set; }
         public string critName
         {
-            get => ConvertingHtmlTag;
+            get => _critName;
             set
             {
                 // Replaces the inline arrow image markup with "->", including its surrounding
                 // spaces. A null value throws here.
-                ConvertingHtmlTag = value.Replace(" <img src='Images/Others/icon_arrow.gif' width='10' height='7'> ", "->");
+                _critName = value.Replace(" <img src='Images/Others/icon_arrow.gif' width='10' height='7'> ", "->");
             }
         }
         public string critType { get; set; }
