@@ -61,8 +61,8 @@ namespace BelteNex.Services.ModelClasses
                 string oprVal = _operator.OperatorSymbol;
                 // True for the operators that take no value: isempty, isfilled, isnull, isnotnull,
                 // =true and =false.
-                bool oprType = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
-                return rtnVal && !oprType;
+                bool takesNoValue = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
+                return rtnVal && !takesNoValue;
             }
         }
 
@@ -73,8 +73,8 @@ namespace BelteNex.Services.ModelClasses
                 if (critId == null || _operator == null) return false;
                 bool rtnVal = isDropDown || isAjax;
                 string oprVal = _operator.OperatorSymbol;
-                bool oprType = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
-                return rtnVal && !oprType;
+                bool takesNoValue = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
+                return rtnVal && !takesNoValue;
             }
         }
 
@@ -106,10 +106,10 @@ namespace BelteNex.Services.ModelClasses
             {
                 if (critId == null || _operator == null) return string.Empty;
                 string oprVal = _operator.OperatorSymbol;
-                bool oprType = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
+                bool takesNoValue = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
                 // Only the reported value is blanked; _value is kept and comes back when a
                 // value-taking operator is chosen again.
-                if (oprType)
+                if (takesNoValue)
                 {
                     return string.Empty;
                 }
@@ -229,8 +229,8 @@ namespace BelteNex.Services.ModelClasses
                 string oprVal = _operator.OperatorSymbol;
                 // Only isempty and isfilled disable the picker. The other value-free operators
                 // leave it enabled.
-                bool oprType = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
-                if (oprType)
+                bool isEmptyOrFilled = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
+                if (isEmptyOrFilled)
                 {
                     return false;
                 }
@@ -261,8 +261,8 @@ namespace BelteNex.Services.ModelClasses
                 // value. The stored date stays untouched.
                 if (critId == null || _operator == null) return DateTime.Now;
                 string oprVal = _operator.OperatorSymbol;
-                bool oprType = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
-                if (oprType)
+                bool isEmptyOrFilled = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
+                if (isEmptyOrFilled)
                 {
                     return DateTime.Now;
                 }
