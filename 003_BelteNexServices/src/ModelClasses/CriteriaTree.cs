@@ -301,11 +301,11 @@ namespace BelteNex.Services.ModelClasses
                 return _keyBoardType;
             }
         }
-        public void RaisedOnPropertyChanged(string _PropertyName)
+        public void RaisedOnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(_PropertyName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

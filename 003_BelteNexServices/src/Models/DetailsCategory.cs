@@ -85,11 +85,11 @@ namespace BelteNex.Services.Models
         /// Raises a change for any property name the caller gives, such as the auto-properties
         /// above that never raise one themselves.
         /// </summary>
-        public void RaisedOnPropertyChanged(string _PropertyName)
+        public void RaisedOnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(_PropertyName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
