@@ -16,7 +16,7 @@ namespace BelteNex.Services.Models
         public string OfflineSavedName { get; set; }
         public DateTime SavedDateTime { get; set; }
         public string TimeZone { get; set; }
-        private CultureInfo datelabel;
+        private CultureInfo culture;
         /// <summary>
         /// The culture set, returned as it is; reading it leaves the thread's cultures alone.
         /// </summary>
@@ -24,11 +24,11 @@ namespace BelteNex.Services.Models
         {
             get
             {
-                return datelabel;
+                return culture;
             }
             set
             {
-                datelabel = value;
+                culture = value;
             }
         }
         /// <summary>
