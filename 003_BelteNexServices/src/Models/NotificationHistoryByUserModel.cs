@@ -61,16 +61,16 @@ namespace BelteNex.Services.Models
         {
             get
             {
-                var firstfld_name = string.Empty;
+                var shopName = string.Empty;
                 if (TDLinx.Equals("00000000"))
                 {
-                    firstfld_name = fields[0].apinote_value;
+                    shopName = fields[0].apinote_value;
                 }
                 else
                 {
-                    firstfld_name = Name;
+                    shopName = Name;
                 }
-                return firstfld_name;
+                return shopName;
             }
         }
 
@@ -152,19 +152,19 @@ namespace BelteNex.Services.Models
         {
             get
             {
-                var street = string.Empty;
+                var label = string.Empty;
                 if (TDLinx.Equals("00000000"))
                 {
                     if (fields.Count > 3)
                     {
-                        street = fields[3].fld_name;  //Address
+                        label = fields[3].fld_name;  //Address
                     }
                 }
                 else
                 {
-                    street = addressLabel;
+                    label = addressLabel;
                 }
-                return street;
+                return label;
             }
             set
             {
@@ -180,19 +180,19 @@ namespace BelteNex.Services.Models
         {
             get
             {
-                var type = string.Empty;
+                var label = string.Empty;
                 if (TDLinx.Equals("00000000"))
                 {
                     if (fields.Count >= 2)
                     {
-                        type = fields[1].fld_name;
+                        label = fields[1].fld_name;
                     }
                 }
                 else
                 {
-                    type = typeLabel;
+                    label = typeLabel;
                 }
-                return type;
+                return label;
             }
             set
             {
@@ -208,19 +208,19 @@ namespace BelteNex.Services.Models
         {
             get
             {
-                var city = string.Empty;
+                var label = string.Empty;
                 if (TDLinx.Equals("00000000"))
                 {
                     if (fields.Count > 2)
                     {
-                        city = fields[2].fld_name;  //City
+                        label = fields[2].fld_name;  //City
                     }
                 }
                 else
                 {
-                    city = cityLabel;
+                    label = cityLabel;
                 }
-                return city;
+                return label;
             }
             set
             {
