@@ -11,10 +11,10 @@ namespace BelteNex.Services.Models
         /// <summary>
         /// The argument order is country first, then language.
         /// </summary>
-        public LanguageCountry(string contryValue, string languageValue)
+        public LanguageCountry(string countryValue, string languageValue)
         {
 
-            this.countryVal = contryValue;
+            this.countryVal = countryValue;
             this.languageVal = languageValue;
         }
 

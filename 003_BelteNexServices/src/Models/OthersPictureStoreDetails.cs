@@ -9,9 +9,9 @@ namespace BelteNex.Services.Models
     {
         public string base64String { get; set; } = string.Empty;
 
-        public OthersPictureStoreDetails(string imagestr)
+        public OthersPictureStoreDetails(string picPath)
         {
-            PicPath = imagestr;
+            PicPath = picPath;
         }
 
         public string PicPath { get; set; }

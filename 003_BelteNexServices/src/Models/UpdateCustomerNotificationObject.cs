@@ -31,9 +31,9 @@ namespace BelteNex.Services.Models
     {
         public string critId { get; set; }
         public string value { get; set; }
-        public UpdateNotificationModle(string critValue, string value)
+        public UpdateNotificationModle(string critId, string value)
         {
-            this.critId = critValue;
+            this.critId = critId;
             this.value = value;
         }
 
