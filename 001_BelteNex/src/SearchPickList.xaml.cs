@@ -388,7 +388,7 @@ namespace BelteNex
 
                     // For dynamic picklists, a "no values" status with no list at all shows the
                     // alert and stops here.
-                    if (_viewModel.DynamicPicklist1)
+                    if (_viewModel.IsDynamicPicklist)
                     {
                         var checkStatus = _viewModel.StatusMessage == "Dynamic picklist don't have values" ||
                                           _viewModel.StatusMessage == null;
@@ -464,7 +464,7 @@ namespace BelteNex
             // && binds tighter than ||. The alert fires for one value with the toast flag set, or
             // for no values with the flag clear, and never for dynamic picklists or while search
             // results exist.
-            if (!_viewModel.DynamicPicklist1)
+            if (!_viewModel.IsDynamicPicklist)
                 if (_viewModel.SearchPickList.Count == 1 && _viewModel.AutoCompletePickList.Count == 0 &&
                     _viewModel.ToastmsgFlg ||
                     _viewModel.SearchPickList.Count <= 0 && _viewModel.AutoCompletePickList.Count == 0 &&

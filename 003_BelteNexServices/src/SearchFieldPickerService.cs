@@ -58,7 +58,7 @@ namespace BelteNex.Services
                 _criteriaID = viewModel.PickListCriteriaItem.Data.critId;
                 _dataAreaId = viewModel.DataAreaId;
 
-                if (viewModel.DynamicPicklist1)
+                if (viewModel.IsDynamicPicklist)
                 {
                     // A dynamic picklist posts the picklist definition. Otherwise the id and data
                     // area go into the GET path.

@@ -59,7 +59,7 @@ namespace BelteNex.ViewModels
         /// </summary>
         public Action LoadSearchPickListCommand => () =>
         {
-            _service.GetStoresListByCriteriaID(_criteriaID, DataAreaId, DynamicPicklist1);
+            _service.GetStoresListByCriteriaID(_criteriaID, DataAreaId, IsDynamicPicklist);
         };
 
         /// <summary>
@@ -258,7 +258,7 @@ namespace BelteNex.ViewModels
 
         public bool BackButtonPressed { get; set; }
 
-        public bool DynamicPicklist1 { get; set; }
+        public bool IsDynamicPicklist { get; set; }
 
         public DynamicPicklist DynamicPicklist { get; set; }
 
