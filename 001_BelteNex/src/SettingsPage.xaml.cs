@@ -71,7 +71,7 @@ namespace BelteNex
                 viewModel.SelectedCountry = countryBtn.Text;
                 // Fills viewModel.Languages for the saved country. iOSPicker binds that list, so
                 // this call must come first.
-                viewModel.GetLanugae(countryBtn.Text);
+                viewModel.GetLanguages(countryBtn.Text);
 
                 DistanceText.Text = RootSettings.distance4ShopsNearMe.ToString();
 
@@ -313,7 +313,7 @@ namespace BelteNex
             {
                 countryBtn.Text = currentcoun;
                 viewModel.SelectedCountry = currentcoun;
-                viewModel.GetLanugae(currentcoun);
+                viewModel.GetLanguages(currentcoun);
             }
 
             // A country offering a single language gets it selected without user input.
@@ -647,7 +647,7 @@ namespace BelteNex
         {
             // Assumes a country is selected. Items[-1] would throw.
             CountryPicker.SelectedItem = CountryPicker.Items[CountryPicker.SelectedIndex];
-            viewModel.GetLanugae(CountryPicker.Items[CountryPicker.SelectedIndex]);
+            viewModel.GetLanguages(CountryPicker.Items[CountryPicker.SelectedIndex]);
             LanguagePicker.ItemsSource = viewModel.Languages;
             viewModel.SelectedCountry = CountryPicker.Items[CountryPicker.SelectedIndex];
             // The language is cleared first, so a language belonging to the previous country

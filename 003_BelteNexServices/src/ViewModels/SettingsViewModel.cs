@@ -67,7 +67,7 @@ namespace BelteNex.Services.ViewModels
         /// <summary>
         /// Fills Languages with the languages offered for the country.
         /// </summary>
-        public void GetLanugae(string country)
+        public void GetLanguages(string country)
         {
             var settings = CentralDataManager.Instance.SettingsData.GetSettings();
             Languages = new ObservableCollection<string>((settings?.CountryLanguageGroup ?? new List<CountryLanguage>())
