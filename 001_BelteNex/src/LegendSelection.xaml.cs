@@ -326,7 +326,7 @@ namespace BelteNex
                     if (answer)
                     {
                         await NavigationManager.Instance.ShowLoader();
-                        viewModel.CearLegendFieldOfIconCommand.Invoke(criterId);
+                        viewModel.ClearLegendFieldOfIconCommand.Invoke(criterId);
                         // This handler watches for ClearIconApiStatus. On success it shows the
                         // cleared message and leaves the page. Removing it first keeps one
                         // attached when a clear is tried again.
@@ -347,7 +347,7 @@ namespace BelteNex
                     if (answere == AppResources.yes)
                     {
                         await NavigationManager.Instance.ShowLoader();
-                        viewModel.CearLegendFieldOfIconCommand.Invoke(criterId);
+                        viewModel.ClearLegendFieldOfIconCommand.Invoke(criterId);
                         viewModel.PropertyChanged -= ClearAPI_PropertyChanged;
                         viewModel.PropertyChanged += ClearAPI_PropertyChanged;
                     }

@@ -128,7 +128,7 @@ namespace BelteNex.Services.ViewModels
             _service.SaveFieldsAndIconsMapping(criteriaId, sendMappingIconList);
         };
 
-        public Action<string> CearLegendFieldOfIconCommand => (criteriaId) =>
+        public Action<string> ClearLegendFieldOfIconCommand => (criteriaId) =>
         {
             _service.ClearIconForCriteria(criteriaId);
         };
