@@ -57,7 +57,7 @@ namespace BelteNex.Services.ViewModels
 
         string selectedValue;
 
-        ObservableCollection<SelectableItemWrapper<CustomerNotificationCriteria.StoreFields>> _criteriaTreeList;
+        ObservableCollection<SelectableItemWrapper<CustomerNotificationCriteria.StoreFields>> _criterias;
 
         ObservableCollection<UpdateNotificationModle> _listofUpdateNotificationData;
 
@@ -137,11 +137,11 @@ namespace BelteNex.Services.ViewModels
         {
             get
             {
-                return _criteriaTreeList;
+                return _criterias;
             }
             set
             {
-                _criteriaTreeList = value;
+                _criterias = value;
                 OnPropertyChanged("Criterias");
             }
         }
