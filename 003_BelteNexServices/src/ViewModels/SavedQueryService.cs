@@ -351,11 +351,11 @@ namespace BelteNex.Services.ViewModels
             apiService.ExecutePost(saveQueryModelItem,(request) =>
             {
                 request.Resource = "/tdapi/Queries/SaveQueryWithOperators";
-            }, SuccessApi
+            }, SaveQueryHandleResponse
                 );
         }
 
-        private void SuccessApi(Object param)
+        private void SaveQueryHandleResponse(Object param)
         {
             RestResponse restResponse = (RestResponse)param;
 
