@@ -309,7 +309,7 @@ namespace BelteNex.Services.ViewModels
                 {
                     string[] idAndName = critIdAndValue.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    id.Append(idAndName[0].ToString() + ";");
+                    id.Append(idAndName[0] + ";");
                     if (idAndName.Length > 1)
                         values.Append(idAndName[1] + ";");
                 }
