@@ -228,10 +228,8 @@ namespace BelteNex.Services.ViewModels
                         // so "12.03.2024 10:00:00|x" becomes "12.03.2024 10:00:00". An empty value
                         // makes Remove throw, and a value holding two ids keeps an inner ';' and
                         // fails to parse.
-                        DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                        criterion.FromDate = dateTime;
-                        DateTime toDateTime = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                        criterion.ToDate = toDateTime;
+                        criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                        criterion.ToDate = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                     }
                     
 
@@ -241,10 +239,8 @@ namespace BelteNex.Services.ViewModels
                     // Outside mobile, only a date is expected: '.' and '-' become '/', so
                     // "12.03.2024;" and "12-03-2024;" both parse as dd/MM/yyyy. A time part makes
                     // ParseExact throw.
-                    DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
-                    criterion.FromDate = dateTime;
-                    DateTime toDateTime = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
-                    criterion.ToDate = toDateTime;
+                    criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                    criterion.ToDate = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
 
                 }
             }
@@ -270,8 +266,7 @@ namespace BelteNex.Services.ViewModels
                         }
                         else
                         {
-                            DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                            criterion.FromDate = dateTime;
+                            criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         }
                     }
 
@@ -284,8 +279,7 @@ namespace BelteNex.Services.ViewModels
                 }
                 else
                 {
-                    DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
-                    criterion.FromDate = dateTime;
+                    criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
 
                 }
             }
