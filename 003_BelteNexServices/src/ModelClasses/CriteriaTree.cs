@@ -25,17 +25,17 @@ namespace BelteNex.Services.ModelClasses
         private bool _isFromActive = true;
         private bool _isDatePickerEnabled = true;
         private string _keyBoardType;
-        private string ConvertingHtmlTag;
+        private string _critName;
 
         public string critId { get; set; }
         public string critName
         {
-            get => ConvertingHtmlTag;
+            get => _critName;
             set
             {
                 // Replaces the inline arrow image markup with "->", including its surrounding
                 // spaces. A null value throws here.
-                ConvertingHtmlTag = value.Replace(" <img src='Images/Others/icon_arrow.gif' width='10' height='7'> ", "->");
+                _critName = value.Replace(" <img src='Images/Others/icon_arrow.gif' width='10' height='7'> ", "->");
             }
         }
         public string critType { get; set; }
@@ -61,8 +61,8 @@ namespace BelteNex.Services.ModelClasses
                 string oprVal = _operator.OperatorSymbol;
                 // True for the operators that take no value: isempty, isfilled, isnull, isnotnull,
                 // =true and =false.
-                bool oprType = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
-                return rtnVal && !oprType;
+                bool takesNoValue = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
+                return rtnVal && !takesNoValue;
             }
         }
 
@@ -73,8 +73,8 @@ namespace BelteNex.Services.ModelClasses
                 if (critId == null || _operator == null) return false;
                 bool rtnVal = isDropDown || isAjax;
                 string oprVal = _operator.OperatorSymbol;
-                bool oprType = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
-                return rtnVal && !oprType;
+                bool takesNoValue = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
+                return rtnVal && !takesNoValue;
             }
         }
 
@@ -106,10 +106,10 @@ namespace BelteNex.Services.ModelClasses
             {
                 if (critId == null || _operator == null) return string.Empty;
                 string oprVal = _operator.OperatorSymbol;
-                bool oprType = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
+                bool takesNoValue = !(!oprVal.Equals("isempty") && !oprVal.Equals("isfilled") && !oprVal.Equals("isnull") && !oprVal.Equals("isnotnull") && !oprVal.Equals("=true")) || oprVal.Equals("=false");
                 // Only the reported value is blanked; _value is kept and comes back when a
                 // value-taking operator is chosen again.
-                if (oprType)
+                if (takesNoValue)
                 {
                     return string.Empty;
                 }
@@ -229,8 +229,8 @@ namespace BelteNex.Services.ModelClasses
                 string oprVal = _operator.OperatorSymbol;
                 // Only isempty and isfilled disable the picker. The other value-free operators
                 // leave it enabled.
-                bool oprType = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
-                if (oprType)
+                bool isEmptyOrFilled = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
+                if (isEmptyOrFilled)
                 {
                     return false;
                 }
@@ -261,8 +261,8 @@ namespace BelteNex.Services.ModelClasses
                 // value. The stored date stays untouched.
                 if (critId == null || _operator == null) return DateTime.Now;
                 string oprVal = _operator.OperatorSymbol;
-                bool oprType = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
-                if (oprType)
+                bool isEmptyOrFilled = oprVal.Equals("isempty") || oprVal.Equals("isfilled");
+                if (isEmptyOrFilled)
                 {
                     return DateTime.Now;
                 }
@@ -301,11 +301,11 @@ namespace BelteNex.Services.ModelClasses
                 return _keyBoardType;
             }
         }
-        public void RaisedOnPropertyChanged(string _PropertyName)
+        public void RaisedOnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(_PropertyName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

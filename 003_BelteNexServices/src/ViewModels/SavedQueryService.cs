@@ -84,14 +84,12 @@ namespace BelteNex.Services.ViewModels
 
             if (queryResponse.StatusCode == HttpStatusCode.OK)
             {
-                var SavedQueries = JsonConvert.DeserializeObject<SavedQueries>(queryResponse.Content);
+                var savedQueries = JsonConvert.DeserializeObject<SavedQueries>(queryResponse.Content);
                 // Each successful load replaces the previous list instead of appending to it.
                 Model.SavedQueriesList = new ObservableCollection<SavedQueries.SavedItems>();
-                List<SavedQueries> savedQueriesList = new List<SavedQueries>();
 
-                foreach (SavedQueries.SavedItems savedQueryItem in SavedQueries.Items)
+                foreach (SavedQueries.SavedItems savedQueryItem in savedQueries.Items)
                 {
-                    savedQueriesList.Add(SavedQueries);
                     Model.SavedQueriesList.Add(savedQueryItem);
                 }
 
@@ -180,12 +178,12 @@ namespace BelteNex.Services.ViewModels
                         // A range value holds "from||to". With fewer than two parts, the index
                         // below throws. The catch then logs it, and the remaining criteria are
                         // left unprocessed.
-                        string[] singleCritValue = criterion.critValue.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] rangeCritValues = criterion.critValue.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
                         
-                        string fromCritValue = singleCritValue[0];
+                        string fromCritValue = rangeCritValues[0];
                         string fromCritValueforName = string.Empty;
 
-                        string toCritValue = singleCritValue[1];
+                        string toCritValue = rangeCritValues[1];
                         string toCritValueforName = string.Empty;
 
                         processIdValues(ref fromCritValue, ref fromCritValueforName);
@@ -196,7 +194,7 @@ namespace BelteNex.Services.ViewModels
                         criterion.ToValue = toCritValue;
                         criterion.ToCritValue = toCritValueforName;
                         criterion.ToPicklistID = toCritValue;
-                        DateTimeDataTypeSingleValue(criterion, fromCritValue, toCritValue);
+                        DateTimeDataTypeRange(criterion, fromCritValue, toCritValue);
 
                     }
                 }
@@ -212,7 +210,7 @@ namespace BelteNex.Services.ViewModels
         /// <summary>
         /// Same rules as DateTimeDataType, applied to both ends of a range.
         /// </summary>
-        private void DateTimeDataTypeSingleValue(CriteriaTree criterion,string  fromCritValue,string toCritValue)
+        private void DateTimeDataTypeRange(CriteriaTree criterion,string  fromCritValue,string toCritValue)
         {
             if (criterion.critType.Equals("datetime"))
             {
@@ -230,10 +228,8 @@ namespace BelteNex.Services.ViewModels
                         // so "12.03.2024 10:00:00|x" becomes "12.03.2024 10:00:00". An empty value
                         // makes Remove throw, and a value holding two ids keeps an inner ';' and
                         // fails to parse.
-                        DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                        criterion.FromDate = dateTime;
-                        DateTime toDateTime = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                        criterion.ToDate = toDateTime;
+                        criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                        criterion.ToDate = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                     }
                     
 
@@ -243,10 +239,8 @@ namespace BelteNex.Services.ViewModels
                     // Outside mobile, only a date is expected: '.' and '-' become '/', so
                     // "12.03.2024;" and "12-03-2024;" both parse as dd/MM/yyyy. A time part makes
                     // ParseExact throw.
-                    DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
-                    criterion.FromDate = dateTime;
-                    DateTime toDateTime = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
-                    criterion.ToDate = toDateTime;
+                    criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                    criterion.ToDate = DateTime.ParseExact(toCritValue.Remove(toCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
 
                 }
             }
@@ -272,8 +266,7 @@ namespace BelteNex.Services.ViewModels
                         }
                         else
                         {
-                            DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                            criterion.FromDate = dateTime;
+                            criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         }
                     }
 
@@ -286,8 +279,7 @@ namespace BelteNex.Services.ViewModels
                 }
                 else
                 {
-                    DateTime dateTime = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
-                    criterion.FromDate = dateTime;
+                    criterion.FromDate = DateTime.ParseExact(fromCritValue.Remove(fromCritValue.Length - 1).Replace(".", "/").Replace("-", "/"), "dd/MM/yyyy", CultureInfo.InvariantCulture);
 
                 }
             }
@@ -309,11 +301,11 @@ namespace BelteNex.Services.ViewModels
             {
                 if (critIdAndValue != "|")
                 {
-                    string[] CriteriaIDandValue = critIdAndValue.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] idAndName = critIdAndValue.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    id.Append(CriteriaIDandValue[0].ToString() + ";");
-                    if (CriteriaIDandValue.Length > 1)
-                        values.Append(CriteriaIDandValue[1] + ";");
+                    id.Append(idAndName[0] + ";");
+                    if (idAndName.Length > 1)
+                        values.Append(idAndName[1] + ";");
                 }
 
             }
@@ -353,11 +345,11 @@ namespace BelteNex.Services.ViewModels
             apiService.ExecutePost(saveQueryModelItem,(request) =>
             {
                 request.Resource = "/tdapi/Queries/SaveQueryWithOperators";
-            }, SuccessApi
+            }, SaveQueryHandleResponse
                 );
         }
 
-        private void SuccessApi(Object param)
+        private void SaveQueryHandleResponse(Object param)
         {
             RestResponse restResponse = (RestResponse)param;
 
