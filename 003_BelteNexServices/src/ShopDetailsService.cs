@@ -74,13 +74,13 @@ namespace BelteNex.Services
         }
 
         /// <summary>
-        /// Fire-and-forget. The result comes back only through ChangedAPIReponse setting
+        /// Fire-and-forget. The result comes back only through ChangedAPIResponse setting
         /// Model.Status and Model.IsBusy, so callers should watch those.
         /// </summary>
         public void NewDetailsByTDlinx()
         {
             tdLinxIds = Model.TDLinx;
-            apiService.ExecutePost(null, ConfigureRequestLatest, ChangedAPIReponse);
+            apiService.ExecutePost(null, ConfigureRequestLatest, ChangedAPIResponse);
         }
 
         void ConfigureRequestLatest(RestRequest request)
@@ -95,7 +95,7 @@ namespace BelteNex.Services
             request.Timeout = 600000;
         }
 
-        void ChangedAPIReponse(object response)
+        void ChangedAPIResponse(object response)
         {
             try
             {

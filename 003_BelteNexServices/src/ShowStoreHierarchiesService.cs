@@ -31,9 +31,9 @@ namespace BelteNex.Services
                 request.Resource = "tdapi/Hierarchies/HierarchyLevelsUp/" + TdLinx;
                 Console.WriteLine("API Executing Time: " + request.Resource + DateTime.Now.ToString());
             },
-           HandleGetShowStoreHierachies);
+           HandleGetShowStoreHierarchies);
         }
-        void HandleGetShowStoreHierachies(object response)
+        void HandleGetShowStoreHierarchies(object response)
         {
             try
             {
