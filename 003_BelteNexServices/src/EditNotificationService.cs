@@ -15,7 +15,7 @@ namespace BelteNex.Services
 	/// </summary>
 	public class EditNotificationService : IEditNotificationService
 	{
-        private const string PATH_DELIMETER = "/";
+        private const string PATH_DELIMITER = "/";
         private readonly APIServices.IApiRequests apiService;
         /// <summary>
         /// With no argument the shared ApiRequests instance is used; passing one lets a different
@@ -34,7 +34,7 @@ namespace BelteNex.Services
         /// The flag is sent as "True" or "False", because bool.ToString() produces those
         /// capitalised words, and it ends the request path.
         /// </summary>
-        public void GetEditNotificationFileds(bool isNewRecord)
+        public void GetEditNotificationFields(bool isNewRecord)
         {
             apiService.ExecuteGet(request =>
             {
@@ -131,12 +131,12 @@ namespace BelteNex.Services
             }
         }
 
-        public void GetNotificationFieldValues(string TDLinx, string fileds, bool forValues, string notifId = "")
+        public void GetNotificationFieldValues(string TDLinx, string fields, bool forValues, string notifId = "")
         {
             // A non-empty notifId takes priority: the by-id request is a GET and ignores both
-            // TDLinx and fileds. Otherwise a POST with no body goes to the values route.
+            // TDLinx and fields. Otherwise a POST with no body goes to the values route.
             string param = string.IsNullOrEmpty(notifId) ? TDLinx : notifId;
-            string Url = string.IsNullOrEmpty(notifId) ? "tdapi/CustomerNotifications/CustomerNotificationFieldValues/" + param + PATH_DELIMETER + fileds : "tdapi/CustomerNotifications/CustomerNotificationsById/" + param;
+            string Url = string.IsNullOrEmpty(notifId) ? "tdapi/CustomerNotifications/CustomerNotificationFieldValues/" + param + PATH_DELIMITER + fields : "tdapi/CustomerNotifications/CustomerNotificationsById/" + param;
             Action<object> responseHandler;
 
             // forValues only chooses the handler; the URL is chosen by notifId alone.

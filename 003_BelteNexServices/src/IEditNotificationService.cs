@@ -6,12 +6,12 @@ namespace BelteNex.Services
 {
     public interface IEditNotificationService
     {
-        void GetEditNotificationFileds(bool isNewRecord);
+        void GetEditNotificationFields(bool isNewRecord);
         /// <summary>
         /// The notifId parameter defaults to an empty string, so callers may omit it. The forValues
         /// flag picks between two kinds of lookup on the same fields.
         /// </summary>
-        void GetNotificationFieldValues(string TDLinx, string fileds, bool forValues, string notifId = "");
+        void GetNotificationFieldValues(string TDLinx, string fields, bool forValues, string notifId = "");
         EditNotificationViewModel Model { get; set; }
         /// <summary>
         /// Geocode, check result and picture travel as strings alongside the changed fields.

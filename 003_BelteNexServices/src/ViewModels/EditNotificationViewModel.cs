@@ -56,7 +56,7 @@ namespace BelteNex.Services.ViewModels
         /// </summary>
         public Action<bool> GetEditNotificationFieldsCommand => (isNewRecord) =>
         {
-            _service.GetEditNotificationFileds(isNewRecord);
+            _service.GetEditNotificationFields(isNewRecord);
         };
 
         /// <summary>
