@@ -25,7 +25,7 @@ namespace BelteNex.Services.Data
         private ObservableCollection<NotificationHistoryByUserModel> storeNotificationHistory;
         private List<SelectableItemWrapper<CriteriaTree>> _criterias;
         private string _legendLabel;
-        private bool isSavedQueriesCliked;
+        private bool isSavedQueriesClicked;
         public bool _dataloaded;
         #region Data
 
@@ -144,12 +144,12 @@ namespace BelteNex.Services.Data
 
         public void SaveClickedSavedQueries(bool isClicked)
         {
-            isSavedQueriesCliked = isClicked;
+            isSavedQueriesClicked = isClicked;
         }
 
         public bool getSavedQueriesClicked()
         {
-            return isSavedQueriesCliked;
+            return isSavedQueriesClicked;
         }
 
         public void SaveIsDataLoaded(bool isLoaded)
