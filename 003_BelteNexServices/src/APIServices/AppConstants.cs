@@ -92,14 +92,14 @@ namespace BelteNex.Services.APIServices
         public const string API_REQUEST_SETSETTINGS = "/tdapi/Settings/SetSettings";
 
         /// <summary>
-        /// The API_REQUEST_SETLEGENTSETTING.
+        /// The API_REQUEST_SETLEGENDSETTING.
         /// </summary>
-        public const string API_REQUEST_SETLEGENTSETTING = "/tdapi/Settings/PutField4MapLegend/";
+        public const string API_REQUEST_SETLEGENDSETTING = "/tdapi/Settings/PutField4MapLegend/";
 
         /// <summary>
-        /// The API_REQUEST_GETLEGENTSETTING.
+        /// The API_REQUEST_GETLEGENDSETTING.
         /// </summary>
-        public const string API_REQUEST_GETLEGENTSETTING = "/tdapi/Settings/Fields4MapLegend/";
+        public const string API_REQUEST_GETLEGENDSETTING = "/tdapi/Settings/Fields4MapLegend/";
 
         /// <summary>
         /// The API_REQUEST_SHOPDETAILS.
@@ -187,9 +187,9 @@ namespace BelteNex.Services.APIServices
         public const string API_REQUEST_DELETE_QUERIES = "/tdapi/Queries/DeleteQuery/";
 
         /// <summary>
-        /// The API_HIERARCHES_CONTINUEWITH.
+        /// The API_HIERARCHIES_CONTINUEWITH.
         /// </summary>
-        public const string API_HIERARCHES_CONTINUEWITH = "tdapi/Hierarchies/ContinueWith/";
+        public const string API_HIERARCHIES_CONTINUEWITH = "tdapi/Hierarchies/ContinueWith/";
 
         /// <summary>
         /// The API_SHOWSTOREHIERARCHIES.
@@ -197,9 +197,9 @@ namespace BelteNex.Services.APIServices
         public const string API_SHOWSTOREHIERARCHIES = "tdapi/Hierarchies/HierarchyLevelsUp/";
 
         /// <summary>
-        /// The API_HIERARCHES_RESULTLIST.
+        /// The API_HIERARCHIES_RESULTLIST.
         /// </summary>
-        public const string API_HIERARCHES_RESULTLIST = "/tdapi/ResultLists/ResultListByHierarchy";
+        public const string API_HIERARCHIES_RESULTLIST = "/tdapi/ResultLists/ResultListByHierarchy";
 
         /// <summary>
         /// The API_GETICON_CRITERIA.
