@@ -18,7 +18,7 @@ namespace BelteNex
         public Action<double, double> OnMapLocationChange { get; set; }
         public Action<string> OnTDLinxClick { get; set; }
         public Action<ShopInfo> OnMarkerPinClick { get; set; }
-        public Action ClearMarkerHightlight { get; set; }
+        public Action ClearMarkerHighlight { get; set; }
         public Action ClearStoreDetailInfoPopup { get; set; }
         public Action<Position> CustomLocationLongPress { get; set; }
         public Action<bool> StorePinSelected { get; set; }

@@ -774,7 +774,7 @@ namespace BelteNex
 
         public async void OnCloseButtonClick(object sender, EventArgs e)
         {
-            tdMap.ClearMarkerHightlight();
+            tdMap.ClearMarkerHighlight();
             DispplayLocationiOSButton(true);
             MainBottomMenu.IsVisible = true;
             // An empty entry closes the search panel. A filled one is only cleared, so a second
@@ -822,7 +822,7 @@ namespace BelteNex
                         actIndBackground.IsVisible = false;
                         MainBottomMenu.IsVisible = true;
                         isStoreDetails = false;
-                        tdMap.ClearMarkerHightlight();
+                        tdMap.ClearMarkerHighlight();
                     }
                 }
                 else if (Device.RuntimePlatform == Device.iOS)
@@ -832,7 +832,7 @@ namespace BelteNex
                         actIndBackground.IsVisible = false;
                         MainBottomMenu.IsVisible = true;
                         isStoreDetails = false;
-                        tdMap.ClearMarkerHightlight();
+                        tdMap.ClearMarkerHighlight();
                     }
                 }
             };
@@ -906,7 +906,7 @@ namespace BelteNex
                 actIndBackground.IsVisible = false;
                 MainBottomMenu.IsVisible = true;
                 isStoreDetails = false;
-                tdMap.ClearMarkerHightlight();
+                tdMap.ClearMarkerHighlight();
                 return true;
             }
             return true;
@@ -1423,7 +1423,7 @@ namespace BelteNex
                 }
                 DependencyService.Get<IToastMessage>().ShowShortAlert(AppResources.NA);
                 absol.IsVisible = false;
-                tdMap.ClearMarkerHightlight();
+                tdMap.ClearMarkerHighlight();
             }
         }
 
@@ -1606,7 +1606,7 @@ namespace BelteNex
 
                     search_bar.Unfocus();
                     DispplayLocationiOSButton(false);
-                    tdMap.ClearMarkerHightlight();
+                    tdMap.ClearMarkerHighlight();
                 }
                 else{
                     // Reached on null text, or on text set after a suggestion was chosen.

@@ -162,10 +162,10 @@ namespace BelteNex.PhoneStandIn
         /// <summary>What the map's renderer does when it is made: it takes over the highlight.</summary>
         static partial void Rendered(Element element)
         {
-            if (element is BelteNexMap map && map.ClearMarkerHightlight == null)
+            if (element is BelteNexMap map && map.ClearMarkerHighlight == null)
             {
                 var phone = s_current;
-                map.ClearMarkerHightlight = () => phone?._highlighted.Remove(map);
+                map.ClearMarkerHighlight = () => phone?._highlighted.Remove(map);
             }
         }
 
@@ -222,7 +222,7 @@ namespace BelteNex.PhoneStandIn
                     {
                         if (bnx == null)
                             return;
-                        bnx.ClearMarkerHightlight?.Invoke();
+                        bnx.ClearMarkerHighlight?.Invoke();
                         _highlighted[bnx] = p;
                         if (shopPin?.ShopInfo != null)
                             bnx.StorePinSelected?.Invoke(true);
