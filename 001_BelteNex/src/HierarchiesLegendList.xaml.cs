@@ -90,7 +90,7 @@ namespace BelteNex
             HierarchyList.SelectedItem = null;
         }
 
-        public async Task closepupup()
+        public async Task closepopup()
         {
 
             await Navigation.RemovePopupPageAsync(this);
@@ -99,7 +99,7 @@ namespace BelteNex
 
         void OnButtonClicked(System.Object sender, System.EventArgs args)
         {
-            closepupup();
+            closepopup();
         }
     }
 

@@ -44,11 +44,11 @@ namespace BelteNex
 				var cancel = new TapGestureRecognizer();
 				cancel.Tapped += async (s, e) =>
 				{
-					closepupup();
+					closepopup();
 				};
 				iconClose.GestureRecognizers.Add(cancel);
 				// Background taps do not close the pop-up, so closing always goes through
-				// closepupup and its messages.
+				// closepopup and its messages.
 				CloseWhenBackgroundIsClicked = false;
 				deleteViewModel.DeleteImages = images;
 				rotator.ItemsSource = deleteViewModel.DeleteImages;
@@ -104,7 +104,7 @@ namespace BelteNex
 			{
 
 				await NavigationManager.Instance.StopLoader();
-				closepupup();
+				closepopup();
 				Console.WriteLine(ex.Message);
 			}
 		}
@@ -135,7 +135,7 @@ namespace BelteNex
 				deleteViewModel.DeleteImages.RemoveAt(indexPicture);
 				if (deleteViewModel.DeleteImages.Count < 1)
 				{
-					closepupup();
+					closepopup();
 				}
 				await NavigationManager.Instance.StopLoader();
 			}
@@ -165,7 +165,7 @@ namespace BelteNex
 						deleteViewModel.DeleteImages.RemoveAt(indexPicture);
 						if (deleteViewModel.DeleteImages.Count < 1)
 						{
-							closepupup();
+							closepopup();
 						}
 					}
 					else
@@ -186,11 +186,11 @@ namespace BelteNex
 			catch (Exception ex)
 			{
 
-				closepupup();
+				closepopup();
 				Console.WriteLine(ex.Message);
 			}
 		}
-		public async Task closepupup()
+		public async Task closepopup()
 		{
 			try
 			{

@@ -25,7 +25,7 @@ namespace BelteNex
 
             var closeTap = new TapGestureRecognizer();
             closeTap.Tapped += async (s, e) => {
-                ClosePupup();
+                ClosePopup();
             };
             iconClose.GestureRecognizers.Add(closeTap);
 
@@ -33,7 +33,7 @@ namespace BelteNex
             CloseWhenBackgroundIsClicked = false;
         }
 
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             try
             {

@@ -293,7 +293,7 @@ namespace BelteNex
                 }
             }
         }
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             await Navigation.RemovePopupPageAsync(this, true);
         }
@@ -318,7 +318,7 @@ namespace BelteNex
         }
         void OnButtonClicked(object sender, System.EventArgs args)
         {
-            ClosePupup();
+            ClosePopup();
         }
     }
 

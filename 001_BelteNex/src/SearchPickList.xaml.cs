@@ -142,7 +142,7 @@ namespace BelteNex
             // popup is gone.
             vm.SelectedSearchFieldsPickers = activeSelectedSearchItems;
             vm.SelectedSearchItem = true;
-            await ClosePupup();
+            await ClosePopup();
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace BelteNex
         ///The purpose of this method is to pop the all popup and  remove the current page and go back to previous screen
         ///go back to previous screen popopage
         /// </summary>
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             try
             {
@@ -521,7 +521,7 @@ namespace BelteNex
         {
             // Leaving by back clears the more-button state before the popup is closed.
             _viewModel.MoreButtonClicked = false;
-            await ClosePupup();
+            await ClosePopup();
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace BelteNex
             // Another part of the app can close this menu by sending "RefreshPage".
             MessagingCenter.Subscribe<App>(this, "RefreshPage", async (sender) =>
             {
-                await ClosePupup();
+                await ClosePopup();
 
             });
 
@@ -103,7 +103,7 @@ namespace BelteNex
 
             // Taps on the outer layout around the menu box also close the popup.
             var tap = new TapGestureRecognizer();
-            tap.Tapped += async (s, e) => await ClosePupup();
+            tap.Tapped += async (s, e) => await ClosePopup();
             myEmptySpace.GestureRecognizers.Add(tap);
         }
 
@@ -114,7 +114,7 @@ namespace BelteNex
             // page twice.
             stackOffline.IsEnabled = false;
             // The popup is removed before pushing, so the new page isn't shown beneath it.
-            await ClosePupup();
+            await ClosePopup();
             await NavigationManager.Instance.ShowLoader();
             await NavigationManager.Instance.PushAsync(new OfflineDataPage());
             await NavigationManager.Instance.StopLoader();
@@ -125,7 +125,7 @@ namespace BelteNex
         {
            
             stackStoreList.IsEnabled = false;
-            await ClosePupup();
+            await ClosePopup();
             await NavigationManager.Instance.PushAsync(new ShopsNearMeListPage(false));
             stackStoreList.IsEnabled = true;
         }
@@ -134,7 +134,7 @@ namespace BelteNex
         {
 
             hierrarchiesID.IsEnabled = false;
-            await ClosePupup();
+            await ClosePopup();
             await NavigationManager.Instance.PushAsync(new Hierarchies());
             hierrarchiesID.IsEnabled = true;
         }
@@ -143,7 +143,7 @@ namespace BelteNex
         {
 
             notificationsID.IsEnabled = false;
-            await ClosePupup();
+            await ClosePopup();
             await NavigationManager.Instance.PushAsync(new NotificationHistoryByUser(_userID));
             notificationsID.IsEnabled = true;
         }
@@ -151,7 +151,7 @@ namespace BelteNex
         private async void OnSettingsTapped(object sender, EventArgs e)
         {
             settingsID.IsEnabled = false;
-            await ClosePupup();
+            await ClosePopup();
             await NavigationManager.Instance.PushAsync(new SettingsPage());
             settingsID.IsEnabled = true;
         }
@@ -159,7 +159,7 @@ namespace BelteNex
         private async void OnAboutTapped(object sender, EventArgs e)
         {
             stackAbout.IsEnabled = false;
-            await ClosePupup();
+            await ClosePopup();
             await NavigationManager.Instance.ShowLoader();
             await NavigationManager.Instance.PushAsync(new AboutPage());
             await NavigationManager.Instance.StopLoader();
@@ -169,12 +169,12 @@ namespace BelteNex
 
         private async void OnLogoutTapped(object sender, EventArgs e)
         {
-            await ClosePupup();
+            await ClosePopup();
             // The sign-out popup takes over once this menu is gone.
             await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new Signout(), true);
         }
 
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             // Failures are logged and swallowed, so callers always go on to navigate. On platforms
             // other than Android and iOS, nothing is removed.

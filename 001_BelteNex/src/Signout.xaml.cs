@@ -33,14 +33,14 @@ namespace BelteNex
 
         async void NoBtnClicked(object sender, EventArgs e)
         {
-            await ClosePupup();
+            await ClosePopup();
         }
 
         async void YesBtnClicked(object sender, EventArgs e)
         {
             viewModel.CriteriaId = null;
             Services.Data.CentralDataManager.Instance.SettingsData.HasSignedIn = false;
-            await ClosePupup();
+            await ClosePopup();
             authModel = new AuthViewModel(null);
          
             // IsOffline is set from the current connection before SignOut runs, so sign-out
@@ -59,7 +59,7 @@ namespace BelteNex
             await NavigationManager.Instance.SignOutApp(false);
         }
 
-        public async System.Threading.Tasks.Task ClosePupup()
+        public async System.Threading.Tasks.Task ClosePopup()
         {
             await Navigation.RemovePopupPageAsync(this);
         }

@@ -54,7 +54,7 @@ namespace BelteNex
             // Any "RefreshPage" message sent by App closes this pop-up.
             MessagingCenter.Subscribe<App>(this, "RefreshPage", (sender) =>
             {
-                ClosePupup();
+                ClosePopup();
             });
 
             if (isOnline)
@@ -127,7 +127,7 @@ namespace BelteNex
             // Taps on the outer layout, the area around the menu, close the pop-up.
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += (s, e) => {
-                ClosePupup();
+                ClosePopup();
             };
             myEmptySpace.GestureRecognizers.Add(tapGestureRecognizer);
 
@@ -209,13 +209,13 @@ namespace BelteNex
                     await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(true);
                 }
                 DependencyService.Get<IToastMessage>().ShowLongAlert("Offline Now");
-                ClosePupup();
+                ClosePopup();
             }
             else
             {
                 
                 await NavigationManager.Instance.PushAsync(new StoreNotificationHistory(_tdLinx));
-                ClosePupup();
+                ClosePopup();
 
                
             }
@@ -247,13 +247,13 @@ namespace BelteNex
                     await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(true);
                 }
                 DependencyService.Get<IToastMessage>().ShowLongAlert("Offline Now");
-                ClosePupup();
+                ClosePopup();
             }
             else
             {
                 // The menu is closed first. Navigation happens later in Model_PropertyChanged,
                 // once StoreVM reports Status.
-                ClosePupup();
+                ClosePopup();
                
               
                     await NavigationManager.Instance.ShowLoader();
@@ -302,13 +302,13 @@ namespace BelteNex
                         else
                         {
                             await NavigationManager.Instance.PushAsync(new NotificationDetailsPage(detailsViewModel.TDLinx));
-                            ClosePupup();
+                            ClosePopup();
                         }
                     }
                     else
                     {
                         await NavigationManager.Instance.PushAsync(new NotificationDetailsPage(detailsViewModel.TDLinx));
-                        ClosePupup();
+                        ClosePopup();
                     }
                             
 
@@ -338,7 +338,7 @@ namespace BelteNex
             {
                 EditOwnData.IsEnabled = false;
                 await NavigationManager.Instance.PushAsync(new EditOwnField(_tdLinx, _address, detailsViewModel));
-                ClosePupup();
+                ClosePopup();
                 EditOwnData.IsEnabled = true;
             }
             catch (Exception ex)
@@ -354,7 +354,7 @@ namespace BelteNex
             // The loader is started before the check-in page is pushed.
             await NavigationManager.Instance.ShowLoader();
             await NavigationManager.Instance.PushAsync(new CheckIn(_tdLinx));
-            ClosePupup();
+            ClosePopup();
             ID_StoreCheckIn.IsEnabled = true;
         }
 
@@ -362,11 +362,11 @@ namespace BelteNex
         {
             checkinHistoryID.IsEnabled = false;
             await NavigationManager.Instance.PushAsync(new CheckInHistoryStory(_tdLinx));
-            ClosePupup();
+            ClosePopup();
             checkinHistoryID.IsEnabled = true;
         }
 
-        public void ClosePupup()
+        public void ClosePopup()
         {
             try
             {

@@ -83,7 +83,7 @@ namespace BelteNex.Models
                 // This tells a confirm apart from the back image, which sets the flag to true.
                 dataContext.BackButtonPressed = false;
                 MessagingCenter.Send<AdvancedSearchSelection>(this, "RefreshMainPage");
-                ClosePupup();
+                ClosePopup();
             }
             else
             {
@@ -124,7 +124,7 @@ namespace BelteNex.Models
         void BackButtonTapped(object sender, EventArgs e)
         {
             ((CriteriaViewModel)this.BindingContext).BackButtonPressed = true;
-            ClosePupup();
+            ClosePopup();
         }
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace BelteNex.Models
 		
 		}
 
-		public async Task ClosePupup()
+		public async Task ClosePopup()
         {
             // The binding context is cleared before the page leaves the popup stack.
             this.BindingContext = null;

@@ -21,7 +21,7 @@ namespace BelteNex.Popup
             var CloseGesture = new TapGestureRecognizer();
             CloseGesture.Tapped += async (s, e) =>
             {
-                ClosePupup();
+                ClosePopup();
             };
         }
 
@@ -36,11 +36,11 @@ namespace BelteNex.Popup
             // Subscribers must use this sender type and exact message string, or they will not
             // receive it.
             MessagingCenter.Send<CaltaviaSearchListPopup>(this, "RefreshMainPageWithTDLinx");
-            await ClosePupup();
+            await ClosePopup();
         }
 
 
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             await Navigation.PopPopupAsync(true);
             await Navigation.RemovePopupPageAsync(this);

@@ -42,7 +42,7 @@ namespace BelteNex.Popup
             var tgr = new TapGestureRecognizer();
             tgr.Tapped += (s, e) =>
             {
-                ClosePupup();
+                ClosePopup();
             };
             myEmptySpace.GestureRecognizers.Add(tgr);
         }
@@ -68,10 +68,10 @@ namespace BelteNex.Popup
 
         void closeButtonTapped(object sender, EventArgs e)
         {
-            ClosePupup();
+            ClosePopup();
         }
 
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             await Navigation.PopPopupAsync();
             await Navigation.RemovePopupPageAsync(this);

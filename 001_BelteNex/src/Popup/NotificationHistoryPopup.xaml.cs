@@ -30,10 +30,10 @@ namespace BelteNex.Popup
 
         async void closeButtonTapped(object sender, System.EventArgs e)
         {
-            ClosePupup();
+            ClosePopup();
         }
 
-        public async System.Threading.Tasks.Task ClosePupup()
+        public async System.Threading.Tasks.Task ClosePopup()
         {
             await Navigation.PopPopupAsync();
             await Navigation.RemovePopupPageAsync(this);

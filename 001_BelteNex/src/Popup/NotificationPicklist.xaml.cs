@@ -68,7 +68,7 @@ namespace BelteNex.Popup
                 {
                     MessagingCenter.Send(this, "MissingStore");
                 }
-                await ClosePupup();
+                await ClosePopup();
             }
             else
             {
@@ -205,7 +205,7 @@ namespace BelteNex.Popup
             }
         }
 
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             await Navigation.RemovePopupPageAsync(this, true);
         }
@@ -299,7 +299,7 @@ namespace BelteNex.Popup
 
         private async void BackButtonTapped(object sender, EventArgs e)
         {
-            await ClosePupup();
+            await ClosePopup();
         }
 
         /// <summary>

@@ -41,11 +41,11 @@ namespace BelteNex.Popup
             {
                 selectedRow.Data.Operators = selectedOpt;
             }
-            await ClosePupup();
+            await ClosePopup();
 
         }
 
-        public async Task ClosePupup()
+        public async Task ClosePopup()
         {
             await Navigation.RemovePopupPageAsync(this);
         }
