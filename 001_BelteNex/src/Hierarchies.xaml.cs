@@ -348,7 +348,7 @@ namespace BelteNex
         }
 
         [Obsolete("Ignore this message!")]
-        public async void OnHierarchiesCountinueWith(object sender, TopMenuBar.TopbarEventArgs e)
+        public async void OnHierarchiesContinueWith(object sender, TopMenuBar.TopbarEventArgs e)
         {
             try
             {

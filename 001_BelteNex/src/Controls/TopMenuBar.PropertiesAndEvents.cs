@@ -141,7 +141,7 @@ namespace BelteNex.Controls
         // Hierarchies strip
         public event EventHandler<TopbarEventArgs> OnHierarchiesLegend;
         public event EventHandler<TopbarEventArgs> OnHierarchiesAccount;
-        public event EventHandler<TopbarEventArgs> OnHierarchiesCountinueWith;
+        public event EventHandler<TopbarEventArgs> OnHierarchiesContinueWith;
         public event EventHandler<TopbarEventArgs> OnHierarchiesRemove;
         public event EventHandler<TopbarEventArgs> OnHierarchyStoreSearch;
 
@@ -198,7 +198,7 @@ namespace BelteNex.Controls
         void btn_Store_Hierarchie() { Raise(OnStoreHierarchies); }
         void btn_HM_Account() { Raise(OnHierarchiesAccount); }
         void btn_HM_Legend() { Raise(OnHierarchiesLegend); }
-        void btn_HM_Continue_With() { Raise(OnHierarchiesCountinueWith); }
+        void btn_HM_Continue_With() { Raise(OnHierarchiesContinueWith); }
         void btn_TDHM_remove() { Raise(OnHierarchiesRemove); }
         void btn_TDSettingLegend_Save() { Raise(OnSave); }
         void OnMissingMenu() { Raise(OnNotificationMissingBtnClick); }

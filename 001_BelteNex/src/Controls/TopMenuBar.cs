@@ -34,7 +34,7 @@ namespace BelteNex.Controls
             PageLoader.AppPagesManager?.ReloadStores();
         }
         
-        public async void CleareBtn(object sender, EventArgs e)
+        public async void ClearBtn(object sender, EventArgs e)
         {
             Raise(OnLegendClear);
         }
@@ -240,7 +240,7 @@ namespace BelteNex.Controls
             btn_HM_Legend();
         }
 
-        public void RaiseHierarchiesCountinueWith(object sender, EventArgs e)
+        public void RaiseHierarchiesContinueWith(object sender, EventArgs e)
         {
             btn_HM_Continue_With();
         }
@@ -404,7 +404,7 @@ namespace BelteNex.Controls
                 IsVisible = false
             };
             Grid.SetColumn(lblClear, 2);
-            AddTapHandler(lblClear, CleareBtn);
+            AddTapHandler(lblClear, ClearBtn);
             saveGrid.Children.Add(lblClear);
 
             btnOS_Save = new Image
@@ -612,7 +612,7 @@ namespace BelteNex.Controls
                 Margin = new Thickness(0, 0, 5, 0)
             };
             Grid.SetColumn(btnHM_ContinueW, 4);
-            AddTapHandler(btnHM_ContinueW, RaiseHierarchiesCountinueWith);
+            AddTapHandler(btnHM_ContinueW, RaiseHierarchiesContinueWith);
             hierarchiesGrid.Children.Add(btnHM_ContinueW);
 
             Hierachiesmenu.Children.Add(hierarchiesGrid);
