@@ -1518,14 +1518,14 @@ namespace BelteNex
             ClonelistView.HeightRequest = 80 * model.CloneNotificationstoreCategoriesList.Count;
             listView.IsVisible = false;
             ClonelistView.IsVisible = true;
-            NotificationBottombar.prePageIonVisibility = true;
+            NotificationBottombar.prePageIconVisibility = true;
         }
 
         private void PreChangesclick(object sender, BottomMenuBar.MainEventArgs e)
         {
             ClonelistView.IsVisible = false;
             listView.IsVisible = true;
-            NotificationBottombar.preChangeIonVisibility = true;
+            NotificationBottombar.preChangeIconVisibility = true;
         }
 
         /// <summary>

@@ -735,7 +735,7 @@ namespace BelteNex
             OnRefresh(sender, e);
         }
 
-        protected async void OnSavedQuiersClick(object sender, MainEventArgs e)
+        protected async void OnSavedQueriesClick(object sender, MainEventArgs e)
         {
             isCaltaviaSearchDone = false;
             onLineStatus = App.CheckIfInternet();
@@ -920,7 +920,7 @@ namespace BelteNex
             if (CentralDataManager.Instance.SettingsData.getSavedQueriesClicked())
             {
                 await NavigationManager.Instance.PopAsync();
-                OnSavedQuiersClick(null, null);
+                OnSavedQueriesClick(null, null);
             }
 
             if (!tdMap.IsFocused)

@@ -129,7 +129,7 @@ namespace BelteNex
         {
             listviewByUser.IsVisible = false;
             ClonelistviewByUser.IsVisible = true;
-            ToggleSwitch.prePageIonVisibility = true;
+            ToggleSwitch.prePageIconVisibility = true;
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace BelteNex
         {
             ClonelistviewByUser.IsVisible = false;
             listviewByUser.IsVisible = true;
-            ToggleSwitch.preChangeIonVisibility = true;
+            ToggleSwitch.preChangeIconVisibility = true;
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace BelteNex.Controls
         }
 
 
-        public bool AddFieldsIonVisibility
+        public bool AddFieldsIconVisibility
         {
             get
             {
@@ -106,7 +106,7 @@ namespace BelteNex.Controls
                 addfieldsBlue.IsVisible = value;
                 addfieldsWhite.IsVisible = !value;
                 // Setting this also restores camera opacity to 1. Assigned after
-                // prePageIonVisibility, it brings the camera back to full opacity even while that
+                // prePageIconVisibility, it brings the camera back to full opacity even while that
                 // stack stays disabled.
                 cameraStack.Opacity = 1;
                 
@@ -124,7 +124,7 @@ namespace BelteNex.Controls
             }
         }
 
-        public bool cameraIonVisibility
+        public bool cameraIconVisibility
         {
             get
             {
@@ -134,7 +134,7 @@ namespace BelteNex.Controls
             {
                 ic_cameraBlue.IsVisible = value;
                 ic_cameraWhite.IsVisible = !value;
-                // Restores add-fields opacity to 1, the mirror of AddFieldsIonVisibility, so the
+                // Restores add-fields opacity to 1, the mirror of AddFieldsIconVisibility, so the
                 // order in which these properties are assigned decides the final look.
                 AddFieldsstack.Opacity = 1;
 
@@ -152,7 +152,7 @@ namespace BelteNex.Controls
             }
         }
 
-        public bool prePageIonVisibility
+        public bool prePageIconVisibility
         {
             get
             {
@@ -198,7 +198,7 @@ namespace BelteNex.Controls
 
             }
         }
-        public Color prePageaTextColor
+        public Color prePageTextColor
         {
             get
             {
@@ -210,7 +210,7 @@ namespace BelteNex.Controls
             }
         }
 
-        public bool preChangeIonVisibility
+        public bool preChangeIconVisibility
         {
             get
             {
@@ -232,7 +232,7 @@ namespace BelteNex.Controls
                 // pre_pageWhite always end hidden whichever value is set.
                 preChangeeblue.IsVisible = false;
                 pre_pageWhite.IsVisible = false;
-                // Resetting opacity to 1 undoes the 0.5 dimming that prePageIonVisibility applies.
+                // Resetting opacity to 1 undoes the 0.5 dimming that prePageIconVisibility applies.
                 cameraStack.Opacity = 1;
                 AddFieldsstack.Opacity = 1;
 
@@ -261,7 +261,7 @@ namespace BelteNex.Controls
         public BottomMenuBar()
         {
             InitializeComponent();
-            SetupMessagingHanlders();
+            SetupMessagingHandlers();
             // Connectivity is sampled once here; after construction only the RefreshPage message
             // or a tap updates hasOnline.
             hasOnline = App.CheckIfInternet();
@@ -289,7 +289,7 @@ namespace BelteNex.Controls
                
             }
         }
-        private void SetupMessagingHanlders()
+        private void SetupMessagingHandlers()
         {
             // Runs for each RefreshPage message sent by App. Online re-enables near-me, check-in,
             // saved-search and criteria items, and add-fields and camera unless the previous
@@ -312,7 +312,7 @@ namespace BelteNex.Controls
                     NotificationBottombar.BackgroundColor = Color.Black;
                     NotificationBottombar.IsEnabled = true;
                     criteria.IsEnabled = true;
-                    // A tap made offline disabled these; prePageIonVisibility keeps them off
+                    // A tap made offline disabled these; prePageIconVisibility keeps them off
                     // while the previous values show.
                     AddFieldsstack.IsEnabled = !previousPageStack.IsVisible;
                     cameraStack.IsEnabled = !previousPageStack.IsVisible;
@@ -417,10 +417,10 @@ namespace BelteNex.Controls
             OnPrevCheckinClick?.Invoke(element, new MainEventArgs());
         }
 
-        public event EventHandler<MainEventArgs> OnSavedQuiersClick;
+        public event EventHandler<MainEventArgs> OnSavedQueriesClick;
         public void RaiseOnSavedQueries(Element element)
         {
-            OnSavedQuiersClick?.Invoke(element, new MainEventArgs());
+            OnSavedQueriesClick?.Invoke(element, new MainEventArgs());
         }
 
         public event EventHandler<MainEventArgs> OnSearchCriteriaClick;
@@ -559,7 +559,7 @@ namespace BelteNex.Controls
                 prevCheckStack.IsEnabled = false;
             }
         }
-        void OnSavedQuiersTap(object sender, EventArgs e)
+        void OnSavedQueriesTap(object sender, EventArgs e)
         {
             hasOnline = App.CheckIfInternet();
             if (hasOnline)
