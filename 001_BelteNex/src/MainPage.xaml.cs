@@ -49,7 +49,7 @@ namespace BelteNex
         public Action<object> searchAction { get; set; }
         public Action<object> shopsAction { get; set; }
 
-        bool dataInitialiased;
+        bool dataInitialised;
         bool locationFound;
         bool isCustomLocation;
         TDLoader tDLoader;
@@ -310,8 +310,8 @@ namespace BelteNex
                 search_bar.MinimumSearchText = 2;
                 search_bar.Keyboard = Keyboard.Text;
                 bindMapEvents();
-                bindMessagingEvnets(false);
-                bindMessagingEvnets();
+                bindMessagingEvents(false);
+                bindMessagingEvents();
                 FetchLocation();
                 // The store panel opens details only while online; the offline branch removes the
                 // same recognizer, and it is removed here too so it is added once.
@@ -325,7 +325,7 @@ namespace BelteNex
                 stackToolbarColor.BackgroundColor = Color.Red;
                 TopBarInfo.SearchlblTextColor = Color.FromHex("#b2b2b2");
                 MainBottomMenu.MainBackGroundColor = Color.Gray;
-                bindMessagingEvnets(false);
+                bindMessagingEvents(false);
                 stackStoreInfo.GestureRecognizers.Remove(storeTDLinxTap);
             }
 
@@ -342,7 +342,7 @@ namespace BelteNex
                 {
                     // Marks the data ready. The loader stops here only if the location has already
                     // arrived; otherwise FetchLocation stops it.
-                    dataInitialiased = true;
+                    dataInitialised = true;
                     if (locationFound)
                     {
                         await NavigationManager.Instance.StopLoader();
@@ -364,7 +364,7 @@ namespace BelteNex
                 search_bar.TextChanged += Search_Bar_TextChangedAsync;
                 search_bar.MinimumSearchText = 2;
                 bindMapEvents();
-                bindMessagingEvnets();
+                bindMessagingEvents();
 
                 stackStoreInfo.GestureRecognizers.Add(storeTDLinxTap);
             }
@@ -377,11 +377,11 @@ namespace BelteNex
                 MainBottomMenu.MainBackGroundColor = Color.Gray;
                 stackToolbarColor.BackgroundColor = Color.Red;
                 stackStoreInfo.GestureRecognizers.Remove(storeTDLinxTap);
-                bindMessagingEvnets(false);
+                bindMessagingEvents(false);
             }
         }
 
-        internal void bindMessagingEvnets(bool bindMessages = true)
+        internal void bindMessagingEvents(bool bindMessages = true)
         {
             if(bindMessages)
             {
@@ -775,7 +775,7 @@ namespace BelteNex
         public async void OnCloseButtonClick(object sender, EventArgs e)
         {
             tdMap.ClearMarkerHighlight();
-            DispplayLocationiOSButton(true);
+            DisplayLocationiOSButton(true);
             MainBottomMenu.IsVisible = true;
             // An empty entry closes the search panel. A filled one is only cleared, so a second
             // tap closes it.
@@ -845,7 +845,7 @@ namespace BelteNex
                     results_list.ItemsSource = null;
                     results_list.IsVisible = false;
                     TopBarInfo.IsVisible = true;
-                    DispplayLocationiOSButton(true);
+                    DisplayLocationiOSButton(true);
                     isLongPressForCustomLocation = true;
                     updateLocationOnMapTap(tapAndHoldPosition);
                 }
@@ -988,7 +988,7 @@ namespace BelteNex
             {
                 // Subscriptions are dropped while saved queries show. onPageRefresh or
                 // SetupMapAndPage binds them again.
-                bindMessagingEvnets(false);
+                bindMessagingEvents(false);
             }           
         }
 
@@ -1026,7 +1026,7 @@ namespace BelteNex
                 }
                 
                 tdMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(position.Latitude, position.Longitude), Distance.FromKilometers(defaultDistanceInKilometers)));
-                DispplayLocationiOSButton(true);
+                DisplayLocationiOSButton(true);
 
                 // After a store-code search the result's detail panel opens by itself. Every pass
                 // uses the first pin that carries ShopInfo, so with the single record that search
@@ -1197,7 +1197,7 @@ namespace BelteNex
                 search_bar.Text = prediction.Description;
                 results_list.ItemsSource = null;
                 myStack1.Children.Remove(absol);
-                DispplayLocationiOSButton(true);
+                DisplayLocationiOSButton(true);
             }
         }
 
@@ -1246,9 +1246,9 @@ namespace BelteNex
                 // this block stops it when the data came first.
                 if (Services.APIServices.AppConstants.SettingsResponse)
                 {
-                    dataInitialiased = true;
+                    dataInitialised = true;
                 }
-                if (dataInitialiased)
+                if (dataInitialised)
                 {
                     await NavigationManager.Instance.StopLoader();
                 }
@@ -1264,7 +1264,7 @@ namespace BelteNex
                 // A position request that failed or timed out still ends the wait, so the loader
                 // can stop.
                 locationFound = true;
-                if (dataInitialiased || !onLineStatus)
+                if (dataInitialised || !onLineStatus)
                 {
                     await NavigationManager.Instance.StopLoader();
                 }
@@ -1303,7 +1303,7 @@ namespace BelteNex
             
             // Set even when the lookup failed, so the loader can still stop.
             locationFound = true;
-            if (dataInitialiased)
+            if (dataInitialised)
             {
                 await NavigationManager.Instance.StopLoader();
             }
@@ -1463,7 +1463,7 @@ namespace BelteNex
             }
 
             ManagePins(false, false, null, pins);
-            var displyingCount = CentralDataManager.Instance.ShopsData.GetDisplayingCountNumber();
+            var displayingCount = CentralDataManager.Instance.ShopsData.GetDisplayingCountNumber();
 
             // A record number of -1 means no count is known, and the label stays hidden. With 100
             // shown of 250 found the label reads "100/250". When the display count is not below
@@ -1473,7 +1473,7 @@ namespace BelteNex
                 viewMaxRecordCount.IsVisible = true;
                 lblMaxRecordCount.IsVisible = true;
 
-                if (CentralDataManager.Instance.ShopsData.GetDisplayingCountNumber() < CentralDataManager.Instance.ShopsData.GetRecordNumber() && displyingCount > -1)
+                if (CentralDataManager.Instance.ShopsData.GetDisplayingCountNumber() < CentralDataManager.Instance.ShopsData.GetRecordNumber() && displayingCount > -1)
                 {
                     lblMaxRecordCount.Text = CentralDataManager.Instance.ShopsData.GetDisplayingCountNumber().ToString() + "/" + CentralDataManager.Instance.ShopsData.GetRecordNumber().ToString();
                     viewMaxRecordCount.HorizontalOptions = LayoutOptions.CenterAndExpand;
@@ -1576,7 +1576,7 @@ namespace BelteNex
                     results_list.IsVisible = false;
                     TopBarInfo.IsVisible = true;
                     search_bar.Unfocus();
-                    DispplayLocationiOSButton(true);
+                    DisplayLocationiOSButton(true);
                 }
                 // isCustomLocationSelected stops the text written by listviewSelected from
                 // reopening the suggestion list. That text change falls to the last branch, which
@@ -1591,7 +1591,7 @@ namespace BelteNex
                     spinner.IsVisible = true;
                     spinner.IsRunning = true;
                     TopBarInfo.IsVisible = false;
-                    DispplayLocationiOSButton(false);
+                    DisplayLocationiOSButton(false);
                 }
                 else
                     if (e.NewTextValue == "")
@@ -1605,7 +1605,7 @@ namespace BelteNex
                     isCustomLocationSelected = false;
 
                     search_bar.Unfocus();
-                    DispplayLocationiOSButton(false);
+                    DisplayLocationiOSButton(false);
                     tdMap.ClearMarkerHighlight();
                 }
                 else{
@@ -1617,7 +1617,7 @@ namespace BelteNex
                     isCustomLocationSelected = false;
 
                     search_bar.Unfocus();
-                    DispplayLocationiOSButton(true);
+                    DisplayLocationiOSButton(true);
                     MainBottomMenu.IsVisible = true;
                 }
 
@@ -1630,7 +1630,7 @@ namespace BelteNex
                     this.popupLoadingView.IsVisible = false;
                     ClearPinsAndRecordNumberForCaltaviaSearch();
                     ClearMapIconsAndResultList(null);
-                    DispplayLocationiOSButton(true);
+                    DisplayLocationiOSButton(true);
                     if (Device.RuntimePlatform == Device.iOS)
                     {
                         await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new iOSAlertPopup(AppResources.NA));
@@ -1646,7 +1646,7 @@ namespace BelteNex
                 Console.WriteLine(ex.Message);
             }
         }
-        private void DispplayLocationiOSButton(bool isVisible)
+        private void DisplayLocationiOSButton(bool isVisible)
         {
             if (Device.RuntimePlatform == Device.iOS)
             {
@@ -1858,7 +1858,7 @@ namespace BelteNex
                     this.popupLoadingView.HeightRequest = this.caltaviaSearchPicklistViewModel.CaltaviaSearchPicklist.Count * 40;
                 }
                 listviewCaltaviaSearch.ItemsSource = caltaviaSearchPicklistViewModel.CaltaviaSearchPicklist;
-                DispplayLocationiOSButton(false);
+                DisplayLocationiOSButton(false);
             }
             else if (e.PropertyName.Equals("Status") && !this.caltaviaSearchPicklistViewModel.Status && !this.caltaviaSearchPicklistViewModel.IsBusy)
             {
@@ -1868,7 +1868,7 @@ namespace BelteNex
                 MainBottomMenu.IsVisible = true;
                 ClearPinsAndRecordNumberForCaltaviaSearch();
                 ClearMapIconsAndResultList(null);
-                DispplayLocationiOSButton(true);
+                DisplayLocationiOSButton(true);
                 await DisplayAlert(AppResources.alert_msg, AppResources.NA, "Ok");
             }
 

@@ -214,7 +214,7 @@ namespace BelteNex
             {
                 // MainPage drops its messaging subscriptions before it is popped off.
                 if (rootPage.GetType() == typeof(MainPage))                
-                    ((MainPage)rootPage).bindMessagingEvnets(false);                
+                    ((MainPage)rootPage).bindMessagingEvents(false);                
 
                 await PopToRootAsync();
             }
