@@ -130,7 +130,7 @@ namespace BelteNex
             stackStoreList.IsEnabled = true;
         }
 
-        private async void OnHierrarciesTapped(object sender, EventArgs e)
+        private async void OnHierarchiesTapped(object sender, EventArgs e)
         {
 
             hierrarchiesID.IsEnabled = false;
