@@ -25,7 +25,7 @@ namespace BelteNex
     {
         bool isMobileItem;
         ObservableCollection<SavedItems> savedList;
-        private SavedQueriesViewModel savedQueiresVM;
+        private SavedQueriesViewModel savedQueriesVM;
         private ISavedQueryService _service;
         List<DataAreas> dataAreaList;
         private Xamarin.Forms.ViewCell lastCell;
@@ -37,8 +37,8 @@ namespace BelteNex
 
             try
             {
-                savedQueiresVM = new SavedQueriesViewModel();
-                this.BindingContext = savedQueiresVM;
+                savedQueriesVM = new SavedQueriesViewModel();
+                this.BindingContext = savedQueriesVM;
 
                 this.Title = AppResources.saved_search_queries;
                 dataAreaViewModel = new DataAreaViewModel(null);
@@ -50,10 +50,10 @@ namespace BelteNex
                 UpdateDataAreaChanges();
                 pickerDataAreasList.SelectedIndexChanged += PickerDataAreasList_SelectedIndexChanged;
                 savedList = new ObservableCollection<SavedItems>();
-                _service = ServiceFactory.CreateSavedQueryService(savedQueiresVM, null);
+                _service = ServiceFactory.CreateSavedQueryService(savedQueriesVM, null);
 
-                savedQueiresVM.SavedQueriesListCommand();
-                savedQueiresVM.PropertyChanged += SavedQueiresVM_PropertyChanged;
+                savedQueriesVM.SavedQueriesListCommand();
+                savedQueriesVM.PropertyChanged += SavedQueriesVM_PropertyChanged;
                 // On iOS the picker reports a change only when it is dismissed, not on every
                 // scroll step. Otherwise each step would raise the data-area prompt.
                 Xamarin.Forms.PlatformConfiguration.iOSSpecific.Picker.SetUpdateMode(this.pickerDataAreasList.On<iOS>(), Xamarin.Forms.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
@@ -148,11 +148,11 @@ namespace BelteNex
                     MySettings.DataAreaInfo = dataAreaViewModel.DataAreaID;
                     dataAreaViewModel.GetDefaultCriteriaListCommand();
 
-                    savedQueiresVM.SavedQueriesListCommand();
+                    savedQueriesVM.SavedQueriesListCommand();
                     // Same remove-then-add rule, so one IsBusy or Success change runs the handler
                     // once.
-                    savedQueiresVM.PropertyChanged -= SavedQueiresVM_PropertyChanged;
-                    savedQueiresVM.PropertyChanged += SavedQueiresVM_PropertyChanged;
+                    savedQueriesVM.PropertyChanged -= SavedQueriesVM_PropertyChanged;
+                    savedQueriesVM.PropertyChanged += SavedQueriesVM_PropertyChanged;
                 }
                 else if (e.PropertyName.Equals("Status"))
                 {
@@ -175,22 +175,22 @@ namespace BelteNex
         /// An IsBusy change to false ends loading and shows either the list or the empty-list
         /// label. A Success change carries the result of opening a tapped query.
         /// </summary>
-        private async void SavedQueiresVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private async void SavedQueriesVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName.Equals("IsBusy"))
             {
-                if (!savedQueiresVM.IsBusy)
+                if (!savedQueriesVM.IsBusy)
                 {
-                    if (savedQueiresVM.SavedQueriesList.Count > 0)
+                    if (savedQueriesVM.SavedQueriesList.Count > 0)
                     {
                         activityIndicator.IsVisible = false;
                         activityIndicator.IsRunning = false;
-                        listView.ItemsSource = savedQueiresVM.SavedQueriesList;
+                        listView.ItemsSource = savedQueriesVM.SavedQueriesList;
                         this.lb_noSavedQuery.IsVisible = false;
                         await NavigationManager.Instance.StopLoader();
                     }
 
-                    else if (savedQueiresVM.SavedQueriesList.Count <= 0)
+                    else if (savedQueriesVM.SavedQueriesList.Count <= 0)
                     {
                         activityIndicator.IsVisible = false;
                         activityIndicator.IsRunning = false;
@@ -202,7 +202,7 @@ namespace BelteNex
             }
             else if (e.PropertyName.Equals("Success"))
             {
-                if (savedQueiresVM.Success)
+                if (savedQueriesVM.Success)
                 {
                     await NavigationManager.Instance.ShowLoader();
                     // isMobileItem was set when the row was tapped and tells the advanced search
@@ -238,7 +238,7 @@ namespace BelteNex
             try
             {
 
-                savedQueiresVM.IsBusy = true;
+                savedQueriesVM.IsBusy = true;
                 var item = (SavedItems)e.Item;
                 var vm = (SavedQueriesViewModel)BindingContext;
                 // Kept in a field because it is needed later, when the Success change arrives.
