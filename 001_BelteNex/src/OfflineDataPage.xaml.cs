@@ -113,14 +113,14 @@ namespace BelteNex
             {
                 // Sets are matched by saved name, so if two share a name only the first one is
                 // removed.
-                var aritcleToDelete = offLineList.Where(itm => itm.OfflineSavedName == selectedRow.OfflineSavedName).FirstOrDefault();
-                offLineList.Remove(aritcleToDelete);
+                var articleToDelete = offLineList.Where(itm => itm.OfflineSavedName == selectedRow.OfflineSavedName).FirstOrDefault();
+                offLineList.Remove(articleToDelete);
 
                 listView.ItemsSource = offLineList;
                 // The stored sets of every country and data area are read back, the set is removed
                 // from them, and they are written back so the deletion persists.
                 var fullOfflineDataList = OfflineFunctions.GetFullOfflineData();
-                fullOfflineDataList.Remove(fullOfflineDataList.FirstOrDefault(D => D.OfflineSavedName == aritcleToDelete.OfflineSavedName && D.SavedDateTime == aritcleToDelete.SavedDateTime));
+                fullOfflineDataList.Remove(fullOfflineDataList.FirstOrDefault(D => D.OfflineSavedName == articleToDelete.OfflineSavedName && D.SavedDateTime == articleToDelete.SavedDateTime));
                 OfflineFunctions.AddFullOfflineData(fullOfflineDataList);
             }
         }

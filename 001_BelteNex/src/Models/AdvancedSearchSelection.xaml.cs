@@ -59,11 +59,11 @@ namespace BelteNex.Models
         async void done_Clicked(object sender, EventArgs e)
         {
             var dataContext = this.BindingContext as CriteriaViewModel;
-            var seletedCriterias = listView.SelectedItems.OfType<SelectableItemWrapper<CriteriaTree>>().ToList<SelectableItemWrapper<CriteriaTree>>();
+            var selectedCriterias = listView.SelectedItems.OfType<SelectableItemWrapper<CriteriaTree>>().ToList<SelectableItemWrapper<CriteriaTree>>();
             // Each confirm replaces the selection rather than adding to it.
             dataContext.SelectedCriterias = new ObservableCollection<SelectableItemWrapper<CriteriaTree>>();
 
-            foreach (SelectableItemWrapper<CriteriaTree> criteria in seletedCriterias)
+            foreach (SelectableItemWrapper<CriteriaTree> criteria in selectedCriterias)
             {
                 criteria.Data.Value = string.Empty;
                 criteria.Data.ToValue = string.Empty;

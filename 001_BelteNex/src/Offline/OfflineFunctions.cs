@@ -242,10 +242,10 @@ namespace BelteNex.Offline
             }
             // Then the check-ins stored on their own are sent, after which that file is reset with
             // null.
-            var readedOfflineData = GetOfflineCheckInDetails();
-            if (readedOfflineData != null)
+            var readOfflineData = GetOfflineCheckInDetails();
+            if (readOfflineData != null)
             {
-                foreach (var item in readedOfflineData)
+                foreach (var item in readOfflineData)
                 {
                     ServiceFactory.CreateCheckinService().SaveAddChecking(item);
                 }
@@ -276,10 +276,10 @@ namespace BelteNex.Offline
                 //removing single offline owndata after offline sync
                 store.OfflineOwnField = null;
             }
-            var readedOfflineObject = GetOfflineOwnData();
-            if (readedOfflineObject != null)
+            var readOfflineObject = GetOfflineOwnData();
+            if (readOfflineObject != null)
             {
-                foreach (var item in readedOfflineObject)
+                foreach (var item in readOfflineObject)
                 {
                     var ownDataService = ServiceFactory.CreateOwnDataService(item, offlineVM);
                     ownDataService.PostOwnDataByTDLinx(new { Items = item.Items });
