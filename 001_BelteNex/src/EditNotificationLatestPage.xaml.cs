@@ -1533,12 +1533,12 @@ namespace BelteNex
         /// </summary>
         private async void DetailsContentVIew_EditTapped(object sender, DetailsContentVIew.DetailsContentEventArgs e)
         {
-            e.NotificationDetaisl.EntryEnabling = true;
+            e.NotificationDetails.EntryEnabling = true;
             // A field with a value list takes its value from NotificationPicklist.
-            var field = editNotificationViewModel.StoreFields?.FirstOrDefault(F => F.critId == e.NotificationDetaisl.CritID && F.isDropDown);
+            var field = editNotificationViewModel.StoreFields?.FirstOrDefault(F => F.critId == e.NotificationDetails.CritID && F.isDropDown);
             if (field != null)
             {
-                pickRow = e.NotificationDetaisl;
+                pickRow = e.NotificationDetails;
                 picklist = new NotificationPicklist(field.critId, "EditNotification", field.isAjax);
                 await PopupNavigation.PushAsync(picklist);
             }

@@ -16,7 +16,7 @@ namespace BelteNex.Controls
             public object ItemData { get; }
             public bool IsEnabled { get; set; }
             public bool IsVisible { get; set; }
-            public DetailsCategory NotificationDetaisl { get; set; }
+            public DetailsCategory NotificationDetails { get; set; }
         }
 
         public event EventHandler<DetailsContentEventArgs> EditTapped;
@@ -52,7 +52,7 @@ namespace BelteNex.Controls
                 // binding beforehand never raises the flag.
                 customEntryID.TextChanged += CustomEnt_TextChanged;
                 // The bound item is passed along so listeners know which row began editing.
-                this.RaiseEditTapped(this, new DetailsContentEventArgs { NotificationDetaisl = this.context });
+                this.RaiseEditTapped(this, new DetailsContentEventArgs { NotificationDetails = this.context });
 
             }
             catch (Exception ex)
