@@ -491,7 +491,7 @@ namespace BelteNex
         }
 
         [Obsolete("Ignore this message!")]
-        void PickeOkbtn(object sender, EventArgs e)
+        void PickerOkbtn(object sender, EventArgs e)
         {
             viewmodel.CompanyName = currentCompanyName;
             foreach (CompanyType model in viewmodel.CompaniesType)

@@ -63,8 +63,8 @@ namespace BelteNex
                 // Languages.
                 viewModel = new SettingsViewModel();
 
-                // The hidden entries keep the saved values, and LanguagePickeOkbtn and
-                // CountryPickeOkbtn read and write them.
+                // The hidden entries keep the saved values, and LanguagePickerOkbtn and
+                // CountryPickerOkbtn read and write them.
                 Editorlanguage.Text = RootSettings.language;
                 countryBtn.Text = RootSettings.country;
                 viewModel.SelectedLanguage = Editorlanguage.Text;
@@ -285,7 +285,7 @@ namespace BelteNex
             App.StartCheckifOnline(stackToolbarColor, this);
         }
 
-        void LanguagePickeOkbtn(object sender, EventArgs e)
+        void LanguagePickerOkbtn(object sender, EventArgs e)
         {
             if (currentlang == "False")
             {
@@ -302,7 +302,7 @@ namespace BelteNex
             }
         }
 
-        void CountryPickeOkbtn(object sender, EventArgs e)
+        void CountryPickerOkbtn(object sender, EventArgs e)
         {
             if (currentcoun == null)
             {
