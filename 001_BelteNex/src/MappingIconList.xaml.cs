@@ -18,7 +18,7 @@ namespace BelteNex
         /// </summary>
         public List<IconList> CircleIconList1 { get; set; }
         public List<IconList> SquareIconList1 { get; set; }
-        public List<IconList> TriangelIconList1 { get; set; }
+        public List<IconList> TriangleIconList1 { get; set; }
         public List<IconList> CrossIconList1 { get; set; }
         public List<IconList> DimanIconList1 { get; set; }
         public List<IconList> StarIconList1 { get; set; }
@@ -81,9 +81,9 @@ namespace BelteNex
                 ClosePopup();
             };
 
-            TriangelIconList1 = new List<IconList>();
-            TraingleIcons();
-            TriangelIconList.ItemsSource = TriangelIconList1;
+            TriangleIconList1 = new List<IconList>();
+            TriangleIcons();
+            TriangelIconList.ItemsSource = TriangleIconList1;
             TriangelIconList.ItemTapped += (sender, e) =>
             {
                 var row = (e.Item as IconList).id;
@@ -236,14 +236,14 @@ namespace BelteNex
             await this.Navigation.RemovePopupPageAsync(this, true);
         }
 
-        void TraingleIcons()
+        void TriangleIcons()
         {
             for (var i = 25; i <= 36; i++)
             {
 
                 if (Device.RuntimePlatform == "iOS")
                 {
-                    TriangelIconList1.Add(new IconList
+                    TriangleIconList1.Add(new IconList
                     {
                         id = i,
                         triangelIcon = "Pin_" + (i).ToString() + "b.png"
@@ -251,7 +251,7 @@ namespace BelteNex
                 }
                 if (Device.RuntimePlatform == "Android")
                 {
-                    TriangelIconList1.Add(new IconList
+                    TriangleIconList1.Add(new IconList
                     {
                         id = i,
                         triangelIcon = "pin_" + (i).ToString() + "b.png"
