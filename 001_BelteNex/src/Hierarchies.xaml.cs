@@ -348,7 +348,7 @@ namespace BelteNex
         }
 
         [Obsolete("Ignore this message!")]
-        public async void OnHierarchiesCountinueWith(object sender, TopMenuBar.TopbarEventArgs e)
+        public async void OnHierarchiesContinueWith(object sender, TopMenuBar.TopbarEventArgs e)
         {
             try
             {
@@ -491,7 +491,7 @@ namespace BelteNex
         }
 
         [Obsolete("Ignore this message!")]
-        void PickeOkbtn(object sender, EventArgs e)
+        void PickerOkbtn(object sender, EventArgs e)
         {
             viewmodel.CompanyName = currentCompanyName;
             foreach (CompanyType model in viewmodel.CompaniesType)

@@ -59,11 +59,11 @@ namespace BelteNex.Models
         async void done_Clicked(object sender, EventArgs e)
         {
             var dataContext = this.BindingContext as CriteriaViewModel;
-            var seletedCriterias = listView.SelectedItems.OfType<SelectableItemWrapper<CriteriaTree>>().ToList<SelectableItemWrapper<CriteriaTree>>();
+            var selectedCriterias = listView.SelectedItems.OfType<SelectableItemWrapper<CriteriaTree>>().ToList<SelectableItemWrapper<CriteriaTree>>();
             // Each confirm replaces the selection rather than adding to it.
             dataContext.SelectedCriterias = new ObservableCollection<SelectableItemWrapper<CriteriaTree>>();
 
-            foreach (SelectableItemWrapper<CriteriaTree> criteria in seletedCriterias)
+            foreach (SelectableItemWrapper<CriteriaTree> criteria in selectedCriterias)
             {
                 criteria.Data.Value = string.Empty;
                 criteria.Data.ToValue = string.Empty;
@@ -83,7 +83,7 @@ namespace BelteNex.Models
                 // This tells a confirm apart from the back image, which sets the flag to true.
                 dataContext.BackButtonPressed = false;
                 MessagingCenter.Send<AdvancedSearchSelection>(this, "RefreshMainPage");
-                ClosePupup();
+                ClosePopup();
             }
             else
             {
@@ -124,7 +124,7 @@ namespace BelteNex.Models
         void BackButtonTapped(object sender, EventArgs e)
         {
             ((CriteriaViewModel)this.BindingContext).BackButtonPressed = true;
-            ClosePupup();
+            ClosePopup();
         }
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace BelteNex.Models
 		
 		}
 
-		public async Task ClosePupup()
+		public async Task ClosePopup()
         {
             // The binding context is cleared before the page leaves the popup stack.
             this.BindingContext = null;
